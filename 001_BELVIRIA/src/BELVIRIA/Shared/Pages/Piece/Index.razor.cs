@@ -1,0 +1,306 @@
+using Microsoft.AspNetCore.Components;
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BELVIRIA.Shared.Models.DB;
+using BELVIRIA.Shared.Pages.Piece.Components;
+using BELVIRIA.Shared.Services;
+using BELVIRIA.Shared.Services.Extensions;
+using BELVIRIA.Shared.Services.Interface;
+using BELVIRIA.Shared.Services.Services;
+
+namespace BELVIRIA.Shared.Pages.Piece
+{
+    /// <summary>
+    /// The date and name segments are optional. name is a comma-separated list of staff names.
+    /// </summary>
+    [Route("/piece")]
+    [Route("/piece/{dt:datetime?}/{name?}")]
+    [Route("/piece/{searchString}/{dt:datetime?}/{name?}")]
+    public class Index : ComponentBase
+    {
+        [Inject]
+        NavigationManager _nav { get; set; }
+        [Inject]
+        IHttpClient _http { get; set; }
+        private bool loading;
+        [Parameter]
+        public string name { get; set; }
+
+        [Parameter]
+        public DateTime? dt
+        {
+            get; set;
+        }
+        [Parameter]
+        public string searchString { get; set; }
+        private System.Collections.Generic.IList<Models.DB.Piece> entitys = null;
+        CancellationTokenSource cts;
+
+
+
+        System.Collections.Generic.IEnumerable<string> _options = new System.Collections.Generic.HashSet<string>();//选择员工.
+        System.Collections.Generic.List<Staff> staffs = null;
+
+      
+        System.Collections.Generic.IList<BELVIRIA.Shared.Models.Models.ProductCategorySl> productCategorySl;
+        private System.String[] labels;
+        private double[] data = System.Array.Empty<double>();
+
+
+
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            __builder.OpenComponent<MudBlazor.MudStack>(0);
+            __builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+            {
+                __builder2.OpenComponent<MudBlazor.MudToolBar>(2);
+                __builder2.AddComponentParameter(3, "WrapContent", (object)true);
+                __builder2.AddAttribute(4, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                {
+                    __builder3.OpenComponent<MudBlazor.MudSelect<string>>(5);
+                    __builder3.AddComponentParameter(6, "MultiSelection", (object)true);
+                    __builder3.AddComponentParameter(7, "MultiSelectionTextFunc", (object)new Func<System.Collections.Generic.List<string>, string>(GetMultiSelectionText));
+                    __builder3.AddComponentParameter(8, "SelectAll", (object)true);
+                    __builder3.AddComponentParameter(9, "SelectAllText", (object)"选择全部");
+                    __builder3.AddComponentParameter(10, "Placeholder", (object)"选择");
+                    __builder3.AddComponentParameter(11, "SelectedValuesChanged", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IEnumerable<string>>(this, new Action<System.Collections.Generic.IEnumerable<string>>(OnSelectedAll)));
+                    // Until the first successful load fills staffs, there is nothing to choose, so
+                    // the selector is disabled.
+                    __builder3.AddComponentParameter(12, "Disabled", (object)(staffs == null));
+                    __builder3.AddAttribute(13, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    {
+                        __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowStaffSelectItem>(14);
+                        __builder4.AddComponentParameter(15, "staffs", (object)(staffs));
+                        __builder4.CloseComponent();
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                    __builder3.AddMarkupContent(16, "\r\n        ");
+                    __builder3.OpenComponent<MudBlazor.MudDatePicker>(17);
+                    __builder3.AddComponentParameter(18, "PickerClosed", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new Action(OnPickerChanaged)));
+                    __builder3.AddComponentParameter(19, "Date", (object)dt);
+                    __builder3.AddComponentParameter(20, "DateChanged", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.DateTime>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => dt = __value, dt)));
+                    __builder3.CloseComponent();
+                }
+                ));
+                __builder2.CloseComponent();
+                __builder2.AddMarkupContent(21, "\r\n\r\n\r\n    ");
+                __builder2.OpenComponent<MudBlazor.MudExpansionPanels>(22);
+                __builder2.AddComponentParameter(23, "Gutters", (object)false);
+                __builder2.AddComponentParameter(24, "Class", (object)"mt-6");
+                __builder2.AddAttribute(25, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                {
+                    __builder3.OpenComponent<MudBlazor.MudExpansionPanel>(26);
+                    __builder3.AddComponentParameter(27, "Gutters", (object)false);
+                    __builder3.AddComponentParameter(28, "Expanded", (object)true);
+                    __builder3.AddAttribute(29, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    {
+                        __builder4.OpenElement(30, "div");
+                        __builder4.AddAttribute(31, "class", "d-flex");
+                        __builder4.OpenComponent<MudBlazor.MudIcon>(32);
+                        __builder4.AddComponentParameter(33, "Icon", (object)"<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M19,3H5C3.9,3,3,3.9,3,5v14c0,1" +
+    ".1,0.9,2,2,2h14c1.1,0,2-0.9,2-2V5C21,3.9,20.1,3,19,3z M13.03,7.06L14.09,6l1.41,1.41 L16.91,6l1.06,1.06l-1.41,1.41l1.41,1.41l-1.06,1.06L15.5,9.54l-1.41,1.41l-1.06-1.06l1.41-1.41L13.03,7.06z M6.25,7.72h5v1.5h-5 V7.72z M11.5,16h-2v2H8v-2H6v-1.5h2v-2h1.5v2h2V16z M18,17.25h-5v-1.5h5V17.25z M18,14.75h-5v-1.5h5V14.75z\"/></g>");
+                        __builder4.AddComponentParameter(34, "Class", (object)"mr-3");
+                        __builder4.CloseComponent();
+                        __builder4.AddMarkupContent(35, "\r\n                    ");
+                        __builder4.OpenComponent<MudBlazor.MudText>(36);
+                        __builder4.AddAttribute(37, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
+                        {
+                            __builder5.AddMarkupContent(38, "名称汇总");
+                        }
+                        ));
+                        __builder4.CloseComponent();
+                        __builder4.CloseElement();
+                    }
+                    ));
+                    __builder3.AddAttribute(39, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    {
+                        __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowPieceSumsTolist>(40);
+                        __builder4.AddComponentParameter(41, "pieces", (object)(entitys));
+                        __builder4.AddComponentParameter(42, "loading", (object)(loading));
+                        __builder4.AddComponentParameter(43, "searchString1", (object)(searchString));
+                        __builder4.AddComponentParameter(44, "dateTime", (object)(dt));
+                        __builder4.AddComponentParameter(45, "name", (object)(name));
+                        __builder4.CloseComponent();
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                    __builder3.AddMarkupContent(46, "\r\n\r\n        ");
+                    __builder3.OpenComponent<MudBlazor.MudExpansionPanel>(47);
+                    __builder3.AddComponentParameter(48, "Gutters", (object)false);
+                    __builder3.AddAttribute(49, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    {
+                        __builder4.OpenElement(50, "div");
+                        __builder4.AddAttribute(51, "class", "d-flex");
+                        __builder4.OpenComponent<MudBlazor.MudIcon>(52);
+                        __builder4.AddComponentParameter(53, "Icon", (object)"<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 13h2v-2H3v2zm0 4h2v-2H3v2zm0-8h2V7H3" +
+    "v2zm4 4h14v-2H7v2zm0 4h14v-2H7v2zM7 7v2h14V7H7z\"/>");
+                        __builder4.AddComponentParameter(54, "Class", (object)"mr-3");
+                        __builder4.CloseComponent();
+                        __builder4.AddMarkupContent(55, "\r\n                    ");
+                        __builder4.OpenComponent<MudBlazor.MudText>(56);
+                        __builder4.AddAttribute(57, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
+                        {
+                            __builder5.AddMarkupContent(58, "计件流水");
+                        }
+                        ));
+                        __builder4.CloseComponent();
+                        __builder4.CloseElement();
+                    }
+                    ));
+                    __builder3.AddAttribute(59, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    {
+                        __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.List>(60);
+                        // The add link carries the current staff selection, which is empty when no
+                        // one is selected.
+                        __builder4.AddComponentParameter(61, "Addurl", (object)("piece/add/" + name));
+                        __builder4.AddComponentParameter(62, "IsLoading", (object)(loading));
+                        __builder4.AddComponentParameter(63, "searchString1", (object)(searchString));
+                        __builder4.AddComponentParameter(64, "entitys", (object)(entitys));
+                        __builder4.AddComponentParameter(65, "entitysChanged", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IList<Models.DB.Piece>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => entitys = __value, entitys)));
+                        __builder4.CloseComponent();
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                }
+                ));
+                __builder2.CloseComponent();
+            }
+            ));
+            __builder.CloseComponent();
+        }
+
+        string GetMultiSelectionText(System.Collections.Generic.List<string> selectedValues)
+        {
+            // For example, three selected values give "3 个员工被选中".
+            return $"{selectedValues.Count} 个员工被选中";
+        }
+
+        /// <summary>
+        /// This runs on every parameter change, including route changes made by this page's own
+        /// navigation, so each change reloads the records.
+        /// </summary>
+        protected override async System.Threading.Tasks.Task OnParametersSetAsync()
+        {
+            await Show();
+        }
+        /// <summary>
+        /// When the picker closes, the page navigates with the current staff selection and whatever
+        /// date dt now holds.
+        /// </summary>
+        void OnPickerChanaged()
+        {
+            OnSelectedAll(_options);
+
+        }
+        /// <summary>
+        /// The selection is written into the URL instead of loading directly. The route change sets
+        /// the parameters again, and OnParametersSetAsync then reloads through Show.
+        /// </summary>
+        void OnSelectedAll(System.Collections.Generic.IEnumerable<string> v)
+        {
+            // Nothing happens without a date. Show always sets dt, so this only matters before the
+            // first load.
+            if (dt.HasValue)
+            {
+                name = String.Join(",", v);
+                // The search segment is not carried into this URL, so picking staff or a date
+                // drops any product filter. For example, 2024 March 5 with staff A and B gives
+                // "piece/2024-03-05/A,B".
+                string url = $"piece/{dt:yyyy-MM-dd}/{name}";
+                _nav.NavigateTo(url, false);
+            }
+        }
+        private async System.Threading.Tasks.Task Show()
+        {
+            // The callback lets the service drive the loading flag; the using declaration disposes
+            // it on every exit from Show, including the empty catch.
+            using var busy = new MyDisposableService(value => loading = value);
+            try
+            {
+                // Clearing the list first means the child components show no stale rows from the
+                // previous date or selection while the request runs.
+                entitys = null;
+                if (!dt.HasValue)
+                {
+                    // With no date in the route, today is used for both the query and any URL
+                    // built later from dt.
+                    dt = System.DateTime.Now;
+                }
+                if (string.IsNullOrEmpty(name))
+                {
+                    _options = new System.Collections.Generic.HashSet<string>() { };
+                }
+                else
+                {
+                    // name holds staff names joined by commas, as built in OnSelectedAll; for
+                    // example "A,B" gives two options.
+                    _options = Enumerable.AsEnumerable(name.Split(','));
+                }
+                // The source is replaced before each request, and the token is read afterwards so
+                // this request uses the new source.
+                cts = cts.HandleCancelToken();
+                var token = cts.Token;
+                var d = await _http.GetAsync<System.Collections.Generic.IList<Models.DB.Piece>>($"evtano/piece/where?date={dt:yyyy-MM-dd}",token);
+                if (d != null)
+                {
+                    // The staff list is built from every record of the day, before any filtering,
+                    // so the selector always offers everyone who worked that date. DistinctBy
+                    // keeps the first record for each name, then the list is ordered by StaffID
+                    // and then Name.
+                    staffs = Enumerable.ToList(
+                           Enumerable.ThenBy(
+                        Enumerable.OrderBy(
+                           Enumerable.DistinctBy(
+                               d.
+                           Select(x => new Staff() { Name = x.StaffName, StaffID = x.StaffID }),
+                                        d => d.Name
+                             ),
+                             o => o.StaffID
+                                         ),
+                                t => t.Name
+                             )
+                        );
+                    //人员选择
+                    entitys = Enumerable.Count(_options) <= 0
+                                  ? d
+                                  : d.Where(x => _options.Contains(x.StaffName)).ToList();
+
+                    //搜索
+                    if (!string.IsNullOrEmpty(this.searchString))
+                    {
+                        // This is an exact match on the product name. Records with no Product
+                        // never match, because the null name is not equal to a non-empty
+                        // searchString.
+                        entitys = Enumerable.ToList(Enumerable.Where(entitys, w => w.Product?.Name == searchString));
+                    }
+
+                    // Category totals are taken from the full day's records, not from the filtered
+                    // list. Records without a category fall into a single null-keyed group. Sum
+                    // skips null quantities, so 3, null and 5 give 8.
+                    productCategorySl = d
+                    .GroupBy(g => g.Product?.Category?.FullName)
+                    .Select(s => new Models.Models.ProductCategorySl { Category = s.Key, Quantity = s.Sum(c => c.Quantity) })
+                    .ToList();
+
+                    labels = Enumerable.ToArray(Enumerable.Select(productCategorySl, s => s.Category));
+                    // labels and data stay index-aligned with productCategorySl, and a null total
+                    // becomes 0.
+                    data = Enumerable.ToArray(Enumerable.Select(productCategorySl, s => (double)s.Quantity.GetValueOrDefault()));
+                }
+                else
+                {
+                    // A null response yields an empty list rather than null, so the children can
+                    // tell "no records" apart from "loading".
+                    entitys = new System.Collections.Generic.List<Models.DB.Piece>();
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+        }
+    }
+}
