@@ -2,10 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
-using MudBlazor.ThemeManager;
-using BELVIRIA.Shared.Base.Services;
-using BELVIRIA.Shared.Base.Shared.Public;
-using BELVIRIA.Shared.Base.Shared.SystemUI;
 
 namespace BELVIRIA.Shared.Base.Shared
 {

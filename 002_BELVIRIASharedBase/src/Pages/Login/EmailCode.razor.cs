@@ -245,3 +245,58 @@ namespace BELVIRIA.Shared.Base.Pages.Login
     }
     }
 }
+
+namespace __Blazor.BELVIRIA.Shared.Base.Pages.Login.EmailCode
+{
+    /// <summary>
+    /// Builders for the generic components that EmailCode renders, written as SmsCode's are.
+    /// </summary>
+    internal static class TypeInference
+    {
+        public static void CreateMyEditForm_0<TModel>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, TModel __arg0, int __seq1, string __arg1, int __seq2, bool __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Forms.EditContext> __arg3, int __seq4, bool __arg4, int __seq5, global::Microsoft.AspNetCore.Components.RenderFragment __arg5)
+        {
+        __builder.OpenComponent<global::BELVIRIA.Shared.Base.Shared.MyComponents.MyEditForm<TModel>>(seq);
+        __builder.AddComponentParameter(__seq0, "Model", __arg0);
+        __builder.AddComponentParameter(__seq1, "ErrMsg", __arg1);
+        __builder.AddComponentParameter(__seq2, "issubmitting", __arg2);
+        __builder.AddComponentParameter(__seq3, "OnValidSubmit", __arg3);
+        __builder.AddAttribute(__seq5, "ChildContent", __arg5);
+        __builder.CloseComponent();
+        }
+        public static void CreateMudNumericField_1<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, System.Double __arg0, int __seq1, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg1, int __seq2, System.Boolean __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs> __arg3, int __seq4, global::MudBlazor.Adornment __arg4, int __seq5, System.String __arg5, int __seq6, System.String __arg6, int __seq7, System.String __arg7, int __seq8, System.Boolean __arg8, int __seq9, System.Nullable<System.Int32> __arg9, int __seq10, global::System.Linq.Expressions.Expression<global::System.Func<T>> __arg10, int __seq11, System.String __arg11, int __seq12, global::MudBlazor.Variant __arg12, int __seq13, System.Boolean __arg13, int __seq14, T __arg14, int __seq15, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg15)
+        {
+        __builder.OpenComponent<global::MudBlazor.MudNumericField<T>>(seq);
+        __builder.AddComponentParameter(__seq0, "DebounceInterval", __arg0);
+        __builder.AddComponentParameter(__seq1, "OnDebounceIntervalElapsed", __arg1);
+        __builder.AddComponentParameter(__seq2, "Immediate", __arg2);
+        __builder.AddComponentParameter(__seq3, "OnAdornmentClick", __arg3);
+        __builder.AddComponentParameter(__seq4, "Adornment", __arg4);
+        __builder.AddComponentParameter(__seq5, "AdornmentText", __arg5);
+        __builder.AddComponentParameter(__seq6, "AdornmentIcon", __arg6);
+        __builder.AddComponentParameter(__seq7, "AdornmentAriaLabel", __arg7);
+        __builder.AddComponentParameter(__seq8, "Required", __arg8);
+        __builder.AddComponentParameter(__seq9, "MaxLength", __arg9);
+        __builder.AddComponentParameter(__seq10, "For", __arg10);
+        __builder.AddComponentParameter(__seq11, "Label", __arg11);
+        __builder.AddComponentParameter(__seq12, "Variant", __arg12);
+        __builder.AddComponentParameter(__seq13, "HideSpinButtons", __arg13);
+        __builder.AddComponentParameter(__seq14, "Value", __arg14);
+        __builder.AddComponentParameter(__seq15, "ValueChanged", __arg15);
+        __builder.CloseComponent();
+        }
+        public static void CreateMudTextField_2<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, System.Boolean __arg0, int __seq1, System.Boolean __arg1, int __seq2, global::System.Linq.Expressions.Expression<global::System.Func<T>> __arg2, int __seq3, global::MudBlazor.InputType __arg3, int __seq4, global::MudBlazor.InputMode __arg4, int __seq5, System.String __arg5, int __seq6, global::MudBlazor.Variant __arg6, int __seq7, T __arg7, int __seq8, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg8)
+        {
+        __builder.OpenComponent<global::MudBlazor.MudTextField<T>>(seq);
+        __builder.AddComponentParameter(__seq0, "Required", __arg0);
+        __builder.AddComponentParameter(__seq1, "Clearable", __arg1);
+        __builder.AddComponentParameter(__seq2, "For", __arg2);
+        __builder.AddComponentParameter(__seq3, "InputType", __arg3);
+        __builder.AddComponentParameter(__seq4, "InputMode", __arg4);
+        __builder.AddComponentParameter(__seq5, "Label", __arg5);
+        __builder.AddComponentParameter(__seq6, "Variant", __arg6);
+        __builder.AddComponentParameter(__seq7, "Value", __arg7);
+        __builder.AddComponentParameter(__seq8, "ValueChanged", __arg8);
+        __builder.CloseComponent();
+        }
+    }
+}

@@ -5,8 +5,6 @@ using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Services.Interface;
 using System.Threading.Tasks;
 using System;
-using BELVIRIA.Shared.Models.System;
-using BELVIRIA.Shared.Base.Service;
 using System.Net.Http;
 
 namespace BELVIRIA.Shared.Base.Pages.Login

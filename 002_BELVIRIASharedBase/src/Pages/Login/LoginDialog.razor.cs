@@ -4,8 +4,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.Configuration;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Services.Interface;
-using BELVIRIA.Shared.Models.System;
-using BELVIRIA.Shared.Base.Service;
 using System.Net.Http;
 using System.Text.Json;
 namespace BELVIRIA.Shared.Base.Pages.Login

@@ -63,13 +63,13 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             var breakpoint = await _browser.GetCurrentBreakpointAsync();
             options = new DialogOptions()
             {
-                FullScreen = breakpoint  == Breakpoint.Xs
+                FullScreen = breakpoint  == Breakpoint.Xs,
+                // Escape, the close button and backdrop clicks are all turned off, so the dialog
+                // can only be closed from within PrivacyDialog.
+                CloseOnEscapeKey = false,
+                CloseButton = false,
+                BackdropClick = false//禁止点击背景关闭对话框
             };
-            // Escape, the close button and backdrop clicks are all turned off, so the dialog can
-            // only be closed from within PrivacyDialog.
-            options.CloseOnEscapeKey = false;
-            options.CloseButton = false;
-            options.BackdropClick = false;//禁止点击背景关闭对话框
             // PrivacyDialog gets the same flag so it can show the matching text.
             var parameters = new DialogParameters<PrivacyDialog>
                 {

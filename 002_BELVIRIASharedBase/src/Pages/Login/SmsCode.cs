@@ -304,11 +304,10 @@ namespace __Blazor.BELVIRIA.Shared.Base.Pages.Login.SmsCode
         {
         __builder.OpenComponent<global::BELVIRIA.Shared.Base.Shared.MyComponents.MyEditForm<TModel>>(seq);
         __builder.AddComponentParameter(__seq0, "Model", __arg0);
-        __builder.AddComponentParameter(__seq1, "errorMsg", __arg1);
-        __builder.AddComponentParameter(__seq2, "submitting", __arg2);
-        __builder.AddComponentParameter(__seq3, "OnSubmit", __arg3);
-        __builder.AddComponentParameter(__seq4, "IsDense", __arg4);
-        __builder.AddAttribute(__seq5, "childrenContent", __arg5);
+        __builder.AddComponentParameter(__seq1, "ErrMsg", __arg1);
+        __builder.AddComponentParameter(__seq2, "issubmitting", __arg2);
+        __builder.AddComponentParameter(__seq3, "OnValidSubmit", __arg3);
+        __builder.AddAttribute(__seq5, "ChildContent", __arg5);
         __builder.CloseComponent();
         }
         public static void CreateMudNumericField_1<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, System.Double __arg0, int __seq1, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg1, int __seq2, System.Boolean __arg2, int __seq3, global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs> __arg3, int __seq4, global::MudBlazor.Adornment __arg4, int __seq5, System.String __arg5, int __seq6, System.String __arg6, int __seq7, System.String __arg7, int __seq8, System.Boolean __arg8, int __seq9, System.Nullable<System.Int32> __arg9, int __seq10, global::System.Linq.Expressions.Expression<global::System.Func<T?>> __arg10, int __seq11, System.String __arg11, int __seq12, global::MudBlazor.Variant __arg12, int __seq13, System.Boolean __arg13, int __seq14, T? __arg14, int __seq15, global::Microsoft.AspNetCore.Components.EventCallback<T?> __arg15)

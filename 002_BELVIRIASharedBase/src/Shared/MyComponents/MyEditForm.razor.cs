@@ -29,7 +29,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
             __builder.AddComponentParameter(2, "Model", (object)Model);
             // Wraps the submit callback so the EditForm can raise it only after validation passes;
             // invalid input never reaches the caller.
-            __builder.AddComponentParameter(3, "OnValidSubmit", (object)EventCallback.Factory.Create(this, submit));
+            __builder.AddComponentParameter(3, "OnValidSubmit", (object)EventCallback.Factory.Create(this, OnValidSubmit));
             __builder.AddComponentParameter(4, "Enhance", true);
             // The EditContext passed in here goes unused; the DataAnnotationsValidator and
             // ValidationSummary below pick it up as a cascading value from the EditForm.
@@ -123,9 +123,9 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                         __builder4.CloseComponent();
                     }));
                     __builder3.CloseComponent();
-                    // The panel shows err above the field-level messages from ValidationSummary,
+                    // The panel shows ErrMsg above the field-level messages from ValidationSummary,
                     // followed by any caller-supplied ValidateContent. When ShowValidationSummary
-                    // is false, all three are left out, including err.
+                    // is false, all three are left out, including ErrMsg.
                     if (ShowValidationSummary)
                     {
                         __builder3.OpenComponent<MudItem>(48);
@@ -141,7 +141,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                                 __builder5.AddComponentParameter(56, "Color", (object)Color.Error);
                                 __builder5.AddAttribute(57, "ChildContent", (RenderFragment)((__builder6) =>
                                 {
-                                    __builder6.AddContent(58, err);
+                                    __builder6.AddContent(58, ErrMsg);
                                     __builder6.AddMarkupContent(59, "\r\n                            <div></div>\r\n                            ");
                                     __builder6.OpenComponent<ValidationSummary>(60);
                                     __builder6.CloseComponent();
@@ -206,15 +206,11 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         [Parameter]
         public T Model { get; set; }
 
-        /// <summary>
-        /// Lower-case parameter names are part of the public API; renaming them breaks every caller
-        /// that binds these attribute names.
-        /// </summary>
         [Parameter]
         public bool issubmitting { get; set; }
 
         [Parameter]
-        public string err { get; set; }
+        public string ErrMsg { get; set; }
 
         [Parameter]
         public string ButtonText { get; set; }
@@ -223,6 +219,6 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         /// Invoked only on valid submit and receives the form's EditContext.
         /// </summary>
         [Parameter]
-        public EventCallback<EditContext> submit { get; set; }
+        public EventCallback<EditContext> OnValidSubmit { get; set; }
     }
 }

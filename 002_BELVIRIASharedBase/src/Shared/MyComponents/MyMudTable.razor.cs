@@ -21,7 +21,8 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         /// True sets Breakpoint.None, keeping the table layout even on small screens. False stacks
         /// rows below the Xs breakpoint.
         /// </summary>
-        public bool showtable = false;
+        [Parameter]
+        public bool showtable { get; set; }
         [Parameter]
         public bool ShowPager { get; set; } = true;//是否显示MudTable的分页组件
         /// <summary>
@@ -47,7 +48,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         /// 过滤函数
         /// </summary>
         [Parameter]
-        public Func<T, bool> FilterFunc { get; set; }//定义 MudTable
+        public Func<T, bool> Filter { get; set; }//定义 MudTable
         /// <summary>
         /// 表头内容
         /// </summary>

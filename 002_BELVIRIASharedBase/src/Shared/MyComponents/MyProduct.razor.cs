@@ -33,7 +33,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                 if (!string.IsNullOrEmpty(EditUrl))
                 {
                     cell.OpenComponent<MyAuthorizedView>(5);
-                    cell.AddComponentParameter(6, "Permissions", (Permissions?)Permissions.Edit);
+                    cell.AddComponentParameter(6, "Permissions", (Permissions?)Permissions.Update);
                     cell.AddAttribute(7, "Authorized", (RenderFragment)(authorized =>
                     {
                         authorized.OpenComponent<MudTooltip>(8);

@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
-using BELVIRIA.Shared.Base.Shared.Public;
+using BELVIRIA.Shared.Base.Shared.MyComponents;
 
 namespace BELVIRIA.Shared.Base.Shared.Skeleton
 {

@@ -8,8 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using MudBlazor;
 using BELVIRIA.Shared.Models.DB;
-using BELVIRIA.Shared.Services.Common;
-using BELVIRIA.Shared.Extensions;
 using BELVIRIA.Shared.Services;
 namespace BELVIRIA.Shared.Pages.Category
 {

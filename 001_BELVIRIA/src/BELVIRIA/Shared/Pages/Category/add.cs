@@ -7,26 +7,16 @@ using Microsoft.AspNetCore.Components.Web.Virtualization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.JSInterop;
-using BlazorPro.Spinkit;
 using MudBlazor;
-using MudExtensions;
-using MudExtensions.Extensions;
-using MudExtensions.Utilities;
 using BELVIRIA.Shared;
 using BELVIRIA.Shared.Base;
 using BELVIRIA.Shared.Base.Shared;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.DB;
-using BELVIRIA.Shared.Models.DB.Db1;
 using BELVIRIA.Shared.Models.Models;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
-using BELVIRIA.Shared.Models.Models.WxWebApi.Requests;
-using BELVIRIA.Shared.Models.Models.WxWebApi.Responses;
-using BELVIRIA.Shared.Models.Models.WxWebApi.Models.Parts;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
-using BELVIRIA.Shared.Base.Services;
-using BELVIRIA.Shared.Base.Wx;
 using System.Linq.Expressions;
 using System.Net.Http.Json;
 
@@ -54,7 +44,7 @@ public class Add : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MyAuthorizedView>(0);
-        builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Add);
+        builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Insert);
         builder.AddAttribute(2, "NotPermissioned", (RenderFragment)(content =>
         {
             content.OpenComponent<NoPermissionMessage>(3);
@@ -246,7 +236,7 @@ public class Edit : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MyAuthorizedView>(0);
-        builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Edit);
+        builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Update);
         builder.AddAttribute(2, "NotPermissioned", (RenderFragment)(content =>
         {
             content.OpenComponent<NoPermissionMessage>(3);

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BELVIRIA.Shared.Base;
+using BELVIRIA.Shared.Base.Shared;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
@@ -73,7 +74,7 @@ namespace BELVIRIA.Shared.Pages.Category
 			RenderSortableTh(builder, 5, x => x.Oprator, "操作人 ");
 			RenderSortableTh(builder, 6, x => x.Timestamp, "时间 ");
 			builder.OpenComponent<MyAuthorizedView>(7);
-			builder.AddComponentParameter(8, "Permissions", (Permissions?)Permissions.Edit);
+			builder.AddComponentParameter(8, "Permissions", (Permissions?)Permissions.Update);
 			builder.AddAttribute(9, "Authorized", (RenderFragment)(authorized =>
 			{
 				authorized.OpenComponent<MudTh>(0);
@@ -247,7 +248,7 @@ namespace BELVIRIA.Shared.Pages.Category
 			builder.CloseComponent();
 
 			builder.OpenComponent<MyAuthorizedView>(10);
-			builder.AddComponentParameter(11, "Permissions", (Permissions?)Permissions.Edit);
+			builder.AddComponentParameter(11, "Permissions", (Permissions?)Permissions.Update);
 			builder.AddAttribute(12, "Authorized", (RenderFragment)(authorized =>
 			{
 				authorized.OpenComponent<MyOpratorButtons>(0);
@@ -320,7 +321,7 @@ namespace BELVIRIA.Shared.Pages.Category
 					{
 						// Only a non-empty list is cached. The call is not awaited, so the page
 						// renders without waiting for the cache write.
-						_ = http.SetMemoryCacheAsync(categorys, url);
+						http.SetMemoryCacheAsync(categorys, url);
 					}
 				}
 			}

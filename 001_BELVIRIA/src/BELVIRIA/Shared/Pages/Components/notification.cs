@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Forms;
 using MudBlazor;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
-using BELVIRIA.Shared.Models.Models.WxWebApi.Models.Parts;
 using BELVIRIA.Shared.Services.Interface;
 
 namespace BELVIRIA.Shared.Pages.Components;

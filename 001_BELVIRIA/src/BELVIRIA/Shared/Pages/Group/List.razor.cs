@@ -16,7 +16,6 @@ using BELVIRIA.Shared.Models.Models.WxWebApi;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 
-using static MudBlazor.CategoryTypes;
 
 using Group = BELVIRIA.Shared.Models.DB.Group;
 using Severity = MudBlazor.Severity;
@@ -77,7 +76,7 @@ namespace BELVIRIA.Shared.Pages.Group
             // The action header has the same Edit permission check as the row buttons, so header
             // and body column counts match for every user.
             builder.OpenComponent<MyAuthorizedView>(3);
-            builder.AddComponentParameter(4, "Permissions", (Permissions?)Permissions.Edit);
+            builder.AddComponentParameter(4, "Permissions", (Permissions?)Permissions.Update);
             builder.AddAttribute(5, "Authorized", (RenderFragment)(authorized =>
             {
                 authorized.OpenComponent<MudTh>(6);
@@ -117,7 +116,7 @@ namespace BELVIRIA.Shared.Pages.Group
             builder.CloseComponent();
 
             builder.OpenComponent<MyAuthorizedView>(7);
-            builder.AddComponentParameter(8, "Permissions", (Permissions?)Permissions.Edit);
+            builder.AddComponentParameter(8, "Permissions", (Permissions?)Permissions.Update);
             builder.AddAttribute(9, "Authorized", (RenderFragment)(authorized =>
             {
                 authorized.OpenComponent<MyOpratorButtons>(10);
@@ -162,7 +161,7 @@ namespace BELVIRIA.Shared.Pages.Group
                 // cache write never delays or fails the page load.
                 if (groups != null && groups.Any())
                 {
-                    _=_http.SetMemoryCacheAsync<IList<Models.DB.Group>>(groups, url);
+                    _http.SetMemoryCacheAsync<IList<Models.DB.Group>>(groups, url);
                 }
             }
         }

@@ -41,7 +41,7 @@ namespace BELVIRIA.Shared.Pages.Piece
 
 
         System.Collections.Generic.IEnumerable<string> _options = new System.Collections.Generic.HashSet<string>();//选择员工.
-        System.Collections.Generic.List<Staff> staffs = null;
+        System.Collections.Generic.List<Models.DB.Staff> staffs = null;
 
       
         System.Collections.Generic.IList<BELVIRIA.Shared.Models.Models.ProductCategorySl> productCategorySl;
@@ -255,7 +255,7 @@ namespace BELVIRIA.Shared.Pages.Piece
                         Enumerable.OrderBy(
                            Enumerable.DistinctBy(
                                d.
-                           Select(x => new Staff() { Name = x.StaffName, StaffID = x.StaffID }),
+                           Select(x => new Models.DB.Staff() { Name = x.StaffName, StaffID = x.StaffID }),
                                         d => d.Name
                              ),
                              o => o.StaffID

@@ -352,7 +352,7 @@ public class ListInventory : ComponentBase
     /// </summary>
     protected override async Task OnParametersSetAsync()
     {
-        using var _ = new MyDisposableService(value => loading = value);
+        using var busy = new MyDisposableService(value => loading = value);
         products = null;
         // A new token source is taken for each parameter set, and its token goes to every request
         // below.

@@ -27,7 +27,7 @@ public class ProductUpdateTemplate : ComponentBase
     [Parameter] public Models.DB.Product Model { get; set; }
     [Parameter] public EventCallback<Models.DB.Product> ModelChanged { get; set; }
 
-    IList<Category> categories;
+    IList<Models.DB.Category> categories;
     #region  定义uploadimage 需要的值
     ModelMyUploadResult myUploadResult;
     long current;
@@ -169,7 +169,7 @@ public class ProductUpdateTemplate : ComponentBase
         }
         if (categories == null)
         {
-            var lxx = await _http.GetMemoryCacheAsync<IList<Category>>("evtano/category");
+            var lxx = await _http.GetMemoryCacheAsync<IList<Models.DB.Category>>("evtano/category");
             categories = lxx;
         }
     }

@@ -6,8 +6,6 @@ using System.Net.Http.Json;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
-using BELVIRIA.Shared.Base.Extensions;
-using BELVIRIA.Shared.Base.Shared.Helper;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 
 namespace BELVIRIA.Shared.Pages.Salary;

@@ -4,14 +4,7 @@ using MudBlazor;
 using BELVIRIA.Shared.Base;
 using BELVIRIA.Shared.Base.Shared;
 using BELVIRIA.Shared.Models.DB;
-using BELVIRIA.Shared.Models.DB.Other;
-using BELVIRIA.Shared.Models.DTO;
 using BELVIRIA.Shared.Models.Models;
-using BELVIRIA.Shared.Models.Other;
-using BELVIRIA.Shared.Models.Reports;
-using BELVIRIA.Shared.Models.Web;
-using BELVIRIA.Shared.Models.Web.DTO;
-using BELVIRIA.Shared.Models.Web.Other;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 namespace BELVIRIA.Shared.Pages.Settings
@@ -49,7 +42,7 @@ namespace BELVIRIA.Shared.Pages.Settings
         IEnumerable<Models.DB.Settings.OverTimePlanOptions> temp = Enum.GetValues(typeof(Models.DB.Settings.OverTimePlanOptions)).Cast<Models.DB.Settings.OverTimePlanOptions>();
         private string tostring(Models.DB.Settings.OverTimePlanOptions op)
         {
-            if (op == Models.DB.Settings.OverTimePlanOptions.PaySum)
+            if (op == Models.DB.Settings.OverTimePlanOptions.add)
                 return "单价加固定金额";
             else
                 return "单价加单价乘以百分比";

@@ -7,7 +7,6 @@ using BELVIRIA.Shared.Models.Models.WxWebApi;
 using BELVIRIA.Shared.Services.Extensions;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
-using BELVIRIA.Shared.Services.UI;
 
 namespace BELVIRIA.Shared.Pages.Staff
 {

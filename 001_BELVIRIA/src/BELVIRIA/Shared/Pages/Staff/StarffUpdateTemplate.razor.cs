@@ -4,10 +4,8 @@ using Microsoft.AspNetCore.Components.Forms;
 using MudBlazor;
 using BELVIRIA.Shared.Base;
 using BELVIRIA.Shared.Base.Shared;
-using BELVIRIA.Shared.Components.Form;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models;
-using BELVIRIA.Shared.Models.Other;
 using BELVIRIA.Shared.Pages.Staff;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
@@ -21,7 +19,7 @@ namespace BELVIRIA.Shared.Pages.Staff
         [CascadingParameter] public MainTemplete MainTemplete { get; set; }
         [Inject]  private IHttpClient _http { get; set; }
 
-        IList<Group>? groups;
+        IList<Models.DB.Group>? groups;
         protected override async Task OnInitializedAsync()
         {
             // The guard skips refetching when the groups list is already loaded, so a repeat
@@ -30,7 +28,7 @@ namespace BELVIRIA.Shared.Pages.Staff
             {
                 return;
             }
-            groups = await _http.GetMemoryCacheAsync<IList<Group>>("evtano/group");
+            groups = await _http.GetMemoryCacheAsync<IList<Models.DB.Group>>("evtano/group");
             if (Model != null && Model.GroupId <= 0)
             {
                 // A new worker with no group gets the first cached group, or 1 when the list is
@@ -47,7 +45,7 @@ namespace BELVIRIA.Shared.Pages.Staff
             {
                 return string.Empty;
             }
-            Group? o = groups.FirstOrDefault(f => f.Id == groupId);
+            Models.DB.Group? o = groups.FirstOrDefault(f => f.Id == groupId);
             return o?.Name ?? string.Empty;
         }
     }

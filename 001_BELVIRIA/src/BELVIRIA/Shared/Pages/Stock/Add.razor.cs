@@ -33,7 +33,7 @@ namespace BELVIRIA.Shared.Pages.Stock
         private string highterstring = string.Empty;
 
         [Required(ErrorMessage = "产品不能为空。")]
-        private Product product = new();
+        private Models.DB.Product product = new();
         private IEnumerable<Models.DB.Product> products;
         #endregion
 
@@ -139,17 +139,17 @@ namespace BELVIRIA.Shared.Pages.Stock
 
         }
         #region 搜索
-        private async Task<IEnumerable<Product>> search(string value, CancellationToken c)
+        private async Task<IEnumerable<Models.DB.Product>> search(string value, CancellationToken c)
         {
             if (string.IsNullOrEmpty(value))
             {
-                return Array.Empty<Product>();
+                return Array.Empty<Models.DB.Product>();
             }
             // Only one product fetch runs at a time; keystrokes arriving meanwhile get an empty
             // result rather than queuing another load.
             if (loading)
             {
-                return Array.Empty<Product>();            // ✅ 关键：直接返回
+                return Array.Empty<Models.DB.Product>();            // ✅ 关键：直接返回
             }
             using var _ = new MyDisposableService((f) => loading = f);
             {
@@ -157,7 +157,7 @@ namespace BELVIRIA.Shared.Pages.Stock
                 highterstring = value;
 
                 products = await _productLists.GetProductsAsync(c);
-                return products?.Where(e => e.Name.Contains(value, StringComparison.OrdinalIgnoreCase)) ?? Array.Empty<Product>();
+                return products?.Where(e => e.Name.Contains(value, StringComparison.OrdinalIgnoreCase)) ?? Array.Empty<Models.DB.Product>();
             }
         }
         #endregion

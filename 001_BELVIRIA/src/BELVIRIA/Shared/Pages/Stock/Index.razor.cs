@@ -34,7 +34,7 @@ namespace BELVIRIA.Shared.Pages.Stock
         IList<Models.DB.Stock> entitys;
 
         MudDateRangePicker dtpicker { get; set; }
-        DateRange _dateRange = new(DateTime.Now.StartOfMonth(), DateTime.Now.EndOfMonth());
+        DateRange _dateRange = new(DateTime.Today.AddDays(1 - DateTime.Today.Day), DateTime.Today.AddDays(1 - DateTime.Today.Day).AddMonths(1).AddDays(-1));
 
         PickerVariant pickerVariant = PickerVariant.Inline;
         protected override async Task OnParametersSetAsync()

@@ -32,16 +32,16 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
         ILocalStorageService _localstorage { get; set; } = default!;
         [Inject]
         IBrowserViewportService _browser { get; set; } = default!;
-        IList<Group> groups;
-        IList<Staff> staffs;
+        IList<Models.DB.Group> groups;
+        IList<Models.DB.Staff> staffs;
         bool mychecked;
         IEnumerable<Models.DB.Product> products;
         PickerVariant pickerVariant;
         bool loading = false;
         MudNumericField<decimal?> QuantityField;
-        MudAutocomplete<Product> AutocompleteField;
+        MudAutocomplete<Models.DB.Product> AutocompleteField;
         [Required(ErrorMessage = "请选择一个产品。")]
-        Product product = new();
+        Models.DB.Product product = new();
         private async Task StaffSelected(string staffName)
         {
             if (Model is null)
@@ -80,7 +80,7 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
                 }
             }
         }
-        private async Task productChanged(Product v)
+        private async Task productChanged(Models.DB.Product v)
         {
             if (Model is not null && v is not null)
             {
@@ -126,8 +126,8 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
         protected override async Task OnInitializedAsync()
         {
             var breakpoint = await _browser.GetCurrentBreakpointAsync();
-            groups = await _http.GetMemoryCacheAsync<IList<Group>>("evtano/group");
-            staffs = await _http.GetMemoryCacheAsync<IList<Staff>>("evtano/staff");
+            groups = await _http.GetMemoryCacheAsync<IList<Models.DB.Group>>("evtano/group");
+            staffs = await _http.GetMemoryCacheAsync<IList<Models.DB.Staff>>("evtano/staff");
             // Not awaited; the refresh runs in the background while the rest of the form loads.
             _productLists.RefreshProductsAsync();
             if (breakpoint == Breakpoint.Xs)

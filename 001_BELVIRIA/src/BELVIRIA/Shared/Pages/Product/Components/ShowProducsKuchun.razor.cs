@@ -25,7 +25,7 @@ public class ShowProducsKuchun : ComponentBase
         builder.OpenComponent<MyMudTable<Models.DB.Product>>(0);
         builder.AddComponentParameter(1, "Items", products);
         builder.AddComponentParameter(2, "Loading", loading);
-        builder.AddComponentParameter(3, "AddHref", "stock/add");
+        builder.AddComponentParameter(3, "AddUrl", "stock/add");
         builder.AddComponentParameter(4, "HeaderContent", (RenderFragment)(header =>
         {
             header.OpenComponent<MudTh>(5);
