@@ -1,0 +1,88 @@
+using System.Reflection;
+using Blazored.LocalStorage;
+using BELVIRIA.Shared.Models.Models;
+using BELVIRIA.Shared.Services.Interface;
+using Microsoft.JSInterop;
+
+namespace BELVIRIA.Web;
+
+/// <summary>
+/// The system API of the browser: preferences and secure storage live in localStorage, opening,
+/// launching and sharing go through window.open, and a picture is chosen with the page's file
+/// input (the component that owns it answers OnRequestFileInput and hands back SetUploadResult).
+/// </summary>
+public class WebSystemAPI(ILocalStorageService storage, IJSRuntime js, IConfiguration config) : ISystemAPI
+{
+    private TaskCompletionSource<ModelMyUploadResult>? pendingCapture;
+
+    public event Func<bool, Task>? OnRequestFileInput;
+
+    public async Task<string> GetPreferences(string name, string defaultvalue) =>
+        await storage.GetItemAsStringAsync("pref:" + name) ?? defaultvalue;
+
+    public async Task<bool> SetPreferences(string name, string v)
+    {
+        await storage.SetItemAsStringAsync("pref:" + name, v);
+        return true;
+    }
+
+    public async Task<string?> GetSecureStorageAsync(string name) => await storage.GetItemAsStringAsync("secure:" + name);
+
+    public async Task<bool> SetSecureStorageAsync(string name, string v)
+    {
+        await storage.SetItemAsStringAsync("secure:" + name, v);
+        return true;
+    }
+
+    public async Task<bool> RemoveSecureStorageAsync(string name)
+    {
+        await storage.RemoveItemAsync("secure:" + name);
+        return true;
+    }
+
+    public bool MediaCaptureIsSupported() => true;
+
+    /// <summary>
+    /// "1" chooses a picture from the files; anything else asks for the camera.
+    /// </summary>
+    public async Task<ModelMyUploadResult> MediaCaptureAsync(string UniqueFileName)
+    {
+        if (OnRequestFileInput is null)
+            return new ModelMyUploadResult { ErrString = "无法选择图片。" };
+        pendingCapture = new TaskCompletionSource<ModelMyUploadResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+        await OnRequestFileInput(UniqueFileName != "1");
+        return await pendingCapture.Task;
+    }
+
+    public void SetUploadResult(ModelMyUploadResult result) => pendingCapture?.TrySetResult(result);
+
+    public Task<bool> ShareRequst(string url, string title) => OpenAsync(url);
+
+    public Task<bool> BrowerOpenAsync(string url) => OpenAsync(url);
+
+    public Task<bool> LancherAsync(string url) => OpenAsync(url);
+
+    public Task<bool> TryLancherAsync(string url) => OpenAsync(url);
+
+    public Task<string?> TryWebAuthenticator(string url) => Task.FromResult<string?>(null);
+
+    public Task<ModelAppInfo> GetAppInfoAsync()
+    {
+        var assembly = Assembly.GetExecutingAssembly().GetName();
+        return Task.FromResult(new ModelAppInfo
+        {
+            AppName = config["APPName"],
+            PackageName = assembly.Name,
+            VersionString = assembly.Version?.ToString(3),
+            BuildString = assembly.Version?.Revision.ToString(),
+        });
+    }
+
+    private async Task<bool> OpenAsync(string url)
+    {
+        if (string.IsNullOrEmpty(url))
+            return false;
+        await js.InvokeVoidAsync("open", url, "_blank");
+        return true;
+    }
+}
