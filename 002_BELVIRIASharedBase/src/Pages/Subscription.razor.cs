@@ -86,13 +86,12 @@ namespace BELVIRIA.Shared.Base.Pages
             // until the membership is active.
             timer = new System.Threading.Timer(WatchSubsucriptionAsync);
             timer.Change(1000, 1000);
+            status = result ? "订阅成功！" : "订阅失败或取消";
             if (result)
             {
                 try
                 {
                     var Inapp_preview = _receiptService.GetAppStoreReceipt();
-
-                    status = result ? "订阅成功！" : "订阅失败或取消";
 
                     //更新订阅
                     var exoStatus = await _ihttp.PutAsync<string>("api/ProcessPaymentOrder", Inapp_preview ?? " ");
