@@ -59,7 +59,7 @@ namespace BELVIRIA.Shared.Pages.Components
                         });
                         AddBubble(bubbles, b =>
                         {
-                            AddLink(b, "category", "分组");
+                            AddLink(b, "group", "分组");
                             b.AddMarkupContent(1, " (可选)：同一分组的计件工资平均计算，默认是每个员工单独计算。");
                         });
                     });
