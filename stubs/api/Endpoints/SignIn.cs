@@ -91,7 +91,7 @@ public static class SignIn
                 WxUserId = user.Id,
                 Title = "欢迎",
                 Content = "欢迎使用，请先查看新手指南。",
-                Type = "Info",
+                Type = "success",
                 Url = "help",
             });
         }
