@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using MudBlazor;
@@ -24,21 +25,23 @@ namespace BELVIRIA.Shared.Pages.Settings
         protected override async Task OnInitializedAsync()
         {
             // Uses the cached settings when present; otherwise loads them from the database
-            // through the main template.
+            // through the main template. The page edits its own copy, so the shared settings
+            // change only when a save succeeds.
             if (MainTemplete?.settings == null)
             {
                 if (MainTemplete != null)
                 {
-                    model = await MainTemplete.GetDbSettings();
+                    model = copy(await MainTemplete.GetDbSettings());
                 }
             }
             else
             {
-                model = MainTemplete?.settings;
+                model = copy(MainTemplete?.settings);
             }
             if(model!=null)
                 starttime = model.OverTimeStart.ToTimeSpan();
         }
+        static Models.DB.Settings? copy(Models.DB.Settings? s) => s == null ? null : JsonSerializer.Deserialize<Models.DB.Settings>(JsonSerializer.Serialize(s));
         IEnumerable<Models.DB.Settings.OverTimePlanOptions> temp = Enum.GetValues(typeof(Models.DB.Settings.OverTimePlanOptions)).Cast<Models.DB.Settings.OverTimePlanOptions>();
         private string tostring(Models.DB.Settings.OverTimePlanOptions op)
         {
@@ -63,7 +66,7 @@ namespace BELVIRIA.Shared.Pages.Settings
                 {
                     // The shared settings are updated only after the server accepts the change, so
                     // the staff form's technician checkbox follows saved settings.
-                    MainTemplete?.SetDbSettings(model);
+                    MainTemplete?.SetDbSettings(copy(model)!);
                     Snackbar.Add("操作成功！", Severity.Success);
                 }
                 else

@@ -52,7 +52,7 @@ namespace BELVIRIA.Shared.Pages.Staff
                     content.AddComponentParameter(11, "ModelChanged", EventCallback.Factory.Create<Models.DB.Staff>(this, value => model = value));
                     content.CloseComponent();
                 }));
-                authorized.AddComponentParameter(12, "Tips", (RenderFragment)(tips =>
+                authorized.AddComponentParameter(12, "MessageContent", (RenderFragment)(tips =>
                 {
                     tips.OpenComponent<MudAlert>(13);
                     tips.AddComponentParameter(14, "Severity", MudBlazor.Severity.Info);
@@ -81,7 +81,7 @@ namespace BELVIRIA.Shared.Pages.Staff
         {
             // This runs on every parameter change, so a new id reloads the record and replaces any
             // unsaved edits.
-            var d = await _http.GetAsync<Models.DB.Staff>($"ygjj/staff/{id}");
+            var d = await _http.GetAsync<Models.DB.Staff>($"evtano/staff/{id}");
 
             model = d;
         }
@@ -100,7 +100,7 @@ namespace BELVIRIA.Shared.Pages.Staff
 
             using (new MyDisposableService(value => issubmitting = value))
             {
-                var r = await _http.PutAsync($"ygjj/staff/{id}", model);
+                var r = await _http.PutAsync($"evtano/staff/{id}", model);
                 err = r;
                 // The page leaves only on success; a failed or null result stays in err for the
                 // form to show. The path is relative to the base URI.

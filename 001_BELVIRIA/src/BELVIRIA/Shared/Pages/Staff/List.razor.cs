@@ -94,7 +94,7 @@ public partial class List
 
         // Fields are joined with spaces and matched case-insensitively as a substring, so a search
         // that spans two fields, such as a name followed by part of the phone, also matches.
-        if ($"{element.Name} {element.Tel} {element.Group} {element.Oprator}".Contains(searchString, StringComparison.OrdinalIgnoreCase))
+        if ($"{element.Name} {element.Tel} {element.GroupName} {element.Oprator}".Contains(searchString, StringComparison.OrdinalIgnoreCase))
         {
             return true;
         }
