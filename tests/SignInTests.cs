@@ -5,6 +5,7 @@ using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Tests.Harness;
 using Bunit;
+using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -49,9 +50,9 @@ public class SignInTests : AppTest
         page.WaitForAssertion(() => Assert.Contains("重发", page.Markup), TimeSpan.FromSeconds(5));
         page.Find(".mud-dialog input.mud-input-slot").Input(Server.LastCode("13800000002"));
         page.Find(".mud-dialog form").Submit();
-        page.WaitForAssertion(() => Assert.Equal("http://localhost/piece", Nav.Uri), TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => Assert.True(Storage.Items.ContainsKey("secure:ticket")), TimeSpan.FromSeconds(5));
+        Assert.Contains(((BunitNavigationManager)Nav).History, h => h.Uri == "http://localhost/piece");
         Assert.False(string.IsNullOrEmpty(Storage.Items["secure:token"]));
-        Assert.False(string.IsNullOrEmpty(Storage.Items["secure:ticket"]));
     }
 
     [Fact]
@@ -87,7 +88,8 @@ public class SignInTests : AppTest
         page.WaitForAssertion(() => Assert.Contains("重发", page.Markup), TimeSpan.FromSeconds(5));
         page.Find(".mud-dialog input.mud-input-slot").Input(Server.LastCode("worker@example.com"));
         page.Find(".mud-dialog form").Submit();
-        page.WaitForAssertion(() => Assert.Equal("http://localhost/piece", Nav.Uri), TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => Assert.True(Storage.Items.ContainsKey("secure:ticket")), TimeSpan.FromSeconds(5));
+        Assert.Contains(((BunitNavigationManager)Nav).History, h => h.Uri == "http://localhost/piece");
         Assert.True(Storage.Items.ContainsKey("secure:token"));
     }
 

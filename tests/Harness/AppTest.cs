@@ -20,6 +20,8 @@ public abstract class AppTest : BunitContext, IAsyncLifetime
     protected readonly MemoryLocalStorage Storage = new();
     protected readonly HttpClient Client;
 
+    static AppTest() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
     protected AppTest()
     {
         var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>

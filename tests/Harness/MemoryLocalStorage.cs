@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Text.Json;
 using Blazored.LocalStorage;
 
@@ -8,7 +9,7 @@ namespace BELVIRIA.Tests.Harness;
 /// </summary>
 public class MemoryLocalStorage : ILocalStorageService
 {
-    public readonly Dictionary<string, string> Items = new();
+    public readonly ConcurrentDictionary<string, string> Items = new();
 
     public event EventHandler<ChangingEventArgs>? Changing;
     public event EventHandler<ChangedEventArgs>? Changed;
@@ -22,10 +23,10 @@ public class MemoryLocalStorage : ILocalStorageService
     public ValueTask<IEnumerable<string>> KeysAsync(CancellationToken cancellationToken = default) => new(Items.Keys.ToList());
     public ValueTask<bool> ContainKeyAsync(string key, CancellationToken cancellationToken = default) => new(Items.ContainsKey(key));
     public ValueTask<int> LengthAsync(CancellationToken cancellationToken = default) => new(Items.Count);
-    public ValueTask RemoveItemAsync(string key, CancellationToken cancellationToken = default) { Items.Remove(key); return default; }
+    public ValueTask RemoveItemAsync(string key, CancellationToken cancellationToken = default) { Items.TryRemove(key, out _); return default; }
     public ValueTask RemoveItemsAsync(IEnumerable<string> keys, CancellationToken cancellationToken = default)
     {
-        foreach (var key in keys) Items.Remove(key);
+        foreach (var key in keys) Items.TryRemove(key, out _);
         return default;
     }
     public ValueTask SetItemAsync<T>(string key, T data, CancellationToken cancellationToken = default)
