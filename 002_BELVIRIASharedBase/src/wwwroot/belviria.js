@@ -17,7 +17,21 @@ window.printCurrentTable = function (id) {
     if (!element) return;
     const styles = Array.from(document.querySelectorAll('link[rel="stylesheet"], style')).map(s => s.outerHTML).join('');
     const win = window.open('', '_blank');
-    win.document.write(`<html><head><title>${document.title}</title>${styles}</head><body>${element.outerHTML}</body></html>`);
+    win.document.write(`<html><head><base href="${document.baseURI}"><title>${document.title}</title>${styles}</head><body>${element.outerHTML}</body></html>`);
     win.document.close();
     win.onload = () => { win.print(); };
+};
+
+// MyCaptureButoon: draws the element with that id as a PNG, leaving out the elements whose id is
+// ignoredId, and answers an address the browser can open (html2canvas is loaded by the start).
+window.captureelement = async function (id, ignoredId, filename) {
+    const element = document.getElementById(id);
+    if (!element) return "";
+    // The element's own shadow is dropped from the copy: html2canvas paints it as a grey fill.
+    const canvas = await html2canvas(element, {
+        ignoreElements: e => e.id === ignoredId,
+        onclone: doc => { doc.getElementById(id).style.boxShadow = 'none'; }
+    });
+    const blob = await new Promise(resolve => canvas.toBlob(resolve, 'image/png'));
+    return URL.createObjectURL(new File([blob], filename, { type: 'image/png' }));
 };

@@ -13,7 +13,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         [Parameter]
         public string[] labels { get; set; }
 
-        string uniquId = DateTime.Now.ToString();
+        string uniquId = "chart" + Guid.NewGuid().ToString("N");
 
 
         List<ChartType> chartTypes = new List<ChartType>();
