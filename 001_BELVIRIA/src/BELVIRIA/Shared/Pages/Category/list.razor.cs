@@ -15,6 +15,7 @@ using BELVIRIA.Shared.Services.Interface;
 
 namespace BELVIRIA.Shared.Pages.Category
 {
+	[Route("/category")]
 	public partial class List : ComponentBase
 	{
 		/// <summary>
