@@ -78,8 +78,8 @@ public class ListInventory : ComponentBase
                 toolbar.CloseComponent();
 
                 toolbar.OpenComponent<MudCheckBox<bool>>(15);
-                // The checkbox is not given a value, so it starts unchecked. Each change rewrites
-                // the route.
+                // The checkbox shows the route's value. Each change rewrites the route.
+                toolbar.AddComponentParameter(14, "Value", IsMarked);
                 toolbar.AddComponentParameter(16, "ValueChanged", EventCallback.Factory.Create<bool>(this, isMarkedChanged));
                 toolbar.AddAttribute(17, "ChildContent", (RenderFragment)(label =>
                 {
@@ -88,6 +88,7 @@ public class ListInventory : ComponentBase
                 toolbar.CloseComponent();
 
                 toolbar.OpenComponent<MudCheckBox<bool>>(20);
+                toolbar.AddComponentParameter(19, "Value", Is0Kuchun);
                 toolbar.AddComponentParameter(21, "ValueChanged", EventCallback.Factory.Create<bool>(this, is0kuchunChanged));
                 toolbar.AddAttribute(22, "ChildContent", (RenderFragment)(label =>
                 {
@@ -383,25 +384,27 @@ public class ListInventory : ComponentBase
 
                     // Pieces and stocks are not awaited. They are assigned only when their own
                     // request ends without an exception, and the previous lists stay in place
-                    // until then. Both are sorted newest first.
+                    // until then; the assignment runs on the render thread and re-renders the
+                    // page. Both are sorted newest first.
                     var piecesTask = _http.GetAsync<IEnumerable<Models.DB.Piece>>($"evtano/piece/product/{id}", token);
-                    _ = piecesTask.ContinueWith(t =>
+                    _ = piecesTask.ContinueWith(t => InvokeAsync(() =>
                     {
                         if (t.Exception == null)
                         {
                             pieces = t.Result?.OrderByDescending(o => o.DateTime).ToList();
                         }
-                    });
+                        StateHasChanged();
+                    }));
                     var stocksTask = _http.GetAsync<IEnumerable<Models.DB.Stock>>($"evtano/stock/product/{id}", token);
-                    _ = stocksTask.ContinueWith(t =>
+                    _ = stocksTask.ContinueWith(t => InvokeAsync(() =>
                     {
                         if (t.Exception == null)
                         {
                             var v = stocksTask.Result;
                             stocks = v?.OrderByDescending(o => o.Timestamp).ToList();
                         }
-
-                    });
+                        StateHasChanged();
+                    }));
                 }
 
                 // The list search and OrderProducts are skipped in this mode, so the zero-stock

@@ -33,7 +33,7 @@ namespace BELVIRIA.Shared.Pages.Stock
         private string highterstring = string.Empty;
 
         [Required(ErrorMessage = "产品不能为空。")]
-        private Models.DB.Product product = new();
+        private Models.DB.Product? product;
         private IEnumerable<Models.DB.Product> products;
         #endregion
 

@@ -59,6 +59,7 @@ namespace BELVIRIA.Shared.Pages.Stock
 
                 if (dt1 == null) dt1 = _dateRange.Start;
                 if (dt2 == null) dt2 = _dateRange.End;
+                _dateRange = new(dt1, dt2);
                 var url = $"evtano/stock/where?date1={dt1:yyyy-MM-dd}&date2={dt2:yyyy-MM-dd}&productid={id}&search={Uri.EscapeDataString(searchString1 ?? string.Empty)}";
                 try
                 {
