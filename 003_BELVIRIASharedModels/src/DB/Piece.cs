@@ -50,7 +50,6 @@ public class Piece : MySharedTableColumns
     [Display(Name = "师傅姓名")]
     public string StaffName2 { get; set; } = string.Empty;
     [Display(Name = "分组")]
-    [Required(ErrorMessage = "不能为空。")]
     public string Group { get; set; } = string.Empty;
 
     public Piece() : base()

@@ -73,9 +73,9 @@ namespace BELVIRIA.Shared.Pages.Piece
                         return;
                     }
 
-                    // The daily record route needs a date; it assumes the form filled DateTime,
+                    // The daily record route needs a date; without one the server stored today,
                     // e.g. 2024-03-05 becomes "piece/2024-03-05/Alice".
-                    string url = $"piece/{model.DateTime!.Value:yyyy-MM-dd}/{model.StaffName}";
+                    string url = $"piece/{model.DateTime ?? DateTime.Today:yyyy-MM-dd}/{model.StaffName}";
                     _nav.NavigateTo(url);
                 }
             }

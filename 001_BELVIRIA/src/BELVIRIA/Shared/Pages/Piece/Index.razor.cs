@@ -69,6 +69,8 @@ namespace BELVIRIA.Shared.Pages.Piece
                     // Until the first successful load fills staffs, there is nothing to choose, so
                     // the selector is disabled.
                     __builder3.AddComponentParameter(12, "Disabled", (object)(staffs == null));
+                    // The choice the address holds, so the picker shows whom the list is filtered by.
+                    __builder3.AddComponentParameter(66, "SelectedValues", (object)_options);
                     __builder3.AddAttribute(13, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowStaffSelectItem>(14);

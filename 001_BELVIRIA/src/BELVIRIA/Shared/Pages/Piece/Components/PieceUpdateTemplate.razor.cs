@@ -78,6 +78,7 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
                         }
                     }
                 }
+                await changed();
             }
         }
         private async Task productChanged(Models.DB.Product v)
@@ -101,6 +102,7 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
                         Model.Price = MainTemplete.settings.OverTimePrice(product.DefaultPrice, Model.DateTime.Value);
                         Model.Price2 = MainTemplete.settings.OverTimePrice(product.DefaultPrice2, Model.DateTime.Value);
                     }
+                    await changed();
                 }
             }
         }
@@ -163,5 +165,25 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
                 await productChanged(product);
             }
         }
+
+        /// <summary>
+        /// The date picker gives the day only: the picked time of day is kept, then the entry is
+        /// repriced because overtime depends on the time.
+        /// </summary>
+        private async Task dateChanged(DateTime? date)
+        {
+            if (Model is null)
+            {
+                return;
+            }
+            Model.DateTime = date?.Date.Add(ts ?? TimeSpan.Zero);
+            await productChanged(product);
+            await changed();
+        }
+
+        /// <summary>
+        /// Tells the page that the entry changed, so it and the overtime and group chips follow.
+        /// </summary>
+        private Task changed() => ModelChanged.InvokeAsync(Model);
     }
 }

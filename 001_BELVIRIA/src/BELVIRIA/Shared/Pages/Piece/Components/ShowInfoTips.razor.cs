@@ -25,8 +25,8 @@ public partial class ShowInfoTips : ComponentBase
         // also skipped when they are absent.
         if (model is not null && MainTemplete?.settings is not null)
         {
-            // DateTime is assumed non-null here; a piece without a time throws.
-            if (MainTemplete.settings.IsOverTime(model.DateTime!.Value))
+            // A piece without a time shows no overtime tag.
+            if (model.DateTime.HasValue && MainTemplete.settings.IsOverTime(model.DateTime.Value))
             {
                 builder.OpenComponent<MudChip<string>>(0);
                 builder.AddComponentParameter(1, "Color", (Color?)Color.Info);
