@@ -166,10 +166,10 @@ public class Index : ComponentBase
         footer.CloseComponent();
     }
 
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
-        // The first load is always for today's date.
-        dt = DateTime.Today;
+        // The date in the address is loaded, today when the address has none.
+        dt ??= DateTime.Today;
         await hander();
     }
 

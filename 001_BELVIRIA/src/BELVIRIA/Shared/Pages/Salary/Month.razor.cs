@@ -13,9 +13,9 @@ namespace BELVIRIA.Shared.Pages.Salary
         [Inject] private IHttpClient _http { get; set; }
         [Parameter] public DateTime? dt { get; set; } = DateTime.Today;
         bool loading;
-        protected override async Task OnInitializedAsync()
+        protected override async Task OnParametersSetAsync()
         {
-            dt = DateTime.Today;
+            dt ??= DateTime.Today;
             await hander();
         }
 
