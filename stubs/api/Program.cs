@@ -32,6 +32,7 @@ builder.Services.AddDbContext<WxUserDbContext>(o => o.UseSqlite(userConnection))
 builder.Services.AddScoped<StubWxUserDb>();
 
 var signingKey = new SymmetricSecurityKey(RandomNumberGenerator.GetBytes(32));
+builder.Services.AddSingleton<SignInCodes>();
 builder.Services.AddSingleton(new Tokens(signingKey, builder.Configuration.GetValue("TokenMinutes", 60)));
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(o =>
 {

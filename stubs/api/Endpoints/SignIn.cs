@@ -36,22 +36,23 @@ public class Tokens(SecurityKey key, int minutes)
     }
 }
 
+/// <summary>Codes waiting to be entered, by phone number or email address.</summary>
+public class SignInCodes : ConcurrentDictionary<string, (string Code, DateTime Until)>;
+
 public static class SignIn
 {
-    /// <summary>Codes waiting to be entered, by phone number or email address.</summary>
-    static readonly ConcurrentDictionary<string, (string Code, DateTime Until)> codes = new();
 
     public static void Map(RouteGroupBuilder api)
     {
-        api.MapGet("sendsmscode", (string? phone, ILogger<Tokens> log) =>
-            Regex.IsMatch(phone ?? "", @"^1[3-9]\d{9}$") ? SendCode(phone!, log) : Replies.Refuse("不是有效的手机号码。"));
-        api.MapGet("sendemailcode", (string? email, ILogger<Tokens> log) =>
-            Regex.IsMatch(email ?? "", @"^[^@\s]+@[^@\s]+$") ? SendCode(email!, log) : Replies.Refuse("不是有效的邮箱地址。"));
-        api.MapPost("SendsmsCode", (ModelSmsCodePostModel model, StubWxUserDb db) =>
-            TicketAsync(db, model.Phone, model.Code, model.ProductId, u => u.Phone == model.Phone,
+        api.MapGet("sendsmscode", (string? phone, SignInCodes codes, ILogger<Tokens> log) =>
+            Regex.IsMatch(phone ?? "", @"^1[3-9]\d{9}$") ? SendCode(codes, phone!, log) : Replies.Refuse("不是有效的手机号码。"));
+        api.MapGet("sendemailcode", (string? email, SignInCodes codes, ILogger<Tokens> log) =>
+            Regex.IsMatch(email ?? "", @"^[^@\s]+@[^@\s]+$") ? SendCode(codes, email!, log) : Replies.Refuse("不是有效的邮箱地址。"));
+        api.MapPost("SendsmsCode", (ModelSmsCodePostModel model, SignInCodes codes, StubWxUserDb db) =>
+            TicketAsync(codes, db, model.Phone, model.Code, model.ProductId, u => u.Phone == model.Phone,
                 () => new WxUser { Name = model.Phone, Phone = model.Phone, Openid = "phone:" + model.Phone }));
-        api.MapPost("SendEmailCode", (ModelEmailCodePostModel model, StubWxUserDb db) =>
-            TicketAsync(db, model.Email, model.Code, model.ProductId, u => u.Email == model.Email,
+        api.MapPost("SendEmailCode", (ModelEmailCodePostModel model, SignInCodes codes, StubWxUserDb db) =>
+            TicketAsync(codes, db, model.Email, model.Code, model.ProductId, u => u.Email == model.Email,
                 () => new WxUser { Name = model.Email.Split('@')[0], Email = model.Email, Openid = "email:" + model.Email }));
         api.MapGet("loginstatus", async (string? ticket, StubWxUserDb db, Tokens tokens) =>
         {
@@ -66,7 +67,7 @@ public static class SignIn
         });
     }
 
-    static IResult SendCode(string to, ILogger log)
+    static IResult SendCode(SignInCodes codes, string to, ILogger log)
     {
         var code = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
         codes[to] = (code, DateTime.Now.AddMinutes(10));
@@ -74,7 +75,7 @@ public static class SignIn
         return Replies.Done();
     }
 
-    static async Task<IResult> TicketAsync(StubWxUserDb db, string to, string code, int productId,
+    static async Task<IResult> TicketAsync(SignInCodes codes, StubWxUserDb db, string to, string code, int productId,
         System.Linq.Expressions.Expression<Func<WxUser, bool>> find, Func<WxUser> create)
     {
         if (!codes.TryGetValue(to ?? "", out var sent) || sent.Code != code || sent.Until < DateTime.Now)
