@@ -34,6 +34,7 @@ public static class ServiceCollectionExtensions
                 BaseAddress = new Uri(configuration["WebapiBaseUrl"] ??
                     throw new InvalidOperationException("webapibase未设置"))
             })
+            .AddHttpClient()
             .AddScoped<IHttpClient, MyHttpClient>()
             .AddScoped<IProductLists, ProductListsService>()
             .AddScoped<UploadManager>();

@@ -206,9 +206,8 @@ public  class MyUploadImage :ComponentBase
         // 只允许图片
         if (file != null && IsImageByMimeType(file))
         {
-            // Reading a file larger than 512000 bytes throws, so larger images never reach the
-            // buffer.
-            using var stream = file.OpenReadStream(maxAllowedSize: 512000); // 512KB限制
+            // The whole file is read; Camera refuses one larger than the result's MaxSize (10 MB).
+            using var stream = file.OpenReadStream(maxAllowedSize: file.Size);
             // The buffer is sized from the browser-reported size. ReadAsync may return fewer bytes
             // than asked, so the loop continues until the buffer is full or the stream ends.
             var buffer = new byte[file.Size];

@@ -68,6 +68,7 @@ public class List : ComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<MudCheckBox<bool>>(9);
+        builder.AddComponentParameter(10, "Value", IsMarked);
         builder.AddComponentParameter(10, "ValueChanged", EventCallback.Factory.Create<bool>(this, isMarkedChanged));
         builder.AddAttribute(11, "ChildContent", (RenderFragment)(content => content.AddContent(0, "关注")));
         builder.CloseComponent();
@@ -174,12 +175,7 @@ public class List : ComponentBase
         }
         using var _ = new MyDisposableService(value => loading = value);
         searchString = v;
-        // When the search is cleared, searchString is updated, but the page does not navigate, so
-        // the current list stays as it is.
-        if (string.IsNullOrEmpty(searchString))
-        {
-            return;
-        }
+        // A cleared search navigates too, so the whole list loads again.
         NavigateTo();
     }
 

@@ -34,7 +34,9 @@ public class ProductUpdateTemplate : ComponentBase
     long totalvalue;
     [Inject] UploadManager UploadManager { get; set; }
     [Inject] ISnackbar _snackbar { get; set; }
-    [Inject] HttpClient httpClient { get; set; }
+    // The pre-signed PUT goes through a client of its own, without the sign-in Bearer header.
+    [Inject] IHttpClientFactory httpClientFactory { get; set; }
+    [Inject] Microsoft.Extensions.Configuration.IConfiguration _config { get; set; }
     [Inject] private Services.Interface.IHttpClient _http { get; set; }
     IBrowserFile _selectedFile;
     #endregion
@@ -273,7 +275,7 @@ public class ProductUpdateTemplate : ComponentBase
                                 // the new address before the PUT finishes; a later PUT failure
                                 // shows only a snackbar and leaves these fields set.
                                 StartUploadAsync(putUrl, content);
-                                Model.ImageUrl = "https://cdn.uploads.example/" + uploadKey;
+                                Model.ImageUrl = _config["ImageBaseUrl"] + uploadKey;
                                 // The thumbnail is the same object with an image-processing query
                                 // appended, so it needs no separate upload.
                                 Model.Thumbnail = Model.ImageUrl + "?imageMogr2/thumbnail/!5p";
@@ -317,7 +319,7 @@ public class ProductUpdateTemplate : ComponentBase
     {
         try
         {
-            var response = await httpClient.PutAsync(putUrl, content);
+            var response = await httpClientFactory.CreateClient().PutAsync(putUrl, content);
             if (!response.IsSuccessStatusCode)
             {
                 _snackbar.Add($"上传图片失败: {response.ReasonPhrase}", Severity.Error);
