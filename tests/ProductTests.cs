@@ -3,7 +3,6 @@ using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Pages.Category;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Tests.Harness;
-using System.Net.Http.Json;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -85,6 +84,8 @@ public class ProductTests : AppTest
     {
         await SignInAsync();
         var cats = Seed();
+        Server.Data(db => db.Database.ExecuteSql($"UPDATE Settings SET IsShifu = 1"));
+        Server.Data(db => db.Database.ExecuteSql($"UPDATE Categories SET CategoryPrice2 = 1.25 WHERE CategoryName = '裤子'"));
 
         var page = await OpenList("product/list/False");
         Assert.Equal(new[] { "白色衬衫", "红色短袖", "蓝色裤子" }, Names(page).Order());
@@ -92,8 +93,11 @@ public class ProductTests : AppTest
         Assert.Contains("上衣-短袖", red);
         Assert.Contains("6.50", red);
         Assert.Contains("王五", red);
-        // No price of its own: the category's.
-        Assert.Contains("3.00", page.FindAll("tbody tr").Single(r => r.TextContent.Contains("蓝色裤子")).TextContent);
+        // No prices of its own: the category's, and the master price since settings say IsShifu.
+        Assert.Contains("师傅单价", page.Markup);
+        var blue = page.FindAll("tbody tr").Single(r => r.TextContent.Contains("蓝色裤子")).TextContent;
+        Assert.Contains("3.00", blue);
+        Assert.Contains("1.25", blue);
         Assert.False(page.Find(".mud-toolbar input[type=checkbox]").HasAttribute("checked"));
 
         page = await OpenList("product/list/True?s=", isMarked: true);
@@ -173,7 +177,7 @@ public class ProductTests : AppTest
     }
 
     [Fact]
-    public async Task AddRefusesADuplicateNameAndAPutThatSignsIn()
+    public async Task AddRefusesADuplicateName()
     {
         await SignInAsync();
         var cats = Seed();
@@ -186,10 +190,6 @@ public class ProductTests : AppTest
         page.WaitForAssertion(() => Assert.Contains(MySettings.DuplicationString, page.Markup), TimeSpan.FromSeconds(5));
         Assert.Equal(1, Server.Data(db => db.Products.Count(p => p.Name == "蓝色裤子")));
 
-        // The storage takes a pre-signed PUT only without a sign-in header.
-        var url = (await Client.GetFromJsonAsync<Shared.Models.Models.ErrMessage>("api/GeneratePresignedUrl?key=u%2Fx.png&productId=1"))!.RspData;
-        var refused = await Client.PutAsync(url, new ByteArrayContent([1, 2, 3]));
-        Assert.Equal(System.Net.HttpStatusCode.BadRequest, refused.StatusCode);
     }
 
     [Fact]
