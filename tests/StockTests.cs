@@ -216,7 +216,7 @@ public class StockTests : AppTest
         var zero = page.FindAll(".mud-checkbox").Single(c => c.TextContent.Contains("0库存"));
         Assert.Contains("1", zero.QuerySelector(".mud-chip")!.TextContent);
         zero.QuerySelector("input")!.Change(true);
-        Assert.EndsWith("/inventory/list/False/True/?s=", Nav.Uri);
+        page.WaitForAssertion(() => Assert.EndsWith("/inventory/list/False/True/?s=", Nav.Uri), Wait);
 
         Reroute(page, ("IsMarked", false), ("Is0Kuchun", true));
         page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("tbody tr").Count), Wait);

@@ -63,7 +63,7 @@ SignIn.Map(api);
 SettingsEndpoints.Map(evtano);
 CategoryEndpoints.Map(evtano);
 StaffEndpoints.Map(evtano);
-ProductEndpoints.Map(evtano, api);
+ProductEndpoints.Map(evtano, api, app.MapGroup("storage"));
 StockEndpoints.Map(evtano);
 PieceEndpoints.Map(evtano);
 SalaryEndpoints.Map(evtano);

@@ -23,6 +23,7 @@ public class StubServer : WebApplicationFactory<StubDb>
     {
         builder.UseSetting("ConnectionStrings:Data", $"Data Source=data{id};Mode=Memory;Cache=Shared");
         builder.UseSetting("ConnectionStrings:WxUser", $"Data Source=users{id};Mode=Memory;Cache=Shared");
+        builder.UseSetting("StoragePath", Path.Combine(Path.GetTempPath(), $"stub-storage-{id}"));
         builder.ConfigureLogging(l => l.AddProvider(new CaptureProvider(Log)));
     }
 

@@ -1,19 +1,15 @@
 // Part of the web API stand-in: products, and the object storage that holds their images.
-using System.Collections.Concurrent;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models;
 using BELVIRIA.Shared.Models.Statics;
-using Microsoft.AspNetCore.Routing.Patterns;
+using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.EntityFrameworkCore;
 
 namespace Stubs.Api.Endpoints;
 
 public static class ProductEndpoints
 {
-    /// <summary>The stored images by key, with their content type, for the server's lifetime.</summary>
-    private static readonly ConcurrentDictionary<string, (byte[] Data, string Type)> storage = new();
-
-    public static void Map(RouteGroupBuilder evtano, RouteGroupBuilder api)
+    public static void Map(RouteGroupBuilder evtano, RouteGroupBuilder api, RouteGroupBuilder storage)
     {
         evtano.MapGet("product", async (StubDb db) => await Products(db).ToListAsync());
 
@@ -79,26 +75,30 @@ public static class ProductEndpoints
             return Results.Ok(new ErrMessage { RspData = $"{http.Request.Scheme}://{http.Request.Host}/storage/{path}" });
         }).RequireAuthorization();
 
-        // The storage lives at /storage/, outside the api group, as the image base address says.
-        api.MapPut("storage/{**key}", async (string key, HttpContext http) =>
+        // The object storage: takes the PUT at the pre-signed address and serves the file back,
+        // from files under the StoragePath setting.
+        storage.MapPut("{**key}", async (string key, HttpContext http, IConfiguration config) =>
         {
             // A pre-signed address carries its own permission; a request that also signs in is refused.
             if (http.Request.Headers.Authorization.Count > 0)
                 return Results.BadRequest("Only one authentication method is allowed.");
-            using var data = new MemoryStream();
-            await http.Request.Body.CopyToAsync(data);
-            storage[key] = (data.ToArray(), http.Request.ContentType ?? "application/octet-stream");
+            var file = StoredFile(config, key);
+            Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+            await using (var stream = File.Create(file))
+                await http.Request.Body.CopyToAsync(stream);
             return Results.Ok();
-        }).Add(AtRoot("storage/{**key}"));
-        api.MapGet("storage/{**key}", (string key) =>
-            storage.TryGetValue(key, out var file) ? Results.File(file.Data, file.Type) : Results.NotFound())
-            .Add(AtRoot("storage/{**key}"));
+        });
+        storage.MapGet("{**key}", (string key, IConfiguration config) =>
+        {
+            var file = StoredFile(config, key);
+            new FileExtensionContentTypeProvider().TryGetContentType(file, out var type);
+            return File.Exists(file) ? Results.File(file, type ?? "application/octet-stream") : Results.NotFound();
+        });
     }
 
     private static IQueryable<Product> Products(StubDb db) =>
         db.Products.AsNoTracking().Include(p => p.Category).ThenInclude(c => c!.Parent);
 
-    /// <summary>Moves an endpoint of the group to the given path at the server's root.</summary>
-    private static Action<EndpointBuilder> AtRoot(string pattern) =>
-        builder => ((RouteEndpointBuilder)builder).RoutePattern = RoutePatternFactory.Parse(pattern);
+    private static string StoredFile(IConfiguration config, string key) =>
+        Path.Combine(Path.GetFullPath(config["StoragePath"] ?? "storage"), key);
 }
