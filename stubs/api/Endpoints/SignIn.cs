@@ -25,6 +25,7 @@ public class Tokens(SecurityKey key, int minutes)
         var claims = new List<Claim>
         {
             new(ClaimTypes.NameIdentifier, user.Id.ToString()),
+            new(ClaimTypes.Name, string.IsNullOrEmpty(user.Email) ? user.Phone : user.Email),
             new(ClaimTypes.GivenName, user.Name),
             new(ClaimTypes.Role, JsonSerializer.Serialize(role)),
         };
