@@ -1,3 +1,5 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using BELVIRIA.Shared.Base.Shared;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Services.Interface;
@@ -196,6 +198,20 @@ public class StockTests : AppTest
 
         var reply = await Client.DeleteAsync("evtano/stock/999");
         Assert.Contains("没有数据被更新", await reply.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task PieceWorkAddsToTheStockAndItsDeleteTakesItBack()
+    {
+        await SignInAsync();
+        var (shirt, _) = SeedProducts(2);
+        Server.Data(db => { db.Staffs.Add(new Staff { Name = "张三", GroupId = 1 }); return db.SaveChanges(); });
+        var token = await Client.GetStringAsync($"api/loginstatus?ticket={Storage.Items["secure:ticket"]}");
+        Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        await Client.PostAsJsonAsync("evtano/piece/create", new Piece { ProductId = shirt, Quantity = 5, StaffName = "张三", Price = 1 });
+        Assert.Equal(7, QuantityOf(shirt));
+        await Client.DeleteAsync($"evtano/piece/{Server.Data(db => db.Pieces.Single().Id)}");
+        Assert.Equal(2, QuantityOf(shirt));
     }
 
     [Fact]

@@ -32,10 +32,12 @@ public static class PieceEndpoints
                 .OrderBy(p => p.DateTime).ToListAsync());
 
         // A new entry: the staff number comes from the staff record, the prices are kept as sent
-        // (the form worked out any overtime raise and the user may have changed them).
+        // (the form worked out any overtime raise and the user may have changed them), and the
+        // product's stock grows by the quantity made; deleting the entry takes it back.
         evtano.MapPost("piece/create", async (Piece model, StubDb db, HttpContext http) =>
         {
-            if (!await db.Products.AnyAsync(p => p.Id == model.ProductId))
+            var product = await db.Products.FindAsync(model.ProductId);
+            if (product is null)
                 return Replies.Refuse("请选择一个产品。");
             if ((model.Quantity ?? 0) <= 0)
                 return Replies.Refuse("数量必须大于0");
@@ -44,6 +46,8 @@ public static class PieceEndpoints
             var staff = await db.Staffs.AsNoTracking().FirstOrDefaultAsync(s => s.Name == model.StaffName);
             if (staff is null)
                 return Replies.Refuse($"没有名为{model.StaffName}的员工。");
+            // What is made goes into stock.
+            product.Quantity += model.Quantity!.Value;
             db.Pieces.Add(new Piece
             {
                 ProductId = model.ProductId,
@@ -63,9 +67,10 @@ public static class PieceEndpoints
 
         evtano.MapDelete("piece/{id:int}", async (int id, StubDb db) =>
         {
-            var piece = await db.Pieces.FindAsync(id);
+            var piece = await db.Pieces.Include(p => p.Product).FirstOrDefaultAsync(p => p.Id == id);
             if (piece is null)
                 return Replies.Refuse(MySettings.NodataString);
+            piece.Product!.Quantity -= piece.Quantity ?? 0;
             db.Pieces.Remove(piece);
             return await Replies.SaveAsync(db);
         });
