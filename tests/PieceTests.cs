@@ -122,6 +122,12 @@ public class PieceTests : AppTest
         Assert.Contains("9.00", page.FindAll("tfoot").Last().TextContent);
         Assert.NotEmpty(page.FindAll("a[href='piece/P1/2025-03-05/Alice']"));
 
+        // Ticking one more staff member in the picker puts both in the address.
+        page.Find(".mud-toolbar .mud-select .mud-input-control").MouseDown();
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".mud-popover-open .mud-list-item")), Wait);
+        page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Trim() == "2-Bob").Click();
+        page.WaitForAssertion(() => Assert.EndsWith("/piece/2025-03-05/Alice,Bob", Nav.Uri), Wait);
+
         // The link of one product: its entries for the chosen staff.
         await DisposeComponentsAsync();
         var product = RenderPage<DayIndex>(("searchString", "P1"), ("dt", (DateTime?)Day), ("name", "Alice,Bob"));

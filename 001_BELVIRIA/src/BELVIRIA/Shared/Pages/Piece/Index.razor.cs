@@ -207,6 +207,9 @@ namespace BELVIRIA.Shared.Pages.Piece
             // first load.
             if (dt.HasValue)
             {
+                // The picker keeps the choice until the address reloads it, or it would reset the
+                // picker to the old choice and navigate back.
+                _options = v;
                 name = String.Join(",", v);
                 // The search segment is not carried into this URL, so picking staff or a date
                 // drops any product filter. For example, 2024 March 5 with staff A and B gives
