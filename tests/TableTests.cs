@@ -49,7 +49,8 @@ public class TableTests : AppTest
         if (page.FindAll(".mud-popover-open .mud-list-item").Count == 0)
             page.Find($"{scope} .mud-menu button").Click();
         page.WaitForAssertion(() => Assert.True(page.FindAll(".mud-popover-open .mud-list-item").Count > item));
-        page.FindAll(".mud-popover-open .mud-list-item")[item].QuerySelector("button")!.Click();
+        // Found and clicked in one go, so no re-render slips in between.
+        page.InvokeAsync(() => page.FindAll(".mud-popover-open .mud-list-item")[item].QuerySelector("button")!.Click()).Wait();
     }
 
     [Fact]
