@@ -59,8 +59,7 @@ public static class StockEndpoints
 
         // The piece work done on one product (the card on the stock-levels page).
         evtano.MapGet("piece/product/{id:int}", async (int id, StubDb db) =>
-            await db.Pieces.AsNoTracking().Include(p => p.Product).ThenInclude(p => p!.Category).ThenInclude(c => c!.Parent)
-                .Where(p => p.ProductId == id).ToListAsync());
+            await PieceEndpoints.WithProduct(db).Where(p => p.ProductId == id).ToListAsync());
     }
 
     static IQueryable<Stock> Stocks(StubDb db) =>

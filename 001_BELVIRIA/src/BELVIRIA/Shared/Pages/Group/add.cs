@@ -29,37 +29,8 @@ public class Add : ComponentBase
     private bool issubmitting;
     private Models.DB.Group model = new();
 
-    protected override void BuildRenderTree(RenderTreeBuilder builder)
-    {
-        builder.OpenComponent<MyAuthorizedView>(0);
-        builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Insert);
-        builder.AddAttribute(2, "NotPermissioned", (RenderFragment)(content =>
-        {
-            content.OpenComponent<NoPermissionMessage>(3);
-            content.CloseComponent();
-        }));
-        builder.AddAttribute(4, "Authorized", (RenderFragment)(content =>
-        {
-            content.OpenComponent<MyEditForm<Models.DB.Group>>(5);
-            content.AddComponentParameter(6, "Model", model);
-            content.AddComponentParameter(7, "IsSubmitting", issubmitting);
-            content.AddComponentParameter(8, "ErrMsg", err?.ErrMsg);
-            content.AddComponentParameter(9, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, submit));
-            content.AddComponentParameter(10, "ChildContent", (RenderFragment)(form =>
-            {
-                form.OpenComponent<GroupUpdateTemplate>(11);
-                form.AddComponentParameter(12, "model", model);
-                form.CloseComponent();
-            }));
-            content.CloseComponent();
-        }));
-        builder.AddAttribute(14, "NotAuthorized", (RenderFragment)(content =>
-        {
-            content.OpenComponent<RedirectToLogin>(15);
-            content.CloseComponent();
-        }));
-        builder.CloseComponent();
-    }
+    protected override void BuildRenderTree(RenderTreeBuilder builder) =>
+        GroupUpdateTemplate.RenderPage(builder, this, Permissions.Insert, model, issubmitting, err, submit);
 
     private async Task submit()
     {
@@ -97,6 +68,43 @@ public class GroupUpdateTemplate : ComponentBase
         builder.AddComponentParameter(7, "ValueChanged", EventCallback.Factory.Create<string>(this, value => model.Name = value));
         builder.CloseComponent();
     }
+
+    /// <summary>
+    /// The add and edit pages: the form for users holding the permission, a message for the
+    /// others, and the login page for visitors.
+    /// </summary>
+    public static void RenderPage(RenderTreeBuilder builder, ComponentBase page, Permissions permission,
+        Models.DB.Group? model, bool issubmitting, ErrMessage? err, Func<Task> submit)
+    {
+        builder.OpenComponent<MyAuthorizedView>(0);
+        builder.AddComponentParameter(1, "Permissions", (Permissions?)permission);
+        builder.AddAttribute(2, "NotPermissioned", (RenderFragment)(content =>
+        {
+            content.OpenComponent<NoPermissionMessage>(3);
+            content.CloseComponent();
+        }));
+        builder.AddAttribute(4, "Authorized", (RenderFragment)(content =>
+        {
+            content.OpenComponent<MyEditForm<Models.DB.Group>>(5);
+            content.AddComponentParameter(6, "Model", model);
+            content.AddComponentParameter(7, "IsSubmitting", issubmitting);
+            content.AddComponentParameter(8, "ErrMsg", err?.ErrMsg);
+            content.AddComponentParameter(9, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(page, submit));
+            content.AddComponentParameter(10, "ChildContent", (RenderFragment)(form =>
+            {
+                form.OpenComponent<GroupUpdateTemplate>(11);
+                form.AddComponentParameter(12, "model", model);
+                form.CloseComponent();
+            }));
+            content.CloseComponent();
+        }));
+        builder.AddAttribute(14, "NotAuthorized", (RenderFragment)(content =>
+        {
+            content.OpenComponent<RedirectToLogin>(15);
+            content.CloseComponent();
+        }));
+        builder.CloseComponent();
+    }
 }
 
 /// <summary>
@@ -116,44 +124,15 @@ public class Edit : ComponentBase
     private bool issubmitting;
     private Models.DB.Group? model;
 
-    protected override void BuildRenderTree(RenderTreeBuilder builder)
-    {
-        builder.OpenComponent<MyAuthorizedView>(0);
-        builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Update);
-        builder.AddAttribute(2, "NotPermissioned", (RenderFragment)(content =>
-        {
-            content.OpenComponent<NoPermissionMessage>(3);
-            content.CloseComponent();
-        }));
-        builder.AddAttribute(4, "Authorized", (RenderFragment)(content =>
-        {
-            content.OpenComponent<MyEditForm<Models.DB.Group>>(5);
-            content.AddComponentParameter(6, "Model", model);
-            content.AddComponentParameter(7, "IsSubmitting", issubmitting);
-            content.AddComponentParameter(8, "ErrMsg", err?.ErrMsg);
-            content.AddComponentParameter(9, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, submit));
-            content.AddComponentParameter(10, "ChildContent", (RenderFragment)(form =>
-            {
-                form.OpenComponent<GroupUpdateTemplate>(11);
-                form.AddComponentParameter(12, "model", model);
-                form.CloseComponent();
-            }));
-            content.CloseComponent();
-        }));
-        builder.AddAttribute(14, "NotAuthorized", (RenderFragment)(content =>
-        {
-            content.OpenComponent<RedirectToLogin>(15);
-            content.CloseComponent();
-        }));
-        builder.CloseComponent();
-    }
+    protected override void BuildRenderTree(RenderTreeBuilder builder) =>
+        GroupUpdateTemplate.RenderPage(builder, this, Permissions.Update, model, issubmitting, err, submit);
 
     protected override async Task OnParametersSetAsync()
     {
         model ??= await _http.GetAsync<Models.DB.Group?>($"evtano/group/{id}");
     }
 
-    private async Task submit(EditContext editContext)
+    private async Task submit()
     {
         if (issubmitting == false && model != null)
         {
