@@ -20,7 +20,6 @@ namespace BELVIRIA.Tests;
 /// </summary>
 public class CategoryTests : AppTest
 {
-    NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     /// <summary>Roots 面料 (1) and 辅料 (2), and 拉链 (3) under 辅料.</summary>
     void SeedCategories() => Server.Data(db =>

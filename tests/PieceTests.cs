@@ -25,7 +25,6 @@ public class PieceTests : AppTest
     // The sign-in stand-in keeps its codes for all servers of the process: a number of this
     // class's own keeps classes running side by side from taking each other's code.
     const string Phone = "13900000901";
-    NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     [Fact]
     public async Task RecordAnEntryAtOvertimeForAGroupWithAMaster()

@@ -22,7 +22,6 @@ namespace BELVIRIA.Tests;
 public class ProductTests : AppTest
 {
     const string Thumb = "http://localhost/storage/u/red.png?imageMogr2/thumbnail/!5p";
-    NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     public ProductTests()
     {

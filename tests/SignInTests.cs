@@ -16,7 +16,6 @@ namespace BELVIRIA.Tests;
 /// </summary>
 public class SignInTests : AppTest
 {
-    NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     IRenderedComponent<Shared.Base.Shared.MainLayout> OpenLoginDialog()
     {

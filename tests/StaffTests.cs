@@ -19,7 +19,6 @@ namespace BELVIRIA.Tests;
 /// </summary>
 public class StaffTests : AppTest
 {
-    NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     /// <summary>Seeds two groups beside group 1 and three workers, and signs in.</summary>
     async Task<(int Sewing, int Cutting)> SeedAsync(bool masters = false)

@@ -21,7 +21,6 @@ namespace BELVIRIA.Tests;
 public class StockTests : AppTest
 {
     static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     /// <summary>Two products in one category, with their stock levels.</summary>
     (int Shirt, int Coat) SeedProducts(decimal shirt = 0, decimal coat = 0) => Server.Data(db =>

@@ -22,7 +22,6 @@ public class WageTests : AppTest
     // The sign-in stand-in keeps its codes for all servers of the process: a number of this
     // class's own keeps classes running side by side from taking each other's code.
     const string Phone = "13900000902";
-    NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     [Fact]
     public async Task DailyWagesOfTheDateInTheAddressWithSearchAndAnotherDate()

@@ -19,6 +19,7 @@ public abstract class AppTest : BunitContext, IAsyncLifetime
     protected readonly StubServer Server = new();
     protected readonly MemoryLocalStorage Storage = new();
     protected readonly HttpClient Client;
+    protected NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     static AppTest() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
 
