@@ -6,7 +6,9 @@ using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Tests.Harness;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using BELVIRIA.Shared.Services.Interface;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace BELVIRIA.Tests;
 
@@ -82,6 +84,20 @@ public class HomeTests : AppTest
         var reply = await (await Client.DeleteAsync($"api/Messages/{id}")).Content.ReadFromJsonAsync<ErrMessage>();
         Assert.Equal(MySettings.NodataString, reply!.ErrMsg);
         Assert.False(Server.Users(db => db.Messages.Single(m => m.Id == id).IsRead));
+    }
+
+    [Fact]
+    public async Task TwoSessionsEachSendTheirOwnSignIn()
+    {
+        using var first = Services.CreateScope();
+        using var second = Services.CreateScope();
+        async Task SignIn(IServiceScope session, string phone) =>
+            await session.ServiceProvider.GetRequiredService<IHttpClient>().LoginFromTicket(await Server.TicketAsync(phone));
+        await SignIn(first, "13800000001");
+        await SignIn(second, "13800000002");
+        AddMessage(UserId(), "第一位的消息", "info");
+        var messages = await first.ServiceProvider.GetRequiredService<IHttpClient>().GetAsync<IList<Message>>("api/Messages");
+        Assert.Contains(messages!, m => m.Title == "第一位的消息");
     }
 
     [Fact]

@@ -29,7 +29,7 @@ public static class ServiceCollectionExtensions
         //用于取得webapi
         services
             .AddMemoryCache()
-            .AddSingleton(sp => new HttpClient()
+            .AddScoped(sp => new HttpClient()
             {
                 BaseAddress = new Uri(configuration["WebapiBaseUrl"] ??
                     throw new InvalidOperationException("webapibase未设置"))
@@ -43,8 +43,7 @@ public static class ServiceCollectionExtensions
         // Cascades the authentication state so components receive it.
         services.AddCascadingAuthenticationState();
         // Must stay scoped and registered as ExternalAuthStateProvider, because MyHttpClient casts
-        // to that type; a singleton HttpClient is shared by all scopes, so its Bearer header is
-        // shared too.
+        // to that type; the HttpClient is scoped too, so each session's Bearer header is its own.
         services.AddScoped<AuthenticationStateProvider, ExternalAuthStateProvider>();
 
 

@@ -18,7 +18,8 @@ public abstract class AppTest : BunitContext, IAsyncLifetime
 {
     protected readonly StubServer Server = new();
     protected readonly MemoryLocalStorage Storage = new();
-    protected readonly HttpClient Client;
+    /// <summary>The API client of the test's own session, as the app's services resolve it.</summary>
+    protected HttpClient Client => Services.GetRequiredService<HttpClient>();
     protected NavigationManager Nav => Services.GetRequiredService<NavigationManager>();
 
     static AppTest() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
@@ -39,8 +40,9 @@ public abstract class AppTest : BunitContext, IAsyncLifetime
         Services.RemoveAll<IAuthorizationService>();
         Services.RemoveAll<IAuthorizationPolicyProvider>();
         Services.AddBelviria(config);
-        Client = Server.CreateDefaultClient(new Uri("http://localhost/"), new DocsHandler());
-        Services.AddSingleton(Client);
+        // The stub's client in place of the app's, with the same lifetime the app gives it.
+        var lifetime = Services.Last(d => d.ServiceType == typeof(HttpClient)).Lifetime;
+        Services.Add(new ServiceDescriptor(typeof(HttpClient), _ => Server.CreateDefaultClient(new Uri("http://localhost/"), new DocsHandler()), lifetime));
         Services.AddSingleton<ILocalStorageService>(Storage);
         JSInterop.Mode = JSRuntimeMode.Loose;
     }

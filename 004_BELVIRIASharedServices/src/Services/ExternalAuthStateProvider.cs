@@ -189,8 +189,8 @@ public class ExternalAuthStateProvider : AuthenticationStateProvider
             // untouched.
             if (!string.IsNullOrEmpty(jwt) && _provider != null)
             {
-                // The shared singleton HttpClient gets the Bearer header, so every later request
-                // carries this token.
+                // This session's HttpClient gets the Bearer header, so its later requests carry
+                // this token.
                 var _httpClient = _provider.GetRequiredService<HttpClient>();;
                 var handler = new JwtSecurityTokenHandler();
                 // Only reads the token; it does not validate the signature or expiry, and a
