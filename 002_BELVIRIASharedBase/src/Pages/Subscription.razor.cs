@@ -83,7 +83,8 @@ namespace BELVIRIA.Shared.Base.Pages
 
             result = await _iapService.PurchaseSubscriptionAsync("com.evteria.belviria.subscription");
             // Polling starts whether or not the purchase reported success, checking every second
-            // until the membership is active.
+            // until the membership is active; a later click replaces the timer of an earlier one.
+            timer?.Dispose();
             timer = new System.Threading.Timer(WatchSubsucriptionAsync);
             timer.Change(1000, 1000);
             status = result ? "订阅成功！" : "订阅失败或取消";
