@@ -107,6 +107,16 @@ public class SignInTests : AppTest
     }
 
     [Fact]
+    public async Task ShareButtonSharesTheCurrentPage()
+    {
+        await SignInAsync();
+        Nav.NavigateTo("about");
+        var page = RenderPage<About>();
+        page.FindComponent<Shared.Base.Shared.MyComponents.MyShareButton>().Find("button").Click();
+        page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "open" && (string?)i.Arguments[0] == "http://localhost/about"));
+    }
+
+    [Fact]
     public async Task SignOutClearsTokenAndTicket()
     {
         await SignInAsync();

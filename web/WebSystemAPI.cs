@@ -2,16 +2,18 @@ using System.Reflection;
 using Blazored.LocalStorage;
 using BELVIRIA.Shared.Models.Models;
 using BELVIRIA.Shared.Services.Interface;
+using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 
 namespace BELVIRIA.Web;
 
 /// <summary>
 /// The system API of the browser: preferences and secure storage live in localStorage, opening,
-/// launching and sharing go through window.open, and a picture is chosen with the page's file
-/// input (the component that owns it answers OnRequestFileInput and hands back SetUploadResult).
+/// launching and sharing go through window.open (a share with neither address nor title shares
+/// the current page), and a picture is chosen with the page's file input (the component that owns
+/// it answers OnRequestFileInput and hands back SetUploadResult).
 /// </summary>
-public class WebSystemAPI(ILocalStorageService storage, IJSRuntime js, IConfiguration config) : ISystemAPI
+public class WebSystemAPI(ILocalStorageService storage, IJSRuntime js, IConfiguration config, NavigationManager nav) : ISystemAPI
 {
     private TaskCompletionSource<ModelMyUploadResult>? pendingCapture;
 
@@ -56,7 +58,8 @@ public class WebSystemAPI(ILocalStorageService storage, IJSRuntime js, IConfigur
 
     public void SetUploadResult(ModelMyUploadResult result) => pendingCapture?.TrySetResult(result);
 
-    public Task<bool> ShareRequst(string url, string title) => OpenAsync(url);
+    public Task<bool> ShareRequst(string url, string title) =>
+        OpenAsync(string.IsNullOrEmpty(url) && string.IsNullOrEmpty(title) ? nav.Uri : url);
 
     public Task<bool> BrowerOpenAsync(string url) => OpenAsync(url);
 
