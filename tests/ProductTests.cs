@@ -21,7 +21,7 @@ namespace BELVIRIA.Tests;
 /// </summary>
 public class ProductTests : AppTest
 {
-    const string Thumb = "http://localhost/storage/u/red.png?imageMogr2/thumbnail/!5p";
+    const string Thumb = "http://localhost/storage/13800000001/red.png?imageMogr2/thumbnail/!5p";
 
     public ProductTests()
     {
@@ -39,7 +39,7 @@ public class ProductTests : AppTest
         var trousers = new Category { CategoryName = "裤子", CategoryPrice = 3m };
         db.AddRange(top, sleeve, trousers,
             new Product { Name = "红色短袖", Category = sleeve, Price = 6.5m, IsMarked = true, Quantity = 7, Oprator = "王五",
-                ImageUrl = "http://localhost/storage/u/red.png", Thumbnail = Thumb, ImageName = "red.png" },
+                ImageUrl = "http://localhost/storage/13800000001/red.png", Thumbnail = Thumb, ImageName = "red.png" },
             new Product { Name = "蓝色裤子", Category = trousers },
             new Product { Name = "白色衬衫", Category = top, Price = 4m });
         db.SaveChanges();
@@ -156,15 +156,17 @@ public class ProductTests : AppTest
         var image = new byte[600_000];
         Random.Shared.NextBytes(image);
         page.FindAll("button.mud-fab")[1].Click();
-        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(image, "black.png", contentType: "image/png"));
-        page.WaitForAssertion(() => Assert.Contains("black.png", page.Markup));
+        // The same file name as 红色短袖's picture, as phones and browsers often give.
+        page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(image, "red.png", contentType: "image/png"));
+        page.WaitForAssertion(() => Assert.Contains("red.png", page.Markup));
         page.Find("form").Submit();
 
         page.WaitForAssertion(() => Assert.EndsWith("/product", Nav.Uri), TimeSpan.FromSeconds(5));
         var stored = Stored("黑色短袖")!;
         Assert.Equal((cats[1], 5.5m, true), (stored.CategoryId, stored.Price, stored.IsMarked));
-        Assert.Equal("black.png", stored.ImageName);
+        Assert.EndsWith("-red.png", stored.ImageName);
         Assert.StartsWith("http://localhost/storage/", stored.ImageUrl);
+        Assert.NotEqual(Stored("红色短袖")!.ImageUrl, stored.ImageUrl);
         Assert.Equal(stored.ImageUrl + "?imageMogr2/thumbnail/!5p", stored.Thumbnail);
         // The PUT went to the pre-signed address without the sign-in header, and the file comes back.
         await Services.GetRequiredService<UploadManager>().WaitForAllUploadsAsync();
@@ -254,9 +256,9 @@ public class ProductTests : AppTest
 
         page.Find($"tbody img[src='{Thumb}']").Click();
         page.WaitForElement(".mud-dialog img");
-        Assert.Equal("http://localhost/storage/u/red.png", page.Find(".mud-dialog img").GetAttribute("src"));
+        Assert.Equal("http://localhost/storage/13800000001/red.png", page.Find(".mud-dialog img").GetAttribute("src"));
         Assert.Contains("red.png", page.Find(".mud-dialog-title").TextContent);
         page.FindAll(".mud-dialog button").Single(b => b.TextContent.Contains("打开")).Click();
-        page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["open"], i => Equals(i.Arguments[0], "http://localhost/storage/u/red.png")));
+        page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["open"], i => Equals(i.Arguments[0], "http://localhost/storage/13800000001/red.png")));
     }
 }

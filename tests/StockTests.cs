@@ -260,6 +260,12 @@ public class StockTests : AppTest
         Reroute(page, ("IsMarked", false), ("Is0Kuchun", false), ("Category", trousers.ToString()));
         page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")), Wait);
         Assert.Contains("长裤", page.Find("tbody").TextContent);
+
+        page.Find("input[placeholder='查找']").Change("长裤");
+        page.WaitForAssertion(() => Assert.EndsWith("?s=长裤", Uri.UnescapeDataString(Nav.Uri)), Wait);
+        // Clearing the search loads the whole list again.
+        page.Find("input[placeholder='查找']").Change("");
+        page.WaitForAssertion(() => Assert.EndsWith("?s=", Nav.Uri), Wait);
     }
 
     [Fact]

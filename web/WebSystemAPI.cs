@@ -53,7 +53,10 @@ public class WebSystemAPI(ILocalStorageService storage, IJSRuntime js, IConfigur
             return new ModelMyUploadResult { ErrString = "无法选择图片。" };
         pendingCapture = new TaskCompletionSource<ModelMyUploadResult>(TaskCreationOptions.RunContinuationsAsynchronously);
         await OnRequestFileInput(UniqueFileName != "1");
-        return await pendingCapture.Task;
+        var result = await pendingCapture.Task;
+        // Browsers often give pictures one name (image.jpg), so the answer's name is made unique.
+        result.FileName = $"{Guid.NewGuid():N}-{result.FileName}";
+        return result;
     }
 
     public void SetUploadResult(ModelMyUploadResult result) => pendingCapture?.TrySetResult(result);

@@ -302,12 +302,7 @@ public class ListInventory : ComponentBase
         using var _ = new MyDisposableService(value => loading = value);
         searchString = v;
 
-        // Clearing the field only stores the empty text and does not navigate, so the current list
-        // stays as it is.
-        if (string.IsNullOrEmpty(searchString))
-        {
-            return;
-        }
+        // A cleared search navigates too, so the whole list loads again.
         NavigateTo();
     }
 
