@@ -66,7 +66,7 @@ public class CategoryTests : AppTest
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr.mud-table-row").Count));
         Assert.DoesNotContain("拉链", page.Markup);
 
-        Row(page, "辅料").QuerySelector("button")!.Click();
+        await page.InvokeAsync(() => Row(page, "辅料").QuerySelector("button")!.Click());
         page.WaitForAssertion(() => Assert.Contains("拉链", page.Markup));
 
         Search(page, "拉");
@@ -165,7 +165,7 @@ public class CategoryTests : AppTest
         var reply = await Client.DeleteFromJsonAsync<ErrMessage>($"evtano/category/{Find("面料")!.Id}");
         Assert.Equal(MySettings.ForeignkeyFailsString, reply!.ErrMsg);
 
-        Row(page, "辅料").QuerySelector("button")!.Click();
+        await page.InvokeAsync(() => Row(page, "辅料").QuerySelector("button")!.Click());
         page.WaitForAssertion(() => Assert.Contains("拉链", page.Markup));
         Delete(page, "拉链");
         page.WaitForAssertion(() => Assert.Contains("拉链已经被删除", page.Markup));

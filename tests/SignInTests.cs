@@ -139,7 +139,7 @@ public class SignInTests : AppTest
 
         var leave = Render<Leave>();
         leave.FindAll("button").First(b => b.TextContent.Contains("我再看看")).Click();
-        Assert.Equal("http://localhost/privacy/1", Nav.Uri);
+        leave.WaitForAssertion(() => Assert.Equal("http://localhost/privacy/1", Nav.Uri));
     }
 
     [Fact]
