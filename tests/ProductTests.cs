@@ -178,6 +178,15 @@ public class ProductTests : AppTest
     }
 
     [Fact]
+    public async Task AFailedUploadIsReportedToTheWait()
+    {
+        var uploads = Services.GetRequiredService<UploadManager>();
+        uploads.AddUploadTask(() => throw new IOException("上传失败"));
+        await Task.Delay(200);
+        await Assert.ThrowsAsync<IOException>(uploads.WaitForAllUploadsAsync);
+    }
+
+    [Fact]
     public async Task AddRefusesADuplicateName()
     {
         await SignInAsync();

@@ -125,6 +125,7 @@ public class SignInTests : AppTest
         page.WaitForAssertion(() => Assert.Equal("http://localhost/", Nav.Uri));
         Assert.False(Storage.Items.ContainsKey("secure:token"));
         Assert.False(Storage.Items.ContainsKey("secure:ticket"));
+        Assert.Null(Client.DefaultRequestHeaders.Authorization);
     }
 
     [Fact]

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 public class UploadManager
 {
     /// <summary>
-    /// Holds only uploads that are still running; each one removes itself when it finishes.
+    /// Holds uploads that are still running or have failed; each one removes itself when it succeeds.
     /// </summary>
     private readonly List<Task> _uploadTasks = new();
 
@@ -17,8 +17,8 @@ public class UploadManager
         // remove itself before it has been added.
         var task = Task.Run(uploadTask);
         lock (_uploadTasks) _uploadTasks.Add(task);
-        // Runs on completion whether the upload faulted or was cancelled.
-        task.ContinueWith(t => { lock (_uploadTasks) return _uploadTasks.Remove(task); });
+        // Runs only when the upload succeeds, so a failed one stays for the wait to report.
+        task.ContinueWith(t => { lock (_uploadTasks) return _uploadTasks.Remove(task); }, TaskContinuationOptions.OnlyOnRanToCompletion);
     }
 
 

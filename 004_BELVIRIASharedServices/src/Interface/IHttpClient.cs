@@ -30,8 +30,7 @@ public interface IHttpClient
     Task<bool> LoginFromTicket(string? ticket = null);
 
     /// <summary>
-    /// Caching is keyed by type T, so the url is used only to fetch, and to key the entry when T
-    /// has no full name.
+    /// Caching is keyed by the url, which is also the address fetched.
     /// </summary>
     ValueTask<T?> GetMemoryCacheAsync<T>(string url, CancellationToken? token =null) where T : class;
 

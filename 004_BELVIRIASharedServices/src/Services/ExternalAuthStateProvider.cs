@@ -130,6 +130,8 @@ public class ExternalAuthStateProvider : AuthenticationStateProvider
                 // Reset to anonymous before notifying, so later calls to
                 // GetAuthenticationStateAsync agree with the notified state.
                 currentUser = new(new ClaimsIdentity());      //注销 anonymous
+                // Later requests of this session go out without the old Bearer header.
+                _provider.GetRequiredService<HttpClient>().DefaultRequestHeaders.Authorization = null;
                 NotifyAuthenticationStateChanged(Task.FromResult(new AuthenticationState(currentUser)));
             }
             catch { }

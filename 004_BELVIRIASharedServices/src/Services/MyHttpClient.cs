@@ -32,7 +32,7 @@ namespace BELVIRIA.Shared.Services.Services;
 public class MyHttpClient : IHttpClient
 {
     /// <summary>
-    /// This is the singleton instance; its default headers are set by the auth provider.
+    /// This session's instance; its default headers are set by the auth provider.
     /// </summary>
     private readonly HttpClient _httpClient;
     private readonly ISystemAPI _systemAPI;
@@ -190,7 +190,7 @@ public class MyHttpClient : IHttpClient
         try
         {
             //RetryWithTokenPolicy(Polly)
-            HttpResponseMessage response = await _resiliencePipeline.ExecuteAsync(async ct => await requestFunc()).ConfigureAwait(true); ;
+            HttpResponseMessage response = await _resiliencePipeline.ExecuteAsync(async ct => await requestFunc().WaitAsync(ct)).ConfigureAwait(true); ;
 
             // A final non-success status is thrown here and caught below as an
             // HttpRequestException.
@@ -340,9 +340,8 @@ public class MyHttpClient : IHttpClient
     public async ValueTask<T?> GetMemoryCacheAsync<T>(string url, CancellationToken? token = null)
         where T : class
     {
-        // The key is the type name, not the URL, so two URLs returning the same T share one cache
-        // entry.
-        var key = typeof(T).FullName ?? url;
+        // The key is the URL, so two URLs returning the same T keep their own entries.
+        var key = url;
         // 缓存中无数据则请求获取
         if (!_cache.TryGetValue(key, out T? state))
         {
@@ -375,7 +374,7 @@ public class MyHttpClient : IHttpClient
             if (!hasItem) return;
         }
 
-        var key = typeof(T).FullName ?? url;
+        var key = url;
         // A 30-minute absolute expiry; it is not extended by reads.
         var cacheOptions = new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(30));
         _cache.Set(key, value, cacheOptions);
