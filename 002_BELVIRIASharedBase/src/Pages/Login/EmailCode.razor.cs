@@ -3,6 +3,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using MudBlazor;
 using BELVIRIA.Shared.Models.Models;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 
@@ -97,7 +98,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
         err = string.Empty;
         // The email is escaped so that characters such as '+' or '&' reach the server intact
         // rather than splitting the query string.
-        string ajaxurl = "api/sendemailcode?email=" + Uri.EscapeDataString(user.Email) + "&productId=1";
+        string ajaxurl = "api/sendemailcode?email=" + Uri.EscapeDataString(user.Email) + "&productId=" + user.ProductId;
         try
         {
             var resultData = await _ihttp.GetAsync<ErrMessage?>(ajaxurl);
@@ -105,9 +106,10 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             {
                 // Setting isSendCode switches the form to the code step, and from then on Submit
                 // calls LoginAsync. The countdown starts at 60 and ticks once a second, so the
-                // resend label counts 60, 59 … 1.
+                // resend label counts 60, 59 … 1. A resend replaces the timer of the earlier send.
                 isSendCode = true;
                 timerCount = 60;                         
+                timer?.Dispose();
                 timer = new Timer(handleRefreshStatus);
                 timer.Change(1000, 1000);
             }
@@ -194,6 +196,10 @@ namespace BELVIRIA.Shared.Base.Pages.Login
                 {
                     _nav.NavigateTo(_nav.BaseUri, true);
                 }
+            }
+            else
+            {
+                err = MySettings.FailedString;
             }
         }
         else

@@ -145,7 +145,9 @@ Align.Center
         void IniTimer(int dueTime)
         {
             // With this constructor the timer passes itself as the callback state, which is why
-            // handleLoginStatus can cast state back to Timer.
+            // handleLoginStatus can cast state back to Timer. The timer of an earlier call is
+            // stopped first, so only the current code is polled.
+            _timer?.Dispose();
             _timer = new Timer(new TimerCallback(handleLoginStatus));
             _timer.Change(dueTime, dueTime);
         }
@@ -191,6 +193,8 @@ Align.Center
                             }
                             using (new MyDisposableService(value => this.loginProgessing = value))
                             {
+                                // On the timer thread, so the spinner is drawn through InvokeAsync.
+                                await InvokeAsync(StateHasChanged);
                                 await _sys.SetSecureStorageAsync("ticket", this.Ticket.ToString());
                                 _snackbar.Add("登录成功。", Severity.Success);
                                 // Both the timer passed in and the field timer are disposed before
@@ -232,6 +236,7 @@ Align.Center
                     catch (Exception ex)
                     {
                         err = ex.Message;
+                        await InvokeAsync(StateHasChanged);
                     }
                 }
             }
@@ -248,6 +253,8 @@ Align.Center
         async Task<string> RefreshQR()
         {
             var url = string.Empty;
+            // A new fetch clears the error of an earlier one, so a success shows the new code.
+            err = null;
             try
             {
                 var cp = _config["CurrentProductId"];

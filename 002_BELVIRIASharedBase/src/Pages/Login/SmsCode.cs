@@ -17,6 +17,7 @@ using MudBlazor;
 using BELVIRIA.Shared.Base.Pages.Login;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.Models;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 namespace BELVIRIA.Shared.Base.Pages.Login
@@ -151,8 +152,8 @@ new bool ()
         async Task SendCodeAsync()
         {
             err = string.Empty;
-            // The phone number is appended to the query as typed, without escaping.
-            var url = "api/sendsmscode?phone=" + user.Phone + "&productId=1";
+            // The phone number is escaped so that characters such as '+' reach the server intact.
+            var url = "api/sendsmscode?phone=" + Uri.EscapeDataString(user.Phone) + "&productId=" + user.ProductId;
             try
             {
 
@@ -160,9 +161,11 @@ new bool ()
                 if (model?.IsSuccess == true)
                 {
                     // A successful send starts a 60-step countdown ticking once a second, so the
-                    // resend label reads "重发（60）" down to "重发（1）".
+                    // resend label reads "重发（60）" down to "重发（1）". A resend replaces the timer of
+                    // the earlier send.
                     isSendCode = true;
                     timerCount = 60;
+                    timer?.Dispose();
                     timer = new Timer(new TimerCallback(this.handleRefreshStatus));
                     timer.Change(1000, 1000);
                 }
@@ -247,6 +250,10 @@ new bool ()
                     {
                         _nav.NavigateTo(_nav.BaseUri, forceLoad: true);
                     }
+                }
+                else
+                {
+                    err = MySettings.FailedString;
                 }
             }
             else
