@@ -8,6 +8,7 @@ using Bunit;
 using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor.Services;
 
 namespace BELVIRIA.Tests;
 
@@ -90,6 +91,17 @@ public class SignInTests : AppTest
         page.WaitForAssertion(() => Assert.True(Storage.Items.ContainsKey("secure:ticket")), TimeSpan.FromSeconds(5));
         Assert.Contains(((BunitNavigationManager)Nav).History, h => h.Uri == "http://localhost/piece");
         Assert.True(Storage.Items.ContainsKey("secure:token"));
+    }
+
+    [Fact]
+    public async Task BreadcrumbLinksEachCrumbToItsOwnAddress()
+    {
+        await SignInAsync();
+        JSInterop.Setup<BrowserWindowSize>("mudResizeListener.getBrowserWindowSize").SetResult(new BrowserWindowSize { Width = 1280, Height = 900 });
+        var page = RenderPage<About>();
+        Nav.NavigateTo("salary/month/2025-01-01");
+        page.WaitForAssertion(() => Assert.Equal(["/", "http://localhost/salary", "http://localhost/salary/month", "http://localhost/salary/month/2025-01-01"],
+            page.FindAll(".mud-breadcrumbs a").Select(a => a.GetAttribute("href"))));
     }
 
     [Fact]

@@ -66,7 +66,10 @@ public class TableTests : AppTest
         var call = JSInterop.VerifyInvoke("generatefile");
         Assert.Matches(@"^\d{14}\.csv$", (string)call.Arguments[0]!);
         Assert.Equal("text/csv", call.Arguments[2]);
-        var lines = Encoding.UTF8.GetString(Convert.FromBase64String((string)call.Arguments[1]!)).TrimEnd().Split(Environment.NewLine);
+        var bytes = Convert.FromBase64String((string)call.Arguments[1]!);
+        // Led by the byte-order mark, so spreadsheet programs read the Chinese text as UTF-8.
+        Assert.Equal(Encoding.UTF8.Preamble.ToArray(), bytes[..3]);
+        var lines = Encoding.UTF8.GetString(bytes[3..]).TrimEnd().Split(Environment.NewLine);
         Assert.Equal("产品Id,产品名称,数量,单价,师傅单价,编号,单算,姓名,师傅姓名,分组,时间,Id,操作人,操作时间", lines[0]);
         Assert.Equal(3, lines.Length);
         Assert.StartsWith("\"3\",\"\",\"12\",\"1.5\",\"0\",\"\",\"True\",\"张三\",\"\",\"单算\",", lines[1]);

@@ -128,8 +128,9 @@ public partial class MyExcelExporter<T> : ComponentBase
                     $"\"{p.GetValue(item)?.ToString()?.Replace("\"", "\"\"")}\"")));
         }
 
-        // The text goes to generatefile as Base64 of its UTF-8 bytes.
-        var content = Convert.ToBase64String(Encoding.UTF8.GetBytes(sb.ToString()));
+        // The text goes to generatefile as Base64 of its UTF-8 bytes, led by the byte-order mark so
+        // that spreadsheet programs read it as UTF-8.
+        var content = Convert.ToBase64String(Encoding.UTF8.GetBytes("\uFEFF" + sb));
         // The name has one-second resolution, so two exports within the same second get the same
         // name.
         var filename = $"{DateTime.Now:yyyyMMddHHmmss}.csv";

@@ -133,7 +133,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         private void BuildCardContent(RenderTreeBuilder builder, ClaimsPrincipal user)
         {
             builder.OpenElement(35, "div");
-            builder.AddAttribute(36, "class", "mt=0 mb-4");
+            builder.AddAttribute(36, "class", "mt-0 mb-4");
             // The role claim holds JSON for a Role. The chip shows its RoleName, which is empty if
             // the JSON deserializes to null.
             if (!string.IsNullOrEmpty(GetClaim(user, ClaimTypes.Role)))

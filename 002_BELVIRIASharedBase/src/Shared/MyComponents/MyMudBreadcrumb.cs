@@ -83,6 +83,10 @@ public class MyMudBreadcrumb : ComponentBase, IDisposable
             {
                 _aggregatedPath += segment;
             }
+            else
+            {
+                _aggregatedPath += "/" + segment;
+            }
 
             // 优先从配置获取标题
             string title = _config[$"MyBreadcrumb:{segment}"] ?? segment;

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using BELVIRIA.Shared.Services.Interface;
+using BELVIRIA.Shared.Services.Services;
 
 namespace BELVIRIA.Shared.Base.Shared.MyComponents;
 
@@ -34,6 +35,7 @@ public class MyShareButton:  ComponentBase
 
 	async Task capture()
 	{						
+		using MyDisposableService _ = new(value => loading = value);
 		await _systemapi.ShareRequst("","");
 	}
 }

@@ -132,11 +132,11 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
 
         private void BuildChipAvatarContent(RenderTreeBuilder builder)
         {
-            // With no thumbnail, shows the first character of the category name. That value is
-            // null when there is no category or name, but First() throws on an empty name.
+            // With no thumbnail, shows the first character of the category name, or nothing when
+            // there is no category or its name is empty.
             if (string.IsNullOrEmpty(Product.Thumbnail))
             {
-                builder.AddContent(12, Product.Category?.CategoryName?.First());
+                builder.AddContent(12, string.IsNullOrEmpty(Product.Category?.CategoryName) ? null : Product.Category.CategoryName.First());
                 return;
             }
             builder.OpenComponent<MudImage>(13);
@@ -153,7 +153,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
             // small-avatar branch.
             if (string.IsNullOrEmpty(Product.Thumbnail))
             {
-                builder.AddContent(30, Product.Category?.CategoryName?.First());
+                builder.AddContent(30, string.IsNullOrEmpty(Product.Category?.CategoryName) ? null : Product.Category.CategoryName.First());
                 return;
             }
             builder.OpenComponent<MudImage>(31);
