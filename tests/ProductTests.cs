@@ -187,6 +187,21 @@ public class ProductTests : AppTest
     }
 
     [Fact]
+    public async Task ChoosingAPictureAsksOnceAndDisablesTheButtonsMeanwhile()
+    {
+        await SignInAsync();
+        // An Add page opened and left before: its picker must no longer answer.
+        RenderPage<Pages.Add>().WaitForElement("input[type=file]");
+        await DisposeComponentsAsync();
+        var page = RenderPage<Pages.Add>();
+        page.WaitForElement("input[type=file]");
+
+        page.FindAll("button.mud-fab")[1].Click();
+        page.WaitForAssertion(() => Assert.All(page.FindAll("button.mud-fab"), b => Assert.True(b.HasAttribute("disabled"))));
+        Assert.Single(JSInterop.Invocations["triggerFileInput"]);
+    }
+
+    [Fact]
     public async Task AddRefusesADuplicateName()
     {
         await SignInAsync();

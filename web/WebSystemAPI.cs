@@ -52,7 +52,12 @@ public class WebSystemAPI(ILocalStorageService storage, IJSRuntime js, IConfigur
         if (OnRequestFileInput is null)
             return new ModelMyUploadResult { ErrString = "无法选择图片。" };
         pendingCapture = new TaskCompletionSource<ModelMyUploadResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+        // Asked before the chooser opens, with no time limit: a chooser closed without a picture
+        // answers an empty result, as a phone's picker does.
+        var cancelled = js.InvokeAsync<bool>("fileChooserCancelled", CancellationToken.None, []);
         await OnRequestFileInput(UniqueFileName != "1");
+        if (await cancelled)
+            return new ModelMyUploadResult();
         var result = await pendingCapture.Task;
         // Browsers often give pictures one name (image.jpg), so the answer's name is made unique.
         result.FileName = $"{Guid.NewGuid():N}-{result.FileName}";

@@ -5,6 +5,19 @@ window.triggerFileInput = function (element) {
     element.click();
 };
 
+// The web start's picture capture: answers true when the next file chooser closes without a file,
+// false when a file is chosen.
+window.fileChooserCancelled = () => new Promise(resolve => {
+    const closed = e => {
+        if (e.target.type !== 'file') return;
+        document.removeEventListener('cancel', closed, true);
+        document.removeEventListener('change', closed, true);
+        resolve(e.type === 'cancel');
+    };
+    document.addEventListener('cancel', closed, true);
+    document.addEventListener('change', closed, true);
+});
+
 // MyExcelExporter: makes a file from base64 content and answers an address the browser can open.
 window.generatefile = function (filename, base64, mime) {
     const bytes = Uint8Array.from(atob(base64), c => c.charCodeAt(0));

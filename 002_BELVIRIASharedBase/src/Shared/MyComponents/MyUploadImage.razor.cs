@@ -14,7 +14,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents;
 /// camera and gallery buttons with the hidden file input appear only when media capture is
 /// supported. An error alert appears when the last capture result carries ErrString.
 /// </summary>
-public  class MyUploadImage :ComponentBase
+public  class MyUploadImage :ComponentBase, IDisposable
 {
 	[Inject]
 	ISnackbar _snackbar { get; set; }
@@ -184,17 +184,16 @@ public  class MyUploadImage :ComponentBase
 
 	/// <summary>
 	/// Lets ISystemAPI ask this component to open its hidden file dialog, with or without the
-	/// camera.
+	/// camera; Dispose detaches it again.
 	/// </summary>
 	protected override void OnInitialized()
 	{
 		// 绑定组件通信事件
-		_systempapi.OnRequestFileInput += async (capture) =>
-		{
-			 await TriggerFileInputAsync(capture);
-		};
+		_systempapi.OnRequestFileInput += TriggerFileInputAsync;
 
 	}
+
+	public void Dispose() => _systempapi.OnRequestFileInput -= TriggerFileInputAsync;
 
 	[Parameter]public long UploadCompleted { get; set; }
 	[Parameter]public long UploadTotal { get; set; }
@@ -298,16 +297,19 @@ public  class MyUploadImage :ComponentBase
 	    if (IsUpLoading) return;
 
 		#region 上锁
+		// Held until Camera returns, so the buttons stay disabled while the capture runs.
+		MyDisposableService? mylock = null;
 		if (!OperatingSystem.IsBrowser())
 		{
 
-			using var mylock =  new MyDisposableService(value =>
+			mylock =  new MyDisposableService(value =>
 	        {
 		        IsUpLoading = value;
 
 	        })
 	        ;
 		}
+		using var _ = mylock;
 
 		#endregion
 
