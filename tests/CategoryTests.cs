@@ -152,6 +152,25 @@ public class CategoryTests : AppTest
     }
 
     [Fact]
+    public async Task EditFollowsTheAddressToAnotherCategory()
+    {
+        SeedCategories();
+        var page = await OpenAsync<Edit>(("id", Find("面料")!.Id));
+        page.WaitForAssertion(() => Assert.Equal("面料", page.Find("form input").GetAttribute("value")));
+        // The router gives the page already shown another category's id.
+        page.Render(p => p.Add(l => l.Body, b =>
+        {
+            b.OpenComponent<Edit>(0);
+            b.AddComponentParameter(1, "id", Find("辅料")!.Id);
+            b.CloseComponent();
+        }));
+        page.WaitForAssertion(() => Assert.Equal("辅料", page.Find("form input").GetAttribute("value")));
+        Submit(page);
+        page.WaitForAssertion(() => Assert.EndsWith("/category", Nav.Uri));
+        Assert.Equal(2m, Find("辅料")!.CategoryPrice);
+    }
+
+    [Fact]
     public async Task DeleteAChildButRefuseACategoryStillInUse()
     {
         SeedCategories();

@@ -227,6 +227,8 @@ public class ProductTests : AppTest
         page.WaitForAssertion(() => Assert.Contains("red.png", page.Markup), TimeSpan.FromSeconds(5));
 
         var template = page.FindComponent<Pages.ProductUpdateTemplate>();
+        // The select names the product's category, a child category here.
+        page.WaitForAssertion(() => Assert.Equal("短袖", template.FindComponent<MudSelect<int>>().Instance.Text));
         template.Find("input").Input("红色长袖");
         template.FindComponent<MudNumericField<decimal>>().Find("input").Change("8");
         page.Find(".mud-card-header button").Click();

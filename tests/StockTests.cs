@@ -159,6 +159,42 @@ public class StockTests : AppTest
         page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("tbody tr").Count), Wait);
     }
 
+    /// <summary>Holds the journal's request without search text until released, as a slow answer.</summary>
+    sealed class Hold(Task released) : DelegatingHandler
+    {
+        public bool Entered;
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+        {
+            if (request.RequestUri!.AbsolutePath.EndsWith("stock/where") && request.RequestUri.Query.EndsWith("search="))
+            {
+                Entered = true;
+                await released.WaitAsync(token);
+            }
+            return await base.SendAsync(request, token);
+        }
+    }
+
+    [Fact]
+    public async Task JournalSearchTypedWhileTheListLoadsIsApplied()
+    {
+        await SignInAsync();
+        var (shirt, coat) = SeedProducts(10, 5);
+        SeedStock(shirt, 10, "进货", DateTime.Today);
+        SeedStock(coat, 5, "补货", DateTime.Today);
+        var released = new TaskCompletionSource();
+        var hold = new Hold(released.Task);
+        var lifetime = Services.Last(d => d.ServiceType == typeof(HttpClient)).Lifetime;
+        Services.Add(new ServiceDescriptor(typeof(HttpClient), _ => Server.CreateDefaultClient(new Uri("http://localhost/"), hold, new Harness.DocsHandler()), lifetime));
+
+        var page = RenderPage<StockIndex>();
+        page.WaitForElement(".mud-toolbar input", Wait);
+        page.WaitForAssertion(() => Assert.True(hold.Entered), Wait);
+        page.Find(".mud-toolbar input").Change("衬衫");
+        released.SetResult();
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")), Wait);
+        Assert.Contains("衬衫", page.Find("tbody").TextContent);
+    }
+
     [Fact]
     public async Task JournalOfOneProductAndARangeFromTheAddress()
     {

@@ -267,12 +267,13 @@ public class Edit : ComponentBase
     }
 
     /// <summary>
-    /// The ??= means the model loads only once. If the route id later changes on the same component
-    /// instance, the old model is kept. A null result leaves the field null and causes a retry on
-    /// the next parameter set.
+    /// The model loads once per route id: a model of another id is dropped first, so a route change
+    /// on the same component instance loads the new category. A null result leaves the field null
+    /// and causes a retry on the next parameter set.
     /// </summary>
     protected override async Task OnParametersSetAsync()
     {
+        if (model?.Id != id) model = null;
         model ??= await _http.GetAsync<Models.DB.Category?>( $"evtano/category/{id}");
     }
 

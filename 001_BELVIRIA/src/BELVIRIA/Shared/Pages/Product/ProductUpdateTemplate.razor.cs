@@ -181,13 +181,13 @@ public class ProductUpdateTemplate : ComponentBase
     }
 
     /// <summary>
-    /// Shows the selected category's name; ids below 1 and ids not found among top-level categories
-    /// give an empty string.
+    /// Shows the selected category's name; ids below 1 and ids not found among the top-level
+    /// categories and their children give an empty string.
     /// </summary>
     private string tofenleiString(int categoryId)
     {
         if (categories == null || categoryId < 1) return string.Empty;
-        return categories.FirstOrDefault(f => f.Id == categoryId)?.CategoryName ?? string.Empty;
+        return categories.Concat(categories.SelectMany(s => s.Children)).FirstOrDefault(f => f.Id == categoryId)?.CategoryName ?? string.Empty;
     }
     #region uploadimage
     /// <summary>

@@ -66,8 +66,8 @@ namespace BELVIRIA.Shared.Pages.Stock
                 }
                 return;
             }
-            // Null quantity also fails here, since a lifted comparison with null is false and the
-            // check is negated via <=.
+            // A null quantity does not get here: the Required rule on Stock.Quantity stops the
+            // form's submit first.
             if (model.Quantity <= 0)
             {
                 err.ErrMsg = "数量必须大于0";

@@ -51,19 +51,20 @@ namespace BELVIRIA.Shared.Pages.Stock
 
         private async Task Show()
         {
-            if (loading) return;
-            using (var service = new MyDisposableService(value => loading = value))
+            // A newer call cancels the request still running; only the newest call sets the list
+            // and clears loading when it ends.
+            cts = cts.HandleCancelToken();
+            var c = cts.Token;
+            using (var service = new MyDisposableService(value => { if (!c.IsCancellationRequested) loading = value; }))
             {
-                cts = cts.HandleCancelToken();
-                var c = cts.Token;
-
                 if (dt1 == null) dt1 = _dateRange.Start;
                 if (dt2 == null) dt2 = _dateRange.End;
                 _dateRange = new(dt1, dt2);
                 var url = $"evtano/stock/where?date1={dt1:yyyy-MM-dd}&date2={dt2:yyyy-MM-dd}&productid={id}&search={Uri.EscapeDataString(searchString1 ?? string.Empty)}";
                 try
                 {
-                    entitys = await _http.GetAsync<IList<Models.DB.Stock>>(url, c);
+                    var result = await _http.GetAsync<IList<Models.DB.Stock>>(url, c);
+                    if (!c.IsCancellationRequested) entitys = result;
                 }
                 catch (Exception)
                 {

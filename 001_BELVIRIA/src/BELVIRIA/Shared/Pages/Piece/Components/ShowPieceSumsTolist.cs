@@ -66,9 +66,9 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
                 b1.AddAttribute(11, "ChildContent", (RenderFragment)(b2 =>
                 {
                     b2.OpenComponent<MudTableSortLabel<ProductSl>>(12);
-                    // Sorting by name with a null Product throws here, because x.Product is
-                    // dereferenced without a null check.
-                    b2.AddComponentParameter(13, "SortBy", new Func<ProductSl, object>(x => x.Product.Name));
+                    // Rows with a null Product sort by a null name, as their links and labels
+                    // allow for.
+                    b2.AddComponentParameter(13, "SortBy", new Func<ProductSl, object>(x => x.Product?.Name));
                     b2.AddComponentParameter(14, "ChildContent", (RenderFragment)(b3 => b3.AddMarkupContent(15, " 产品")));
                     b2.CloseComponent();
                 }));

@@ -107,8 +107,8 @@ public class ShowProducsKuchun : ComponentBase
             {
                 cell.OpenComponent<MyQuantity>(50);
                 // The total covers every item in products, not only the rows left after filtering;
-                // a null list would throw here, although the table itself accepts it.
-                cell.AddComponentParameter(51, "num", (decimal?)products.Sum(s => s.Quantity));
+                // a null list gives no total, as the table itself accepts it.
+                cell.AddComponentParameter(51, "num", (decimal?)products?.Sum(s => s.Quantity));
                 cell.CloseComponent();
             }));
             footer.CloseComponent();

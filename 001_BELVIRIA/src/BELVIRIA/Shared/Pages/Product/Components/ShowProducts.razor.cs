@@ -56,8 +56,8 @@ namespace BELVIRIA.Shared.Pages.Product.Components
                 Snackbar.Add(err?.ErrMsg ?? "操作失败，请稍后重试。", Severity.Error);
             }
 
-            // The returned text goes back to the delete button; on success it carries the server's
-            // message, which may be null-replaced by the generic failure text.
+            // The delete button's callback drops the returned text, so the snackbars above are what
+            // the user sees.
             return err?.ErrMsg ?? "操作失败，请稍后重试。";
         }
         [Parameter]
