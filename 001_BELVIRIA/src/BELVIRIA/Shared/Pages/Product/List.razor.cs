@@ -152,8 +152,8 @@ public class List : ComponentBase
     {
         // The path is relative. A bool formats as "True" or "False", which the route's bool
         // constraint accepts. An empty Category gives "product/list/True/?s=...", which matches
-        // the route without a category.
-        var url = $"product/list/{IsMarked}/{Category}?s={searchString}";
+        // the route without a category. The search text is escaped so symbols survive in the query.
+        var url = $"product/list/{IsMarked}/{Category}?s={Uri.EscapeDataString(searchString ?? string.Empty)}";
 
         _nav.NavigateTo(url);
     }
@@ -213,8 +213,6 @@ public class List : ComponentBase
     CancellationTokenSource? cts;
     protected override async Task OnParametersSetAsync()
     {
-        // Every change to loading in this method goes through this scope object.
-        using var _ = new MyDisposableService(value => loading = value);
         // Clearing the list first means the list shows nothing while the new request is in flight.
         products = null!;
         // Cancels the previous load so a slower, older response cannot overwrite the results for
@@ -225,16 +223,20 @@ public class List : ComponentBase
         }
         cts = new();
         var token = cts.Token;
+        // Every change to loading in this method goes through this scope object; a load cancelled
+        // by a newer one leaves loading to the newer load.
+        using var _ = new MyDisposableService(value => { if (!token.IsCancellationRequested) loading = value; });
 
-        // A cancelled or failed request lands in the empty catch and leaves products null.
+        // A failed request leaves products null; a load cancelled by a newer one leaves products to
+        // the newer load.
         try
         {
             // Categories come from the memory-cached call, while products are fetched fresh for
             // every parameter change.
             var data = await _http.GetMemoryCacheAsync<IList<Models.DB.Category>>($"evtano/category", token);
             categories = data;
-            var data1 = await _http.GetAsync<IList<Models.DB.Product>>($"evtano/product/search?search={searchString}&ismarkd={IsMarked}&category={Category}", token);
-            products = data1;
+            var data1 = await _http.GetAsync<IList<Models.DB.Product>>($"evtano/product/search?search={Uri.EscapeDataString(searchString ?? string.Empty)}&ismarkd={IsMarked}&category={Category}", token);
+            if (!token.IsCancellationRequested) products = data1;
             OrderProducts();
         }
         catch (Exception)

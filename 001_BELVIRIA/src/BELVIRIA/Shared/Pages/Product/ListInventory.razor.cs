@@ -348,12 +348,13 @@ public class ListInventory : ComponentBase
     /// </summary>
     protected override async Task OnParametersSetAsync()
     {
-        using var busy = new MyDisposableService(value => loading = value);
         products = null;
         // A new token source is taken for each parameter set, and its token goes to every request
         // below.
         cts = cts.HandleCancelToken();
         var token = cts.Token;
+        // A load cancelled by a newer one leaves loading to the newer load.
+        using var busy = new MyDisposableService(value => { if (!token.IsCancellationRequested) loading = value; });
         try
         {
             // 2025/2/11 增加分类查询
@@ -411,7 +412,10 @@ public class ListInventory : ComponentBase
             // The search text is escaped but Category is passed as it stands. Category is the
             // underscore-joined id string built in selectedChanged, or null.
             var productsTask = _http.GetAsync<IList<Models.DB.Product>>($"evtano/product/search?search={Uri.EscapeDataString(searchString ?? string.Empty)}&ismarkd={IsMarked}&category={Category}", token);
-            products = await productsTask;
+            var found = await productsTask;
+            // A load cancelled by a newer one leaves the list to the newer load.
+            if (token.IsCancellationRequested) return;
+            products = found;
             OrderProducts();
 
         }
