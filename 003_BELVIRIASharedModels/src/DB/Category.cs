@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using BELVIRIA.Shared.Models.Attributes;
+using BELVIRIA.Shared.Models.Statics;
 
 
 namespace BELVIRIA.Shared.Models.DB;
@@ -11,7 +12,7 @@ namespace BELVIRIA.Shared.Models.DB;
 [Index(nameof(CategoryName), IsUnique = true)]
 public class Category : MySharedTableColumns
 {
-	[Required(ErrorMessage = "不能为空。")]
+	[Required(ErrorMessage = MySettings.RequiedString)]
 	[Display(Name = "分类名称")]
 	public string CategoryName { get; set; } = string.Empty;
 

@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Models.DB;
 /// <summary>
@@ -9,7 +10,7 @@ namespace BELVIRIA.Shared.Models.DB;
 [Index(nameof(Name), IsUnique = true)]
 public class Group : MySharedTableColumns
 {
-	[Required(ErrorMessage = "不能为空。")]
+	[Required(ErrorMessage = MySettings.RequiedString)]
 	[Display(Name = "分组名称")]
 	public string Name { get; set; } = string.Empty;
 	

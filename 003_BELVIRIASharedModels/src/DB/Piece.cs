@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Models.DB;
 
@@ -12,7 +13,7 @@ namespace BELVIRIA.Shared.Models.DB;
 public class Piece : MySharedTableColumns
 {
     [Display(Name = "产品Id")]
-    [Required(ErrorMessage = "不能为空。")]
+    [Required(ErrorMessage = MySettings.RequiedString)]
     public int ProductId { get; set; }
 
     /// <summary>
@@ -25,7 +26,7 @@ public class Piece : MySharedTableColumns
     [Display(Name = "产品名称")]
     public string ProductName { get => Product?.Name??string.Empty; }
 
-    [Column(TypeName = "decimal(18,2)"), Display(Name = "数量"), Required(ErrorMessage = "不能为空。")]
+    [Column(TypeName = "decimal(18,2)"), Display(Name = "数量"), Required(ErrorMessage = MySettings.RequiedString)]
     [Range(0.01, double.MaxValue, ErrorMessage = "数量必须大于0")]
     public decimal? Quantity { get; set; }
 
@@ -41,7 +42,7 @@ public class Piece : MySharedTableColumns
     [Display(Name = "编号")]
     public int? StaffID { get; set; }
     [Display(Name = "单算")]
-    public bool IsSingle { get => string.IsNullOrEmpty(Group)||Group=="单算"; }
+    public bool IsSingle { get => string.IsNullOrEmpty(Group)||Group==MySettings.IsSingleString; }
 
     [Display(Name = "姓名")]
     [Required(ErrorMessage = "姓名不能为空。")]

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Models.DB;
 
@@ -11,7 +12,7 @@ namespace BELVIRIA.Shared.Models.DB;
 [Index(nameof(Name), IsUnique = true)]
 public class Product : MySharedTableColumns
 {
-    [Display(Name = "产品名称"), Required(ErrorMessage = "不能为空。")]
+    [Display(Name = "产品名称"), Required(ErrorMessage = MySettings.RequiedString)]
     public string Name { get; set; } = string.Empty;
 
     [Column(TypeName = "decimal(18,2)"), DataType(DataType.Currency)]

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Models.DB;
 
@@ -13,7 +14,7 @@ public class Staff : MySharedTableColumns
 {
     [Display(Name = "编号")]
     public int? StaffID { get; set; }
-    [Display(Name = "姓名"), Required(ErrorMessage = "不能为空。")]
+    [Display(Name = "姓名"), Required(ErrorMessage = MySettings.RequiedString)]
     public string Name { get; set; } = string.Empty;
     [Display(Name = "电话号码")]
     public string Tel { get; set; } = string.Empty;

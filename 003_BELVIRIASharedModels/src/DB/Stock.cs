@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Models.DB;
 
@@ -18,7 +19,7 @@ public class Stock : MySharedTableColumns
     public virtual Product? Product { get; set; }
     [Display(Name = "产品名称")]
     public string ProductName => Product == null ? string.Empty : Product.Name;
-    [Required(ErrorMessage = "不能为空。"), NotZero]
+    [Required(ErrorMessage = MySettings.RequiedString), NotZero]
     [Column(TypeName = "decimal(18,2)"), Display(Name = "数量")]
     public decimal? Quantity { get; set; }
     [Display(Name = "备注")]

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.Security.Principal;
 using BELVIRIA.Shared.Models.DB;
 
 namespace BELVIRIA.Shared.Models.Models;

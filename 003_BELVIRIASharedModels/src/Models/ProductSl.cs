@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using System.Security.Principal;
 using BELVIRIA.Shared.Models.DB;
 
 namespace BELVIRIA.Shared.Models.Models;

@@ -1,4 +1,3 @@
-using System.Reflection.Metadata.Ecma335;
 
 namespace BELVIRIA.Shared.Models.Models.WxWebApi;
 /// <summary>
