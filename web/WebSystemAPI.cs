@@ -22,17 +22,17 @@ public class WebSystemAPI(ILocalStorageService storage, IJSRuntime js, IConfigur
     public async Task<string> GetPreferences(string name, string defaultvalue) =>
         await storage.GetItemAsStringAsync("pref:" + name) ?? defaultvalue;
 
-    public async Task<bool> SetPreferences(string name, string v)
+    public async Task<bool> SetPreferences(string name, string value)
     {
-        await storage.SetItemAsStringAsync("pref:" + name, v);
+        await storage.SetItemAsStringAsync("pref:" + name, value);
         return true;
     }
 
     public async Task<string?> GetSecureStorageAsync(string name) => await storage.GetItemAsStringAsync("secure:" + name);
 
-    public async Task<bool> SetSecureStorageAsync(string name, string v)
+    public async Task<bool> SetSecureStorageAsync(string name, string value)
     {
-        await storage.SetItemAsStringAsync("secure:" + name, v);
+        await storage.SetItemAsStringAsync("secure:" + name, value);
         return true;
     }
 

@@ -11,7 +11,7 @@ namespace BELVIRIA.Shared.Services.Interface;
 public interface ISystemAPI
 {
     Task<string> GetPreferences(string name, string defaultvalue);
-    Task<bool> SetPreferences(string name, string v);
+    Task<bool> SetPreferences(string name, string value);
 
     /// <summary>
     /// Null or empty means no value was stored under that name.
@@ -21,7 +21,7 @@ public interface ISystemAPI
     /// <summary>
     /// Returns whether the value was written.
     /// </summary>
-    Task<bool> SetSecureStorageAsync(string name, string v);
+    Task<bool> SetSecureStorageAsync(string name, string value);
 
     /// <summary>
     /// False makes logout stop, and the user stays signed in.

@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 
 namespace BELVIRIA.Shared.Services.Services;
@@ -76,8 +77,7 @@ public class ExternalAuthStateProvider : AuthenticationStateProvider
         }
 
         // A fresh state object is created on each call, so callers see the latest stored token.
-        var state = new AuthenticationState(currentUser);
-        return state;
+        return new AuthenticationState(currentUser);
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ public class ExternalAuthStateProvider : AuthenticationStateProvider
     /// <returns></returns>
     private async Task<ClaimsPrincipal> LoginWithExternalProviderAsync()
     {
-        return await GetUserFromTokenAsync(); ;
+        return await GetUserFromTokenAsync();
     }
     /// <summary>
     ///  the "log out" equivalent is to remove the stored token and notify an anonymous
@@ -142,7 +142,7 @@ public class ExternalAuthStateProvider : AuthenticationStateProvider
         }
 
         // LogOut 要是有问题就无法生成ticket 就无法解决无法登录的问题
-        return await _sys.RemoveSecureStorageAsync("ticket");
+        return await _sys.RemoveSecureStorageAsync(MySettings.Ticket);
 
     }
     #region 存储
@@ -193,16 +193,16 @@ public class ExternalAuthStateProvider : AuthenticationStateProvider
             {
                 // This session's HttpClient gets the Bearer header, so its later requests carry
                 // this token.
-                var _httpClient = _provider.GetRequiredService<HttpClient>();;
+                var httpClient = _provider.GetRequiredService<HttpClient>();
                 var handler = new JwtSecurityTokenHandler();
                 // Only reads the token; it does not validate the signature or expiry, and a
                 // malformed string throws here.
                 var jwtSecurityToken = handler.ReadJwtToken(jwt);
-                if (_httpClient != null)
+                if (httpClient != null)
                 {
                     var identity = new ClaimsIdentity(jwtSecurityToken!.Claims, tokenString);
                     principal.AddIdentity(identity);
-                    _httpClient.DefaultRequestHeaders.Authorization =
+                    httpClient.DefaultRequestHeaders.Authorization =
                        new AuthenticationHeaderValue("Bearer", jwt);
                 }
                 else

@@ -9,6 +9,7 @@ using Microsoft.Extensions.Logging;
 using Polly;
 using Polly.CircuitBreaker;
 using BELVIRIA.Shared.Models.Models;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 
 namespace BELVIRIA.Shared.Services.Services;
@@ -190,7 +191,7 @@ public class MyHttpClient : IHttpClient
         try
         {
             //RetryWithTokenPolicy(Polly)
-            HttpResponseMessage response = await _resiliencePipeline.ExecuteAsync(async ct => await requestFunc().WaitAsync(ct)).ConfigureAwait(true); ;
+            HttpResponseMessage response = await _resiliencePipeline.ExecuteAsync(async ct => await requestFunc().WaitAsync(ct)).ConfigureAwait(true);
 
             // A final non-success status is thrown here and caught below as an
             // HttpRequestException.
@@ -210,7 +211,7 @@ public class MyHttpClient : IHttpClient
                 // or failed responses.
                 return default;
             }
-            return await response.Content.ReadFromJsonAsync<T>().ConfigureAwait(true); ;
+            return await response.Content.ReadFromJsonAsync<T>().ConfigureAwait(true);
         }
         //JSON 解析失败 return Error Message
         catch (System.Text.Json.JsonException jex)
@@ -257,9 +258,7 @@ public class MyHttpClient : IHttpClient
         _logger.LogInformation("GetAsync url:{url}", url);
 
         // A null token becomes CancellationToken.None, so the call cannot be cancelled.
-        Task<HttpResponseMessage> Getasync() => _httpClient.GetAsync(url, token ?? CancellationToken.None);
-        var rlt = await HandleRequestAsync<T>(() => Getasync());
-        return rlt;
+        return await HandleRequestAsync<T>(() => _httpClient.GetAsync(url, token ?? CancellationToken.None));
     }
 
     public async Task<ErrMessage> PutAsync<T>(string url, T value) where T : class
@@ -267,22 +266,19 @@ public class MyHttpClient : IHttpClient
         _logger.LogInformation("PutAsync url:{url}", url);
         // The response body is read as an ErrMessage, and null means the call failed or the body
         // was empty.
-        var rlt = await HandleRequestAsync<ErrMessage>(() => _httpClient.PutAsJsonAsync(url, value));
-        return rlt;
+        return await HandleRequestAsync<ErrMessage>(() => _httpClient.PutAsJsonAsync(url, value));
     }
 
     public async Task<ErrMessage> PostAsync<T>(string url, T value) where T : class
     {
         _logger.LogInformation("PostAsync url:{url}", url);
-        var rlt = await HandleRequestAsync<ErrMessage>(() => _httpClient.PostAsJsonAsync(url, value));
-        return rlt;
+        return await HandleRequestAsync<ErrMessage>(() => _httpClient.PostAsJsonAsync(url, value));
     }
 
     public async Task<ErrMessage> DeleteAsync(string url)
     {
         _logger.LogInformation("DeleteAsync url:{url}", url);
-        var rlt = await HandleRequestAsync<ErrMessage>(() => _httpClient.DeleteAsync(url));
-        return rlt;
+        return await HandleRequestAsync<ErrMessage>(() => _httpClient.DeleteAsync(url));
     }
 
 
@@ -297,20 +293,19 @@ public class MyHttpClient : IHttpClient
     /// </summary>
     public async Task<bool> LoginFromTicket(string? ticket = null)
     {
-        var _ticket = ticket;
         try
         {
-            if (string.IsNullOrEmpty(_ticket))
+            if (string.IsNullOrEmpty(ticket))
             {
                 // Falls back to the stored ticket when none is passed in.
-                _ticket = await _systemAPI.GetSecureStorageAsync("ticket");
+                ticket = await _systemAPI.GetSecureStorageAsync(MySettings.Ticket);
             }
             // Logs only whether a ticket exists, never the ticket itself.
-            _logger.LogInformation("LoginFromTicket ticket found:{hasTicket}", !string.IsNullOrEmpty(_ticket));
-            if (!string.IsNullOrEmpty(_ticket))
+            _logger.LogInformation("LoginFromTicket ticket found:{hasTicket}", !string.IsNullOrEmpty(ticket));
+            if (!string.IsNullOrEmpty(ticket))
             {
                 //先检测token当前状态
-                var jwt = await _httpClient.GetStringAsync($"api/loginstatus?ticket={_ticket}");
+                var jwt = await _httpClient.GetStringAsync($"api/loginstatus?ticket={ticket}");
                 if (!string.IsNullOrEmpty(jwt))
                 {
                     _logger.LogInformation("LoginFromTicket token received");
@@ -341,9 +336,8 @@ public class MyHttpClient : IHttpClient
         where T : class
     {
         // The key is the URL, so two URLs returning the same T keep their own entries.
-        var key = url;
         // 缓存中无数据则请求获取
-        if (!_cache.TryGetValue(key, out T? state))
+        if (!_cache.TryGetValue(url, out T? state))
         {
             state = await GetAsync<T>(url, token).ConfigureAwait(true);
             if (state != null)
@@ -374,9 +368,8 @@ public class MyHttpClient : IHttpClient
             if (!hasItem) return;
         }
 
-        var key = url;
         // A 30-minute absolute expiry; it is not extended by reads.
         var cacheOptions = new MemoryCacheEntryOptions().SetAbsoluteExpiration(TimeSpan.FromMinutes(30));
-        _cache.Set(key, value, cacheOptions);
+        _cache.Set(url, value, cacheOptions);
     }
 }
