@@ -44,7 +44,7 @@ public class Add : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MyAuthorizedView>(0);
-        builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Insert);
+        builder.AddComponentParameter(1, "Permissions", Permissions.Insert);
         builder.AddAttribute(2, "NotPermissioned", (RenderFragment)(content =>
         {
             content.OpenComponent<NoPermissionMessage>(3);
@@ -149,7 +149,7 @@ public class CategoryUpdateTemplate : ComponentBase
                 items.OpenComponent<MudSelectItem<int?>>(16);
                 // Value 0 stands for "no parent" and is always offered first, ahead of the fetched
                 // categories.
-                items.AddComponentParameter(17, "Value", (int?)0);
+                items.AddComponentParameter(17, "Value", 0);
                 items.AddAttribute(18, "ChildContent", (RenderFragment)(text => text.AddMarkupContent(19, "无上级")));
                 items.CloseComponent();
                 foreach (var category in categories)
@@ -157,7 +157,7 @@ public class CategoryUpdateTemplate : ComponentBase
                     items.OpenComponent<MudSelectItem<int?>>(20);
                     // Options carry only the id; their shown text comes from togroupstring via
                     // ToStringFunc.
-                    items.AddComponentParameter(21, "Value", (int?)category.Id);
+                    items.AddComponentParameter(21, "Value", category.Id);
                     items.CloseComponent();
                 }
             }));
@@ -236,7 +236,7 @@ public class Edit : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MyAuthorizedView>(0);
-        builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Update);
+        builder.AddComponentParameter(1, "Permissions", Permissions.Update);
         builder.AddAttribute(2, "NotPermissioned", (RenderFragment)(content =>
         {
             content.OpenComponent<NoPermissionMessage>(3);

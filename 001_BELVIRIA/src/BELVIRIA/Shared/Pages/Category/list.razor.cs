@@ -75,7 +75,7 @@ namespace BELVIRIA.Shared.Pages.Category
 			RenderSortableTh(builder, 5, x => x.Oprator, "操作人 ");
 			RenderSortableTh(builder, 6, x => x.Timestamp, "时间 ");
 			builder.OpenComponent<MyAuthorizedView>(7);
-			builder.AddComponentParameter(8, "Permissions", (Permissions?)Permissions.Update);
+			builder.AddComponentParameter(8, "Permissions", Permissions.Update);
 			builder.AddAttribute(9, "Authorized", (RenderFragment)(authorized =>
 			{
 				authorized.OpenComponent<MudTh>(0);
@@ -137,7 +137,7 @@ namespace BELVIRIA.Shared.Pages.Category
 					stack.AddComponentParameter(2, "Size", Size.Small);
 					// First() throws on an empty name, so every category needs a non-empty
 					// CategoryName.
-					stack.AddAttribute(3, "ChildContent", (RenderFragment)(avatar => avatar.AddContent(0, (object)context.CategoryName.First())));
+					stack.AddAttribute(3, "ChildContent", (RenderFragment)(avatar => avatar.AddContent(0, context.CategoryName.First())));
 					stack.CloseComponent();
 					stack.OpenComponent<MudText>(4);
 					stack.AddAttribute(5, "ChildContent", (RenderFragment)(text => RenderHighlighter(text, context.FullName)));
@@ -245,11 +245,11 @@ namespace BELVIRIA.Shared.Pages.Category
 			builder.OpenComponent<MudTd>(6);
 			builder.AddComponentParameter(7, "DataLabel", "时间");
 			builder.AddComponentParameter(8, "HideSmall", true);
-			builder.AddAttribute(9, "ChildContent", (RenderFragment)(td => td.AddContent(0, (object)item.Timestamp)));
+			builder.AddAttribute(9, "ChildContent", (RenderFragment)(td => td.AddContent(0, item.Timestamp)));
 			builder.CloseComponent();
 
 			builder.OpenComponent<MyAuthorizedView>(10);
-			builder.AddComponentParameter(11, "Permissions", (Permissions?)Permissions.Update);
+			builder.AddComponentParameter(11, "Permissions", Permissions.Update);
 			builder.AddAttribute(12, "Authorized", (RenderFragment)(authorized =>
 			{
 				authorized.OpenComponent<MyOpratorButtons>(0);
@@ -269,7 +269,7 @@ namespace BELVIRIA.Shared.Pages.Category
 			builder.AddAttribute(2, "ChildContent", (RenderFragment)(td =>
 			{
 				td.OpenComponent<MyPrice>(0);
-				td.AddComponentParameter(1, "num", (decimal?)price);
+				td.AddComponentParameter(1, "num", price);
 				td.CloseComponent();
 			}));
 			builder.CloseComponent();

@@ -26,7 +26,7 @@ namespace BELVIRIA.Shared.Pages.Components
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MudButton>(0);
-            builder.AddComponentParameter(1, "IconSize", (Size?)Size.Large);
+            builder.AddComponentParameter(1, "IconSize", Size.Large);
             builder.AddComponentParameter(2, "Size", Size.Large);
             builder.AddComponentParameter(3, "StartIcon", Icon);
             builder.AddComponentParameter(4, "Class", "pa-2");

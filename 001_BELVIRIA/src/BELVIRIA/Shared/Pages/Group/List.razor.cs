@@ -77,7 +77,7 @@ namespace BELVIRIA.Shared.Pages.Group
             // The action header has the same Edit permission check as the row buttons, so header
             // and body column counts match for every user.
             builder.OpenComponent<MyAuthorizedView>(3);
-            builder.AddComponentParameter(4, "Permissions", (Permissions?)Permissions.Update);
+            builder.AddComponentParameter(4, "Permissions", Permissions.Update);
             builder.AddAttribute(5, "Authorized", (RenderFragment)(authorized =>
             {
                 authorized.OpenComponent<MudTh>(6);
@@ -117,7 +117,7 @@ namespace BELVIRIA.Shared.Pages.Group
             builder.CloseComponent();
 
             builder.OpenComponent<MyAuthorizedView>(7);
-            builder.AddComponentParameter(8, "Permissions", (Permissions?)Permissions.Update);
+            builder.AddComponentParameter(8, "Permissions", Permissions.Update);
             builder.AddAttribute(9, "Authorized", (RenderFragment)(authorized =>
             {
                 authorized.OpenComponent<MyOpratorButtons>(10);

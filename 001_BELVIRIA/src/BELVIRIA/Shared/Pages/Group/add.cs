@@ -77,7 +77,7 @@ public class GroupUpdateTemplate : ComponentBase
         Models.DB.Group? model, bool issubmitting, ErrMessage? err, Func<Task> submit)
     {
         builder.OpenComponent<MyAuthorizedView>(0);
-        builder.AddComponentParameter(1, "Permissions", (Permissions?)permission);
+        builder.AddComponentParameter(1, "Permissions", permission);
         builder.AddAttribute(2, "NotPermissioned", (RenderFragment)(content =>
         {
             content.OpenComponent<NoPermissionMessage>(3);

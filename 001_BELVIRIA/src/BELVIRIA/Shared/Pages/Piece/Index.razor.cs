@@ -56,55 +56,55 @@ namespace BELVIRIA.Shared.Pages.Piece
             __builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
             {
                 __builder2.OpenComponent<MudBlazor.MudToolBar>(2);
-                __builder2.AddComponentParameter(3, "WrapContent", (object)true);
+                __builder2.AddComponentParameter(3, "WrapContent", true);
                 __builder2.AddAttribute(4, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<MudBlazor.MudSelect<string>>(5);
-                    __builder3.AddComponentParameter(6, "MultiSelection", (object)true);
-                    __builder3.AddComponentParameter(7, "MultiSelectionTextFunc", (object)new Func<System.Collections.Generic.List<string>, string>(GetMultiSelectionText));
-                    __builder3.AddComponentParameter(8, "SelectAll", (object)true);
-                    __builder3.AddComponentParameter(9, "SelectAllText", (object)"选择全部");
-                    __builder3.AddComponentParameter(10, "Placeholder", (object)"选择");
-                    __builder3.AddComponentParameter(11, "SelectedValuesChanged", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IEnumerable<string>>(this, new Action<System.Collections.Generic.IEnumerable<string>>(OnSelectedAll)));
+                    __builder3.AddComponentParameter(6, "MultiSelection", true);
+                    __builder3.AddComponentParameter(7, "MultiSelectionTextFunc", new Func<System.Collections.Generic.List<string>, string>(GetMultiSelectionText));
+                    __builder3.AddComponentParameter(8, "SelectAll", true);
+                    __builder3.AddComponentParameter(9, "SelectAllText", "选择全部");
+                    __builder3.AddComponentParameter(10, "Placeholder", "选择");
+                    __builder3.AddComponentParameter(11, "SelectedValuesChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IEnumerable<string>>(this, new Action<System.Collections.Generic.IEnumerable<string>>(OnSelectedAll)));
                     // Until the first successful load fills staffs, there is nothing to choose, so
                     // the selector is disabled.
-                    __builder3.AddComponentParameter(12, "Disabled", (object)(staffs == null));
+                    __builder3.AddComponentParameter(12, "Disabled", staffs == null);
                     // The choice the address holds, so the picker shows whom the list is filtered by.
-                    __builder3.AddComponentParameter(66, "SelectedValues", (object)_options);
+                    __builder3.AddComponentParameter(66, "SelectedValues", _options);
                     __builder3.AddAttribute(13, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowStaffSelectItem>(14);
-                        __builder4.AddComponentParameter(15, "staffs", (object)(staffs));
+                        __builder4.AddComponentParameter(15, "staffs", staffs);
                         __builder4.CloseComponent();
                     }
                     ));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(16, "\r\n        ");
                     __builder3.OpenComponent<MudBlazor.MudDatePicker>(17);
-                    __builder3.AddComponentParameter(18, "PickerClosed", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new Action(OnPickerChanaged)));
-                    __builder3.AddComponentParameter(19, "Date", (object)dt);
-                    __builder3.AddComponentParameter(20, "DateChanged", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.DateTime>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => dt = __value, dt)));
+                    __builder3.AddComponentParameter(18, "PickerClosed", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new Action(OnPickerChanaged)));
+                    __builder3.AddComponentParameter(19, "Date", dt);
+                    __builder3.AddComponentParameter(20, "DateChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.DateTime>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => dt = __value, dt)));
                     __builder3.CloseComponent();
                 }
                 ));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(21, "\r\n\r\n\r\n    ");
                 __builder2.OpenComponent<MudBlazor.MudExpansionPanels>(22);
-                __builder2.AddComponentParameter(23, "Gutters", (object)false);
-                __builder2.AddComponentParameter(24, "Class", (object)"mt-6");
+                __builder2.AddComponentParameter(23, "Gutters", false);
+                __builder2.AddComponentParameter(24, "Class", "mt-6");
                 __builder2.AddAttribute(25, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<MudBlazor.MudExpansionPanel>(26);
-                    __builder3.AddComponentParameter(27, "Gutters", (object)false);
-                    __builder3.AddComponentParameter(28, "Expanded", (object)true);
+                    __builder3.AddComponentParameter(27, "Gutters", false);
+                    __builder3.AddComponentParameter(28, "Expanded", true);
                     __builder3.AddAttribute(29, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenElement(30, "div");
                         __builder4.AddAttribute(31, "class", "d-flex");
                         __builder4.OpenComponent<MudBlazor.MudIcon>(32);
-                        __builder4.AddComponentParameter(33, "Icon", (object)"<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M19,3H5C3.9,3,3,3.9,3,5v14c0,1" +
+                        __builder4.AddComponentParameter(33, "Icon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M19,3H5C3.9,3,3,3.9,3,5v14c0,1" +
     ".1,0.9,2,2,2h14c1.1,0,2-0.9,2-2V5C21,3.9,20.1,3,19,3z M13.03,7.06L14.09,6l1.41,1.41 L16.91,6l1.06,1.06l-1.41,1.41l1.41,1.41l-1.06,1.06L15.5,9.54l-1.41,1.41l-1.06-1.06l1.41-1.41L13.03,7.06z M6.25,7.72h5v1.5h-5 V7.72z M11.5,16h-2v2H8v-2H6v-1.5h2v-2h1.5v2h2V16z M18,17.25h-5v-1.5h5V17.25z M18,14.75h-5v-1.5h5V14.75z\"/></g>");
-                        __builder4.AddComponentParameter(34, "Class", (object)"mr-3");
+                        __builder4.AddComponentParameter(34, "Class", "mr-3");
                         __builder4.CloseComponent();
                         __builder4.AddMarkupContent(35, "\r\n                    ");
                         __builder4.OpenComponent<MudBlazor.MudText>(36);
@@ -120,26 +120,26 @@ namespace BELVIRIA.Shared.Pages.Piece
                     __builder3.AddAttribute(39, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowPieceSumsTolist>(40);
-                        __builder4.AddComponentParameter(41, "pieces", (object)(entitys));
-                        __builder4.AddComponentParameter(42, "loading", (object)(loading));
-                        __builder4.AddComponentParameter(43, "searchString1", (object)(searchString));
-                        __builder4.AddComponentParameter(44, "dateTime", (object)(dt));
-                        __builder4.AddComponentParameter(45, "name", (object)(name));
+                        __builder4.AddComponentParameter(41, "pieces", entitys);
+                        __builder4.AddComponentParameter(42, "loading", loading);
+                        __builder4.AddComponentParameter(43, "searchString1", searchString);
+                        __builder4.AddComponentParameter(44, "dateTime", dt);
+                        __builder4.AddComponentParameter(45, "name", name);
                         __builder4.CloseComponent();
                     }
                     ));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(46, "\r\n\r\n        ");
                     __builder3.OpenComponent<MudBlazor.MudExpansionPanel>(47);
-                    __builder3.AddComponentParameter(48, "Gutters", (object)false);
+                    __builder3.AddComponentParameter(48, "Gutters", false);
                     __builder3.AddAttribute(49, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenElement(50, "div");
                         __builder4.AddAttribute(51, "class", "d-flex");
                         __builder4.OpenComponent<MudBlazor.MudIcon>(52);
-                        __builder4.AddComponentParameter(53, "Icon", (object)"<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 13h2v-2H3v2zm0 4h2v-2H3v2zm0-8h2V7H3" +
+                        __builder4.AddComponentParameter(53, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 13h2v-2H3v2zm0 4h2v-2H3v2zm0-8h2V7H3" +
     "v2zm4 4h14v-2H7v2zm0 4h14v-2H7v2zM7 7v2h14V7H7z\"/>");
-                        __builder4.AddComponentParameter(54, "Class", (object)"mr-3");
+                        __builder4.AddComponentParameter(54, "Class", "mr-3");
                         __builder4.CloseComponent();
                         __builder4.AddMarkupContent(55, "\r\n                    ");
                         __builder4.OpenComponent<MudBlazor.MudText>(56);
@@ -157,11 +157,11 @@ namespace BELVIRIA.Shared.Pages.Piece
                         __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.List>(60);
                         // The add link carries the current staff selection, which is empty when no
                         // one is selected.
-                        __builder4.AddComponentParameter(61, "Addurl", (object)("piece/add/" + name));
-                        __builder4.AddComponentParameter(62, "IsLoading", (object)(loading));
-                        __builder4.AddComponentParameter(63, "searchString1", (object)(searchString));
-                        __builder4.AddComponentParameter(64, "entitys", (object)(entitys));
-                        __builder4.AddComponentParameter(65, "entitysChanged", (object)Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IList<Models.DB.Piece>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => entitys = __value, entitys)));
+                        __builder4.AddComponentParameter(61, "Addurl", "piece/add/" + name);
+                        __builder4.AddComponentParameter(62, "IsLoading", loading);
+                        __builder4.AddComponentParameter(63, "searchString1", searchString);
+                        __builder4.AddComponentParameter(64, "entitys", entitys);
+                        __builder4.AddComponentParameter(65, "entitysChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IList<Models.DB.Piece>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => entitys = __value, entitys)));
                         __builder4.CloseComponent();
                     }
                     ));

@@ -94,7 +94,7 @@ public class ListInventory : ComponentBase
                 {
                     label.AddMarkupContent(23, "0库存");
                     label.OpenComponent<MudChip<int>>(24);
-                    label.AddComponentParameter(25, "Size", (Size?)Size.Small);
+                    label.AddComponentParameter(25, "Size", Size.Small);
                     label.AddAttribute(26, "ChildContent", (RenderFragment)(chip =>
                     {
                         // The chip shows the zero-stock count from the last list load.

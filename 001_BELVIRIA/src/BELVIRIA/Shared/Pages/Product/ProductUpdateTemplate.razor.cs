@@ -85,7 +85,7 @@ public class ProductUpdateTemplate : ComponentBase
                         {
                             stackContent.AddContent(22, item.CategoryName);
                             stackContent.OpenComponent<MyPrice>(23);
-                            stackContent.AddComponentParameter(24, "num", (decimal?)item.CategoryPrice);
+                            stackContent.AddComponentParameter(24, "num", item.CategoryPrice);
                             stackContent.CloseComponent();
                         }));
                         itemContent.CloseComponent();
@@ -109,7 +109,7 @@ public class ProductUpdateTemplate : ComponentBase
                                 stackContent.CloseComponent();
                                 stackContent.AddContent(33, child.CategoryName);
                                 stackContent.OpenComponent<MyPrice>(34);
-                                stackContent.AddComponentParameter(35, "num", (decimal?)child.CategoryPrice);
+                                stackContent.AddComponentParameter(35, "num", child.CategoryPrice);
                                 stackContent.CloseComponent();
                             }));
                             childContent.CloseComponent();

@@ -35,7 +35,7 @@ namespace BELVIRIA.Shared.Pages.Staff
             // Sequence numbers are fixed literals so Blazor's diff can match frames between
             // renders; keep them unique and never compute them.
             builder.OpenComponent<MyAuthorizedView>(0);
-            builder.AddComponentParameter(1, "Permissions", (Permissions?)Permissions.Update);
+            builder.AddComponentParameter(1, "Permissions", Permissions.Update);
             builder.AddAttribute(2, "Authorized", (RenderFragment)(authorized =>
             {
                 authorized.OpenComponent<MyEditForm<Models.DB.Staff>>(3);

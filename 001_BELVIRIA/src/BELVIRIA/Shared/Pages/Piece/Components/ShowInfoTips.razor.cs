@@ -29,7 +29,7 @@ public partial class ShowInfoTips : ComponentBase
             if (model.DateTime.HasValue && MainTemplete.settings.IsOverTime(model.DateTime.Value))
             {
                 builder.OpenComponent<MudChip<string>>(0);
-                builder.AddComponentParameter(1, "Color", (Color?)Color.Info);
+                builder.AddComponentParameter(1, "Color", Color.Info);
                 builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(chip =>
                 {
                     chip.AddMarkupContent(3, "加班");
@@ -41,7 +41,7 @@ public partial class ShowInfoTips : ComponentBase
             if (!model.IsSingle)
             {
                 builder.OpenComponent<MudChip<string>>(4);
-                builder.AddComponentParameter(5, "Color", (Color?)Color.Warning);
+                builder.AddComponentParameter(5, "Color", Color.Warning);
                 builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(chip =>
                 {
                     chip.AddContent(7, model.Group);

@@ -131,7 +131,7 @@ public partial class ShowPieceCount : ComponentBase
             {
                 th.OpenComponent<MyQuantity>(41);
                 // Sum skips null quantities, and a null list totals zero.
-                th.AddComponentParameter(42, "num", (decimal?)(productSls?.Sum(s => s.Quantity)).GetValueOrDefault());
+                th.AddComponentParameter(42, "num", (productSls?.Sum(s => s.Quantity)).GetValueOrDefault());
                 th.CloseComponent();
             }));
             foot.CloseComponent();

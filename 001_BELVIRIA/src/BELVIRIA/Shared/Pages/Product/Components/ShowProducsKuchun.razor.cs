@@ -88,7 +88,7 @@ public class ShowProducsKuchun : ComponentBase
             row.AddComponentParameter(40, "ChildContent", (RenderFragment)(cell =>
             {
                 cell.OpenComponent<MyQuantity>(41);
-                cell.AddComponentParameter(42, "num", (decimal?)context.Quantity);
+                cell.AddComponentParameter(42, "num", context.Quantity);
                 cell.CloseComponent();
             }));
             row.CloseComponent();
@@ -108,7 +108,7 @@ public class ShowProducsKuchun : ComponentBase
                 cell.OpenComponent<MyQuantity>(50);
                 // The total covers every item in products, not only the rows left after filtering;
                 // a null list gives no total, as the table itself accepts it.
-                cell.AddComponentParameter(51, "num", (decimal?)products?.Sum(s => s.Quantity));
+                cell.AddComponentParameter(51, "num", products?.Sum(s => s.Quantity));
                 cell.CloseComponent();
             }));
             footer.CloseComponent();
