@@ -11,6 +11,7 @@ using BELVIRIA.Shared.Base.Shared;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 
 namespace BELVIRIA.Shared.Pages.Category
@@ -79,7 +80,7 @@ namespace BELVIRIA.Shared.Pages.Category
 			builder.AddAttribute(9, "Authorized", (RenderFragment)(authorized =>
 			{
 				authorized.OpenComponent<MudTh>(0);
-				authorized.AddComponentParameter(1, "id", "capureignordelement");
+				authorized.AddComponentParameter(1, "id", MySettings.CaptureIgnoredElementId);
 				authorized.AddAttribute(2, "ChildContent", (RenderFragment)(th => th.AddContent(0, "操作")));
 				authorized.CloseComponent();
 			}));
@@ -370,7 +371,7 @@ namespace BELVIRIA.Shared.Pages.Category
 			}
 			else
 			{
-				Snackbar.Add(res?.ErrMsg ?? "操作失败，请稍后重试。", Severity.Error);
+				Snackbar.Add(res?.ErrMsg ?? MySettings.FailedString, Severity.Error);
 				
 			}
 			// On success this is whatever ErrMsg the response carries, and null when there is no

@@ -13,6 +13,7 @@ using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 
@@ -81,7 +82,7 @@ namespace BELVIRIA.Shared.Pages.Group
             builder.AddAttribute(5, "Authorized", (RenderFragment)(authorized =>
             {
                 authorized.OpenComponent<MudTh>(6);
-                authorized.AddAttribute(7, "id", "capureignordelement");
+                authorized.AddAttribute(7, "id", MySettings.CaptureIgnoredElementId);
                 authorized.AddAttribute(8, "ChildContent", (RenderFragment)(th => th.AddMarkupContent(9, "操作")));
                 authorized.CloseComponent();
             }));
@@ -196,7 +197,7 @@ namespace BELVIRIA.Shared.Pages.Group
                 {
 
                     Snackbar.Add(
-                      response?.ErrMsg ?? "操作失败，请稍后重试。",
+                      response?.ErrMsg ?? MySettings.FailedString,
                       Severity.Error);
                 }
                 // ErrMsg is returned on success too, so callers get null unless the server

@@ -6,6 +6,7 @@ using BELVIRIA.Shared.Base;
 using BELVIRIA.Shared.Base.Shared;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 namespace BELVIRIA.Shared.Pages.Settings
@@ -73,7 +74,7 @@ namespace BELVIRIA.Shared.Pages.Settings
                 {
                     // Shows the server's message when one is returned, falling back to a generic
                     // failure text.
-                    Snackbar.Add(err?.ErrMsg ?? "操作失败，请稍后重试。", Severity.Error);
+                    Snackbar.Add(err?.ErrMsg ?? MySettings.FailedString, Severity.Error);
                 }
             }
         }

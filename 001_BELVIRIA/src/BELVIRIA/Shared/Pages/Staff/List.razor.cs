@@ -5,6 +5,7 @@ using BELVIRIA.Shared.Models;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 
@@ -63,7 +64,7 @@ public partial class List
         }
         else
         {
-            Snackbar.Add(respond?.ErrMsg ?? "操作失败，请稍后重试。", Severity.Error);
+            Snackbar.Add(respond?.ErrMsg ?? MySettings.FailedString, Severity.Error);
         }
         return respond?.ErrMsg ?? string.Empty;
     }

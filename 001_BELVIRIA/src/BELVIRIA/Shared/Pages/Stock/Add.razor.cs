@@ -8,6 +8,7 @@ using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 
@@ -124,7 +125,7 @@ namespace BELVIRIA.Shared.Pages.Stock
             else
             {
                 // 操作失败，更新错误消息
-                err.ErrMsg = result?.ErrMsg ?? "操作失败，请稍后重试。";
+                err.ErrMsg = result?.ErrMsg ?? MySettings.FailedString;
             }
         }
         bool loading;

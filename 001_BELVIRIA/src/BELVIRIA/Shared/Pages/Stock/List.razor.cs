@@ -3,6 +3,7 @@ using MudBlazor;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 
@@ -44,10 +45,10 @@ public partial class List
 				}
 			}
 			else
-				Snackbar.Add(err?.ErrMsg ?? "操作失败，请稍后重试。", Severity.Error);
+				Snackbar.Add(err?.ErrMsg ?? MySettings.FailedString, Severity.Error);
 
 			// Returns the message even on success.
-			return err?.ErrMsg ?? "操作失败，请稍后重试。";
+			return err?.ErrMsg ?? MySettings.FailedString;
 		}
 	}
 }

@@ -3,6 +3,7 @@ using MudBlazor;
 using BELVIRIA.Shared.Base.Shared;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Pages.Piece.Components;
 
@@ -45,8 +46,8 @@ public partial class List
 				}
 			}
 			else
-				Snackbar.Add(err?.ErrMsg ?? "操作失败，请稍后重试。", Severity.Error);
-			return err?.ErrMsg ?? "操作失败，请稍后重试。";
+				Snackbar.Add(err?.ErrMsg ?? MySettings.FailedString, Severity.Error);
+			return err?.ErrMsg ?? MySettings.FailedString;
 		}
 	}
 }

@@ -5,6 +5,7 @@ using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 
 namespace BELVIRIA.Shared.Pages.Product.Components
@@ -53,12 +54,12 @@ namespace BELVIRIA.Shared.Pages.Product.Components
             }
             else
             {
-                Snackbar.Add(err?.ErrMsg ?? "操作失败，请稍后重试。", Severity.Error);
+                Snackbar.Add(err?.ErrMsg ?? MySettings.FailedString, Severity.Error);
             }
 
             // The delete button's callback drops the returned text, so the snackbars above are what
             // the user sees.
-            return err?.ErrMsg ?? "操作失败，请稍后重试。";
+            return err?.ErrMsg ?? MySettings.FailedString;
         }
         [Parameter]
         public string searchString1 { get; set; } = string.Empty;
