@@ -284,8 +284,8 @@ public class Edit : ComponentBase
             using var _ = new MyDisposableService((value) => issubmitting = value);
             // The PUT goes to the route id, not model.Id. The result is stored in err so that the
             // form shows any error message.
-            var res = err = await _http.PutAsync<Models.DB.Category>($"evtano/category/{id}", model);
-            if(res?.IsSuccess == true)
+            err = await _http.PutAsync<Models.DB.Category>($"evtano/category/{id}", model);
+            if(err?.IsSuccess == true)
                 _nav.NavigateTo("category");
         }
     }

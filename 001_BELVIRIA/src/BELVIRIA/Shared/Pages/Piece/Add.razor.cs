@@ -75,8 +75,7 @@ namespace BELVIRIA.Shared.Pages.Piece
 
                     // The daily record route needs a date; without one the server stored today,
                     // e.g. 2024-03-05 becomes "piece/2024-03-05/Alice".
-                    string url = $"piece/{model.DateTime ?? DateTime.Today:yyyy-MM-dd}/{model.StaffName}";
-                    _nav.NavigateTo(url);
+                    _nav.NavigateTo($"piece/{model.DateTime ?? DateTime.Today:yyyy-MM-dd}/{model.StaffName}");
                 }
             }
         }

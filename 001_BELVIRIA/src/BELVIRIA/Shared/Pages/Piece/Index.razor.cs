@@ -214,8 +214,7 @@ namespace BELVIRIA.Shared.Pages.Piece
                 // The search segment is not carried into this URL, so picking staff or a date
                 // drops any product filter. For example, 2024 March 5 with staff A and B gives
                 // "piece/2024-03-05/A,B".
-                string url = $"piece/{dt:yyyy-MM-dd}/{name}";
-                _nav.NavigateTo(url, false);
+                _nav.NavigateTo($"piece/{dt:yyyy-MM-dd}/{name}", false);
             }
         }
         private async System.Threading.Tasks.Task Show()

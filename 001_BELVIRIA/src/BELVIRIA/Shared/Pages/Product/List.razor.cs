@@ -190,8 +190,7 @@ public class List : ComponentBase
         var cats = categories.Select(s => s.Id).Distinct();
         // Distinct ids are joined with underscores, e.g. ids 3 and 7 become "3_7". An empty
         // selection gives "", which clears the category filter.
-        var cat = string.Join('_', cats);
-        Category = cat;
+        Category = string.Join('_', cats);
         NavigateTo();
     }
 
@@ -233,8 +232,7 @@ public class List : ComponentBase
         {
             // Categories come from the memory-cached call, while products are fetched fresh for
             // every parameter change.
-            var data = await _http.GetMemoryCacheAsync<IList<Models.DB.Category>>($"evtano/category", token);
-            categories = data;
+            categories = await _http.GetMemoryCacheAsync<IList<Models.DB.Category>>($"evtano/category", token);
             var data1 = await _http.GetAsync<IList<Models.DB.Product>>($"evtano/product/search?search={Uri.EscapeDataString(searchString ?? string.Empty)}&ismarkd={IsMarked}&category={Category}", token);
             if (!token.IsCancellationRequested) products = data1;
             OrderProducts();

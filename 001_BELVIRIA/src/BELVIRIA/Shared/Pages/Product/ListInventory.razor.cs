@@ -358,8 +358,7 @@ public class ListInventory : ComponentBase
         try
         {
             // 2025/2/11 增加分类查询
-            var categoriesTask = _http.GetMemoryCacheAsync<IList<Models.DB.Category>>("evtano/category", token);
-            categories = await categoriesTask;
+            categories = await _http.GetMemoryCacheAsync<IList<Models.DB.Category>>("evtano/category", token);
 
             // 如果 id 不为空，则获取产品详情 一个产品
             if (id > 0)
@@ -369,8 +368,7 @@ public class ListInventory : ComponentBase
                 Is0Kuchun = true;
                 // 2025/3/25 获取产品信息和计件记录
 
-                var productTask = _http.GetAsync<Models.DB.Product?>($"evtano/product/{id}", token);
-                var product = await productTask;
+                var product = await _http.GetAsync<Models.DB.Product?>($"evtano/product/{id}", token);
                 if (product != null)
                 {
                     // The product is wrapped in a one-item list so the same stock table can show
@@ -396,8 +394,7 @@ public class ListInventory : ComponentBase
                     {
                         if (t.Exception == null)
                         {
-                            var v = stocksTask.Result;
-                            stocks = v?.OrderByDescending(o => o.Timestamp).ToList();
+                            stocks = stocksTask.Result?.OrderByDescending(o => o.Timestamp).ToList();
                         }
                         StateHasChanged();
                     }));
@@ -411,8 +408,7 @@ public class ListInventory : ComponentBase
 
             // The search text is escaped but Category is passed as it stands. Category is the
             // underscore-joined id string built in selectedChanged, or null.
-            var productsTask = _http.GetAsync<IList<Models.DB.Product>>($"evtano/product/search?search={Uri.EscapeDataString(searchString ?? string.Empty)}&ismarkd={IsMarked}&category={Category}", token);
-            var found = await productsTask;
+            var found = await _http.GetAsync<IList<Models.DB.Product>>($"evtano/product/search?search={Uri.EscapeDataString(searchString ?? string.Empty)}&ismarkd={IsMarked}&category={Category}", token);
             // A load cancelled by a newer one leaves the list to the newer load.
             if (token.IsCancellationRequested) return;
             products = found;
@@ -464,8 +460,7 @@ public class ListInventory : ComponentBase
         // "3_5". An empty selection gives an empty string, which leaves the Category segment
         // empty.
         var categoryIds = categories.Select(s => s.Id).Distinct();
-        var categoryString = string.Join("_", categoryIds);
-        Category = categoryString;
+        Category = string.Join("_", categoryIds);
         NavigateTo();
     }
 }

@@ -171,8 +171,7 @@ public class ProductUpdateTemplate : ComponentBase
         }
         if (categories == null)
         {
-            var lxx = await _http.GetMemoryCacheAsync<IList<Models.DB.Category>>("evtano/category");
-            categories = lxx;
+            categories = await _http.GetMemoryCacheAsync<IList<Models.DB.Category>>("evtano/category");
         }
     }
     private void OnFileSelected(IBrowserFile file)

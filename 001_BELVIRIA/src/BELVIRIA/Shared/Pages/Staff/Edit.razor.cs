@@ -81,9 +81,7 @@ namespace BELVIRIA.Shared.Pages.Staff
         {
             // This runs on every parameter change, so a new id reloads the record and replaces any
             // unsaved edits.
-            var d = await _http.GetAsync<Models.DB.Staff>($"evtano/staff/{id}");
-
-            model = d;
+            model = await _http.GetAsync<Models.DB.Staff>($"evtano/staff/{id}");
         }
 
         private async Task submit()
@@ -100,8 +98,7 @@ namespace BELVIRIA.Shared.Pages.Staff
 
             using (new MyDisposableService(value => issubmitting = value))
             {
-                var r = await _http.PutAsync($"evtano/staff/{id}", model);
-                err = r;
+                err = await _http.PutAsync($"evtano/staff/{id}", model);
                 // The page leaves only on success; a failed or null result stays in err for the
                 // form to show. The path is relative to the base URI.
                 if (err?.IsSuccess ?? false) _nav.NavigateTo("staff");

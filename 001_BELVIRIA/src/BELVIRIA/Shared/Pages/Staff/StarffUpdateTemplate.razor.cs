@@ -45,8 +45,7 @@ namespace BELVIRIA.Shared.Pages.Staff
             {
                 return string.Empty;
             }
-            Models.DB.Group? o = groups.FirstOrDefault(f => f.Id == groupId);
-            return o?.Name ?? string.Empty;
+            return groups.FirstOrDefault(f => f.Id == groupId)?.Name ?? string.Empty;
         }
     }
 }
