@@ -183,12 +183,12 @@ namespace BELVIRIA.Shared.Pages.Group
                 {
                     // SingleOrDefault throws if two loaded groups share this Id. If the group is
                     // not in the local list, no success message is shown.
-                    var tmodel = groups?.SingleOrDefault(s => s.Id == id);
-                    if (tmodel != null)
+                    var group = groups?.SingleOrDefault(s => s.Id == id);
+                    if (group != null)
                     {
-                        groups?.Remove(tmodel);
+                        groups?.Remove(group);
                         Snackbar.Add(
-                                  $"{tmodel.Name}已经被删除",
+                                  $"{group.Name}已经被删除",
                                   Severity.Success);
                     }
 

@@ -50,128 +50,128 @@ namespace BELVIRIA.Shared.Pages.Piece
 
 
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<MudBlazor.MudStack>(0);
-            __builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+            builder.OpenComponent<MudBlazor.MudStack>(0);
+            builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((stack) =>
             {
-                __builder2.OpenComponent<MudBlazor.MudToolBar>(2);
-                __builder2.AddComponentParameter(3, "WrapContent", true);
-                __builder2.AddAttribute(4, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                stack.OpenComponent<MudBlazor.MudToolBar>(2);
+                stack.AddComponentParameter(3, "WrapContent", true);
+                stack.AddAttribute(4, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((toolbar) =>
                 {
-                    __builder3.OpenComponent<MudBlazor.MudSelect<string>>(5);
-                    __builder3.AddComponentParameter(6, "MultiSelection", true);
-                    __builder3.AddComponentParameter(7, "MultiSelectionTextFunc", new Func<System.Collections.Generic.List<string>, string>(GetMultiSelectionText));
-                    __builder3.AddComponentParameter(8, "SelectAll", true);
-                    __builder3.AddComponentParameter(9, "SelectAllText", "选择全部");
-                    __builder3.AddComponentParameter(10, "Placeholder", "选择");
-                    __builder3.AddComponentParameter(11, "SelectedValuesChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IEnumerable<string>>(this, new Action<System.Collections.Generic.IEnumerable<string>>(OnSelectedAll)));
+                    toolbar.OpenComponent<MudBlazor.MudSelect<string>>(5);
+                    toolbar.AddComponentParameter(6, "MultiSelection", true);
+                    toolbar.AddComponentParameter(7, "MultiSelectionTextFunc", new Func<System.Collections.Generic.List<string>, string>(GetMultiSelectionText));
+                    toolbar.AddComponentParameter(8, "SelectAll", true);
+                    toolbar.AddComponentParameter(9, "SelectAllText", "选择全部");
+                    toolbar.AddComponentParameter(10, "Placeholder", "选择");
+                    toolbar.AddComponentParameter(11, "SelectedValuesChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IEnumerable<string>>(this, new Action<System.Collections.Generic.IEnumerable<string>>(OnSelectedAll)));
                     // Until the first successful load fills staffs, there is nothing to choose, so
                     // the selector is disabled.
-                    __builder3.AddComponentParameter(12, "Disabled", staffs == null);
+                    toolbar.AddComponentParameter(12, "Disabled", staffs == null);
                     // The choice the address holds, so the picker shows whom the list is filtered by.
-                    __builder3.AddComponentParameter(66, "SelectedValues", _options);
-                    __builder3.AddAttribute(13, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    toolbar.AddComponentParameter(66, "SelectedValues", _options);
+                    toolbar.AddAttribute(13, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((items) =>
                     {
-                        __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowStaffSelectItem>(14);
-                        __builder4.AddComponentParameter(15, "staffs", staffs);
-                        __builder4.CloseComponent();
+                        items.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowStaffSelectItem>(14);
+                        items.AddComponentParameter(15, "staffs", staffs);
+                        items.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(16, "\r\n        ");
-                    __builder3.OpenComponent<MudBlazor.MudDatePicker>(17);
-                    __builder3.AddComponentParameter(18, "PickerClosed", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new Action(OnPickerChanaged)));
-                    __builder3.AddComponentParameter(19, "Date", dt);
-                    __builder3.AddComponentParameter(20, "DateChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.DateTime>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => dt = __value, dt)));
-                    __builder3.CloseComponent();
+                    toolbar.CloseComponent();
+                    toolbar.AddMarkupContent(16, "\r\n        ");
+                    toolbar.OpenComponent<MudBlazor.MudDatePicker>(17);
+                    toolbar.AddComponentParameter(18, "PickerClosed", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, new Action(OnPickerChanaged)));
+                    toolbar.AddComponentParameter(19, "Date", dt);
+                    toolbar.AddComponentParameter(20, "DateChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Nullable<System.DateTime>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => dt = value, dt)));
+                    toolbar.CloseComponent();
                 }
                 ));
-                __builder2.CloseComponent();
-                __builder2.AddMarkupContent(21, "\r\n\r\n\r\n    ");
-                __builder2.OpenComponent<MudBlazor.MudExpansionPanels>(22);
-                __builder2.AddComponentParameter(23, "Gutters", false);
-                __builder2.AddComponentParameter(24, "Class", "mt-6");
-                __builder2.AddAttribute(25, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) =>
+                stack.CloseComponent();
+                stack.AddMarkupContent(21, "\r\n\r\n\r\n    ");
+                stack.OpenComponent<MudBlazor.MudExpansionPanels>(22);
+                stack.AddComponentParameter(23, "Gutters", false);
+                stack.AddComponentParameter(24, "Class", "mt-6");
+                stack.AddAttribute(25, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((panels) =>
                 {
-                    __builder3.OpenComponent<MudBlazor.MudExpansionPanel>(26);
-                    __builder3.AddComponentParameter(27, "Gutters", false);
-                    __builder3.AddComponentParameter(28, "Expanded", true);
-                    __builder3.AddAttribute(29, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    panels.OpenComponent<MudBlazor.MudExpansionPanel>(26);
+                    panels.AddComponentParameter(27, "Gutters", false);
+                    panels.AddComponentParameter(28, "Expanded", true);
+                    panels.AddAttribute(29, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((title) =>
                     {
-                        __builder4.OpenElement(30, "div");
-                        __builder4.AddAttribute(31, "class", "d-flex");
-                        __builder4.OpenComponent<MudBlazor.MudIcon>(32);
-                        __builder4.AddComponentParameter(33, "Icon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M19,3H5C3.9,3,3,3.9,3,5v14c0,1" +
+                        title.OpenElement(30, "div");
+                        title.AddAttribute(31, "class", "d-flex");
+                        title.OpenComponent<MudBlazor.MudIcon>(32);
+                        title.AddComponentParameter(33, "Icon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M19,3H5C3.9,3,3,3.9,3,5v14c0,1" +
     ".1,0.9,2,2,2h14c1.1,0,2-0.9,2-2V5C21,3.9,20.1,3,19,3z M13.03,7.06L14.09,6l1.41,1.41 L16.91,6l1.06,1.06l-1.41,1.41l1.41,1.41l-1.06,1.06L15.5,9.54l-1.41,1.41l-1.06-1.06l1.41-1.41L13.03,7.06z M6.25,7.72h5v1.5h-5 V7.72z M11.5,16h-2v2H8v-2H6v-1.5h2v-2h1.5v2h2V16z M18,17.25h-5v-1.5h5V17.25z M18,14.75h-5v-1.5h5V14.75z\"/></g>");
-                        __builder4.AddComponentParameter(34, "Class", "mr-3");
-                        __builder4.CloseComponent();
-                        __builder4.AddMarkupContent(35, "\r\n                    ");
-                        __builder4.OpenComponent<MudBlazor.MudText>(36);
-                        __builder4.AddAttribute(37, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
+                        title.AddComponentParameter(34, "Class", "mr-3");
+                        title.CloseComponent();
+                        title.AddMarkupContent(35, "\r\n                    ");
+                        title.OpenComponent<MudBlazor.MudText>(36);
+                        title.AddAttribute(37, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((text) =>
                         {
-                            __builder5.AddMarkupContent(38, "名称汇总");
+                            text.AddMarkupContent(38, "名称汇总");
                         }
                         ));
-                        __builder4.CloseComponent();
-                        __builder4.CloseElement();
+                        title.CloseComponent();
+                        title.CloseElement();
                     }
                     ));
-                    __builder3.AddAttribute(39, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    panels.AddAttribute(39, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((content) =>
                     {
-                        __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowPieceSumsTolist>(40);
-                        __builder4.AddComponentParameter(41, "pieces", entitys);
-                        __builder4.AddComponentParameter(42, "loading", loading);
-                        __builder4.AddComponentParameter(43, "searchString1", searchString);
-                        __builder4.AddComponentParameter(44, "dateTime", dt);
-                        __builder4.AddComponentParameter(45, "name", name);
-                        __builder4.CloseComponent();
+                        content.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.ShowPieceSumsTolist>(40);
+                        content.AddComponentParameter(41, "pieces", entitys);
+                        content.AddComponentParameter(42, "loading", loading);
+                        content.AddComponentParameter(43, "searchString1", searchString);
+                        content.AddComponentParameter(44, "dateTime", dt);
+                        content.AddComponentParameter(45, "name", name);
+                        content.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(46, "\r\n\r\n        ");
-                    __builder3.OpenComponent<MudBlazor.MudExpansionPanel>(47);
-                    __builder3.AddComponentParameter(48, "Gutters", false);
-                    __builder3.AddAttribute(49, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    panels.CloseComponent();
+                    panels.AddMarkupContent(46, "\r\n\r\n        ");
+                    panels.OpenComponent<MudBlazor.MudExpansionPanel>(47);
+                    panels.AddComponentParameter(48, "Gutters", false);
+                    panels.AddAttribute(49, "TitleContent", (Microsoft.AspNetCore.Components.RenderFragment)((title) =>
                     {
-                        __builder4.OpenElement(50, "div");
-                        __builder4.AddAttribute(51, "class", "d-flex");
-                        __builder4.OpenComponent<MudBlazor.MudIcon>(52);
-                        __builder4.AddComponentParameter(53, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 13h2v-2H3v2zm0 4h2v-2H3v2zm0-8h2V7H3" +
+                        title.OpenElement(50, "div");
+                        title.AddAttribute(51, "class", "d-flex");
+                        title.OpenComponent<MudBlazor.MudIcon>(52);
+                        title.AddComponentParameter(53, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 13h2v-2H3v2zm0 4h2v-2H3v2zm0-8h2V7H3" +
     "v2zm4 4h14v-2H7v2zm0 4h14v-2H7v2zM7 7v2h14V7H7z\"/>");
-                        __builder4.AddComponentParameter(54, "Class", "mr-3");
-                        __builder4.CloseComponent();
-                        __builder4.AddMarkupContent(55, "\r\n                    ");
-                        __builder4.OpenComponent<MudBlazor.MudText>(56);
-                        __builder4.AddAttribute(57, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) =>
+                        title.AddComponentParameter(54, "Class", "mr-3");
+                        title.CloseComponent();
+                        title.AddMarkupContent(55, "\r\n                    ");
+                        title.OpenComponent<MudBlazor.MudText>(56);
+                        title.AddAttribute(57, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((text) =>
                         {
-                            __builder5.AddMarkupContent(58, "计件流水");
+                            text.AddMarkupContent(58, "计件流水");
                         }
                         ));
-                        __builder4.CloseComponent();
-                        __builder4.CloseElement();
+                        title.CloseComponent();
+                        title.CloseElement();
                     }
                     ));
-                    __builder3.AddAttribute(59, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) =>
+                    panels.AddAttribute(59, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((content) =>
                     {
-                        __builder4.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.List>(60);
+                        content.OpenComponent<BELVIRIA.Shared.Pages.Piece.Components.List>(60);
                         // The add link carries the current staff selection, which is empty when no
                         // one is selected.
-                        __builder4.AddComponentParameter(61, "Addurl", "piece/add/" + name);
-                        __builder4.AddComponentParameter(62, "IsLoading", loading);
-                        __builder4.AddComponentParameter(63, "searchString1", searchString);
-                        __builder4.AddComponentParameter(64, "entitys", entitys);
-                        __builder4.AddComponentParameter(65, "entitysChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IList<Models.DB.Piece>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => entitys = __value, entitys)));
-                        __builder4.CloseComponent();
+                        content.AddComponentParameter(61, "Addurl", "piece/add/" + name);
+                        content.AddComponentParameter(62, "IsLoading", loading);
+                        content.AddComponentParameter(63, "searchString1", searchString);
+                        content.AddComponentParameter(64, "entitys", entitys);
+                        content.AddComponentParameter(65, "entitysChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.Collections.Generic.IList<Models.DB.Piece>>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => entitys = value, entitys)));
+                        content.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
+                    panels.CloseComponent();
                 }
                 ));
-                __builder2.CloseComponent();
+                stack.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         string GetMultiSelectionText(System.Collections.Generic.List<string> selectedValues)
@@ -247,8 +247,8 @@ namespace BELVIRIA.Shared.Pages.Piece
                 // this request uses the new source.
                 cts = cts.HandleCancelToken();
                 var token = cts.Token;
-                var d = await _http.GetAsync<System.Collections.Generic.IList<Models.DB.Piece>>($"evtano/piece/where?date={dt:yyyy-MM-dd}",token);
-                if (d != null)
+                var dayPieces = await _http.GetAsync<System.Collections.Generic.IList<Models.DB.Piece>>($"evtano/piece/where?date={dt:yyyy-MM-dd}",token);
+                if (dayPieces != null)
                 {
                     // The staff list is built from every record of the day, before any filtering,
                     // so the selector always offers everyone who worked that date. DistinctBy
@@ -258,7 +258,7 @@ namespace BELVIRIA.Shared.Pages.Piece
                            Enumerable.ThenBy(
                         Enumerable.OrderBy(
                            Enumerable.DistinctBy(
-                               d.
+                               dayPieces.
                            Select(x => new Models.DB.Staff() { Name = x.StaffName, StaffID = x.StaffID }),
                                         d => d.Name
                              ),
@@ -269,8 +269,8 @@ namespace BELVIRIA.Shared.Pages.Piece
                         );
                     //人员选择
                     entitys = Enumerable.Count(_options) <= 0
-                                  ? d
-                                  : d.Where(x => _options.Contains(x.StaffName)).ToList();
+                                  ? dayPieces
+                                  : dayPieces.Where(x => _options.Contains(x.StaffName)).ToList();
 
                     //搜索
                     if (!string.IsNullOrEmpty(this.searchString))
@@ -284,7 +284,7 @@ namespace BELVIRIA.Shared.Pages.Piece
                     // Category totals are taken from the full day's records, not from the filtered
                     // list. Records without a category fall into a single null-keyed group. Sum
                     // skips null quantities, so 3, null and 5 give 8.
-                    productCategorySl = d
+                    productCategorySl = dayPieces
                     .GroupBy(g => g.Product?.Category?.FullName)
                     .Select(s => new Models.Models.ProductCategorySl { Category = s.Key, Quantity = s.Sum(c => c.Quantity) })
                     .ToList();

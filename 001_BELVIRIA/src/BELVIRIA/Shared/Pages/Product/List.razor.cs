@@ -233,8 +233,8 @@ public class List : ComponentBase
             // Categories come from the memory-cached call, while products are fetched fresh for
             // every parameter change.
             categories = await _http.GetMemoryCacheAsync<IList<Models.DB.Category>>($"evtano/category", token);
-            var data1 = await _http.GetAsync<IList<Models.DB.Product>>($"evtano/product/search?search={Uri.EscapeDataString(searchString ?? string.Empty)}&ismarkd={IsMarked}&category={Category}", token);
-            if (!token.IsCancellationRequested) products = data1;
+            var found = await _http.GetAsync<IList<Models.DB.Product>>($"evtano/product/search?search={Uri.EscapeDataString(searchString ?? string.Empty)}&ismarkd={IsMarked}&category={Category}", token);
+            if (!token.IsCancellationRequested) products = found;
             OrderProducts();
         }
         catch (Exception)

@@ -43,7 +43,7 @@ namespace BELVIRIA.Shared.Pages.Settings
                 starttime = model.OverTimeStart.ToTimeSpan();
         }
         static Models.DB.Settings? copy(Models.DB.Settings? s) => s == null ? null : JsonSerializer.Deserialize<Models.DB.Settings>(JsonSerializer.Serialize(s));
-        IEnumerable<Models.DB.Settings.OverTimePlanOptions> temp = Enum.GetValues(typeof(Models.DB.Settings.OverTimePlanOptions)).Cast<Models.DB.Settings.OverTimePlanOptions>();
+        IEnumerable<Models.DB.Settings.OverTimePlanOptions> planOptions = Enum.GetValues(typeof(Models.DB.Settings.OverTimePlanOptions)).Cast<Models.DB.Settings.OverTimePlanOptions>();
         private string tostring(Models.DB.Settings.OverTimePlanOptions op)
         {
             if (op == Models.DB.Settings.OverTimePlanOptions.add)

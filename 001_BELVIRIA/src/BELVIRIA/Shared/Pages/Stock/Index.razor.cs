@@ -54,8 +54,8 @@ namespace BELVIRIA.Shared.Pages.Stock
             // A newer call cancels the request still running; only the newest call sets the list
             // and clears loading when it ends.
             cts = cts.HandleCancelToken();
-            var c = cts.Token;
-            using (var service = new MyDisposableService(value => { if (!c.IsCancellationRequested) loading = value; }))
+            var token = cts.Token;
+            using (var service = new MyDisposableService(value => { if (!token.IsCancellationRequested) loading = value; }))
             {
                 if (dt1 == null) dt1 = _dateRange.Start;
                 if (dt2 == null) dt2 = _dateRange.End;
@@ -63,8 +63,8 @@ namespace BELVIRIA.Shared.Pages.Stock
                 var url = $"evtano/stock/where?date1={dt1:yyyy-MM-dd}&date2={dt2:yyyy-MM-dd}&productid={id}&search={Uri.EscapeDataString(searchString1 ?? string.Empty)}";
                 try
                 {
-                    var result = await _http.GetAsync<IList<Models.DB.Stock>>(url, c);
-                    if (!c.IsCancellationRequested) entitys = result;
+                    var result = await _http.GetAsync<IList<Models.DB.Stock>>(url, token);
+                    if (!token.IsCancellationRequested) entitys = result;
                 }
                 catch (Exception)
                 {

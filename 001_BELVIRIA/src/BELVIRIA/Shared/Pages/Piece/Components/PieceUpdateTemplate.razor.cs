@@ -57,24 +57,24 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
                     Model.DateTime = DateTime.Now;
                     Model.StaffID = staff.StaffID;
                     Model.Group = staff.Group?.Name ?? string.Empty;
-                    var pp = await _localstorage.GetItemAsync<Models.DB.Piece>(staffName);
-                    if (pp is not null)
+                    var lastPiece = await _localstorage.GetItemAsync<Models.DB.Piece>(staffName);
+                    if (lastPiece is not null)
                     {
-                        Model.ProductId = pp.ProductId;
+                        Model.ProductId = lastPiece.ProductId;
                         // The stored entry only supplies the product id; the product itself is
                         // fetched fresh, so a product deleted since then leaves the form without
                         // one and keeps the staff's default group.
-                        var pr = await _productLists.GetProductAsync(Model.ProductId);
-                        if (pr is not null)
+                        var lastProduct = await _productLists.GetProductAsync(Model.ProductId);
+                        if (lastProduct is not null)
                         {
-                            product = pr;
+                            product = lastProduct;
                             // Runs after Model.DateTime was set to now above, so the price is
                             // recalculated for the current time rather than the stored entry's.
                             await productChanged(product);
                             // Group and master come from the last entry and override the staff's
                             // default group set above, but only when its product still exists.
-                            Model.Group = pp.Group;
-                            Model.StaffName2 = pp.StaffName2;
+                            Model.Group = lastPiece.Group;
+                            Model.StaffName2 = lastPiece.StaffName2;
                         }
                     }
                 }

@@ -51,80 +51,80 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
             builder.AddComponentParameter(3, "Title", "名称汇总");
             // With name null this yields "piece/add/".
             builder.AddComponentParameter(4, "AddUrl", "piece/add/" + name);
-            builder.AddComponentParameter(5, "ToolBarContent", (RenderFragment)(b1 =>
+            builder.AddComponentParameter(5, "ToolBarContent", (RenderFragment)(toolbar =>
             {
-                b1.OpenComponent<MudIconButton>(6);
-                b1.AddComponentParameter(7, "Icon", ChartIcon);
+                toolbar.OpenComponent<MudIconButton>(6);
+                toolbar.AddComponentParameter(7, "Icon", ChartIcon);
                 // Only opens the dialog; closing comes back through VisibleChanged, which keeps
                 // showChart in step with the dialog.
-                b1.AddComponentParameter(8, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => showChart = true));
-                b1.CloseComponent();
+                toolbar.AddComponentParameter(8, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => showChart = true));
+                toolbar.CloseComponent();
             }));
-            builder.AddComponentParameter(9, "HeaderContent", (RenderFragment)(b1 =>
+            builder.AddComponentParameter(9, "HeaderContent", (RenderFragment)(header =>
             {
-                b1.OpenComponent<MudTh>(10);
-                b1.AddAttribute(11, "ChildContent", (RenderFragment)(b2 =>
+                header.OpenComponent<MudTh>(10);
+                header.AddAttribute(11, "ChildContent", (RenderFragment)(th =>
                 {
-                    b2.OpenComponent<MudTableSortLabel<ProductSl>>(12);
+                    th.OpenComponent<MudTableSortLabel<ProductSl>>(12);
                     // Rows with a null Product sort by a null name, as their links and labels
                     // allow for.
-                    b2.AddComponentParameter(13, "SortBy", new Func<ProductSl, object>(x => x.Product?.Name));
-                    b2.AddComponentParameter(14, "ChildContent", (RenderFragment)(b3 => b3.AddMarkupContent(15, " 产品")));
-                    b2.CloseComponent();
+                    th.AddComponentParameter(13, "SortBy", new Func<ProductSl, object>(x => x.Product?.Name));
+                    th.AddComponentParameter(14, "ChildContent", (RenderFragment)(label => label.AddMarkupContent(15, " 产品")));
+                    th.CloseComponent();
                 }));
-                b1.CloseComponent();
-                b1.OpenComponent<MudTh>(17);
-                b1.AddAttribute(18, "ChildContent", (RenderFragment)(b2 =>
+                header.CloseComponent();
+                header.OpenComponent<MudTh>(17);
+                header.AddAttribute(18, "ChildContent", (RenderFragment)(th =>
                 {
-                    b2.OpenComponent<MudTableSortLabel<ProductSl>>(19);
+                    th.OpenComponent<MudTableSortLabel<ProductSl>>(19);
                     // Missing quantities sort as 0.
-                    b2.AddComponentParameter(20, "SortBy", new Func<ProductSl, object>(x => x.Quantity.GetValueOrDefault()));
-                    b2.AddComponentParameter(21, "ChildContent", (RenderFragment)(b3 => b3.AddMarkupContent(22, " 数量 ")));
-                    b2.CloseComponent();
+                    th.AddComponentParameter(20, "SortBy", new Func<ProductSl, object>(x => x.Quantity.GetValueOrDefault()));
+                    th.AddComponentParameter(21, "ChildContent", (RenderFragment)(label => label.AddMarkupContent(22, " 数量 ")));
+                    th.CloseComponent();
                 }));
-                b1.CloseComponent();
+                header.CloseComponent();
             }));
-            builder.AddComponentParameter(23, "RowTemplate", (RenderFragment<ProductSl>)(context => b1 =>
+            builder.AddComponentParameter(23, "RowTemplate", (RenderFragment<ProductSl>)(context => row =>
             {
-                b1.OpenComponent<MudTd>(24);
-                b1.AddComponentParameter(25, "DataLabel", "产品");
-                b1.AddAttribute(26, "ChildContent", (RenderFragment)(b2 =>
+                row.OpenComponent<MudTd>(24);
+                row.AddComponentParameter(25, "DataLabel", "产品");
+                row.AddAttribute(26, "ChildContent", (RenderFragment)(td =>
                 {
-                    b2.OpenComponent<MyProduct>(27);
-                    b2.AddComponentParameter(28, "Product", context.Product);
-                    b2.AddComponentParameter(29, "HighliterString", searchString1);
+                    td.OpenComponent<MyProduct>(27);
+                    td.AddComponentParameter(28, "Product", context.Product);
+                    td.AddComponentParameter(29, "HighliterString", searchString1);
                     // Without a dateTime the product gets an empty Href, so rows only link to a
                     // detail view when a date is set. The date is formatted as yyyy-MM-dd, for
                     // example 2024-03-05, and placed between the product name and name.
-                    b2.AddComponentParameter(30, "Href", dateTime.HasValue ? $"piece/{context.Product?.Name}/{dateTime:yyyy-MM-dd}/{name}" : "");
-                    b2.CloseComponent();
+                    td.AddComponentParameter(30, "Href", dateTime.HasValue ? $"piece/{context.Product?.Name}/{dateTime:yyyy-MM-dd}/{name}" : "");
+                    td.CloseComponent();
                 }));
-                b1.CloseComponent();
-                b1.OpenComponent<MudTd>(32);
-                b1.AddComponentParameter(33, "DataLabel", "数量");
-                b1.AddAttribute(34, "ChildContent", (RenderFragment)(b2 =>
+                row.CloseComponent();
+                row.OpenComponent<MudTd>(32);
+                row.AddComponentParameter(33, "DataLabel", "数量");
+                row.AddAttribute(34, "ChildContent", (RenderFragment)(td =>
                 {
-                    b2.OpenComponent<MyQuantity>(35);
-                    b2.AddComponentParameter(36, "num", context.Quantity);
-                    b2.CloseComponent();
+                    td.OpenComponent<MyQuantity>(35);
+                    td.AddComponentParameter(36, "num", context.Quantity);
+                    td.CloseComponent();
                 }));
-                b1.CloseComponent();
+                row.CloseComponent();
             }));
-            builder.AddComponentParameter(37, "FooterContent", (RenderFragment)(b1 =>
+            builder.AddComponentParameter(37, "FooterContent", (RenderFragment)(footer =>
             {
-                b1.OpenComponent<MudTh>(38);
-                b1.AddAttribute(39, "ChildContent", (RenderFragment)(b2 => b2.AddMarkupContent(40, "总计")));
-                b1.CloseComponent();
-                b1.OpenComponent<MudTh>(42);
-                b1.AddAttribute(43, "ChildContent", (RenderFragment)(b2 =>
+                footer.OpenComponent<MudTh>(38);
+                footer.AddAttribute(39, "ChildContent", (RenderFragment)(th => th.AddMarkupContent(40, "总计")));
+                footer.CloseComponent();
+                footer.OpenComponent<MudTh>(42);
+                footer.AddAttribute(43, "ChildContent", (RenderFragment)(th =>
                 {
-                    b2.OpenComponent<MyQuantity>(44);
+                    th.OpenComponent<MyQuantity>(44);
                     // Sum over nullable quantities skips nulls; with no products, the whole
                     // expression gives null.
-                    b2.AddComponentParameter(45, "num", products?.Sum(s => s.Quantity));
-                    b2.CloseComponent();
+                    th.AddComponentParameter(45, "num", products?.Sum(s => s.Quantity));
+                    th.CloseComponent();
                 }));
-                b1.CloseComponent();
+                footer.CloseComponent();
             }));
             builder.CloseComponent();
 
@@ -132,12 +132,12 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
             builder.AddComponentParameter(48, "Options", new DialogOptions { FullScreen = true, CloseButton = true, CloseOnEscapeKey = true });
             builder.AddComponentParameter(49, "Visible", showChart);
             builder.AddComponentParameter(50, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => showChart = value));
-            builder.AddAttribute(51, "DialogContent", (RenderFragment)(b1 =>
+            builder.AddAttribute(51, "DialogContent", (RenderFragment)(dialog =>
             {
-                b1.OpenComponent<MyChartComponent>(52);
-                b1.AddComponentParameter(53, "labels", labels);
-                b1.AddComponentParameter(54, "data", data);
-                b1.CloseComponent();
+                dialog.OpenComponent<MyChartComponent>(52);
+                dialog.AddComponentParameter(53, "labels", labels);
+                dialog.AddComponentParameter(54, "data", data);
+                dialog.CloseComponent();
             }));
             builder.CloseComponent();
         }

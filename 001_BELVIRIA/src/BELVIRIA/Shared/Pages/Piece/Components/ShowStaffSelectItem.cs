@@ -22,9 +22,9 @@ namespace BELVIRIA.Shared.Pages.Piece.Components
                 {
                     builder.OpenComponent<MudSelectItem<string>>(0);
                     builder.AddComponentParameter(1, "Value", item.Name);
-                    builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(b1 =>
+                    builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(text =>
                     {
-                        b1.AddContent(3, string.Join("-", item.StaffID, item.Name));
+                        text.AddContent(3, string.Join("-", item.StaffID, item.Name));
                     }));
                     builder.CloseComponent();
                 }
