@@ -13,6 +13,7 @@ using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 
@@ -77,11 +78,11 @@ namespace BELVIRIA.Shared.Pages.Group
             // The action header has the same Edit permission check as the row buttons, so header
             // and body column counts match for every user.
             builder.OpenComponent<MyAuthorizedView>(3);
-            builder.AddComponentParameter(4, "Permissions", (Permissions?)Permissions.Update);
+            builder.AddComponentParameter(4, "Permissions", Permissions.Update);
             builder.AddAttribute(5, "Authorized", (RenderFragment)(authorized =>
             {
                 authorized.OpenComponent<MudTh>(6);
-                authorized.AddAttribute(7, "id", "capureignordelement");
+                authorized.AddAttribute(7, "id", MySettings.CaptureIgnoredElementId);
                 authorized.AddAttribute(8, "ChildContent", (RenderFragment)(th => th.AddMarkupContent(9, "操作")));
                 authorized.CloseComponent();
             }));
@@ -117,7 +118,7 @@ namespace BELVIRIA.Shared.Pages.Group
             builder.CloseComponent();
 
             builder.OpenComponent<MyAuthorizedView>(7);
-            builder.AddComponentParameter(8, "Permissions", (Permissions?)Permissions.Update);
+            builder.AddComponentParameter(8, "Permissions", Permissions.Update);
             builder.AddAttribute(9, "Authorized", (RenderFragment)(authorized =>
             {
                 authorized.OpenComponent<MyOpratorButtons>(10);
@@ -182,12 +183,12 @@ namespace BELVIRIA.Shared.Pages.Group
                 {
                     // SingleOrDefault throws if two loaded groups share this Id. If the group is
                     // not in the local list, no success message is shown.
-                    var tmodel = groups?.SingleOrDefault(s => s.Id == id);
-                    if (tmodel != null)
+                    var group = groups?.SingleOrDefault(s => s.Id == id);
+                    if (group != null)
                     {
-                        groups?.Remove(tmodel);
+                        groups?.Remove(group);
                         Snackbar.Add(
-                                  $"{tmodel.Name}已经被删除",
+                                  $"{group.Name}已经被删除",
                                   Severity.Success);
                     }
 
@@ -196,7 +197,7 @@ namespace BELVIRIA.Shared.Pages.Group
                 {
 
                     Snackbar.Add(
-                      response?.ErrMsg ?? "操作失败，请稍后重试。",
+                      response?.ErrMsg ?? MySettings.FailedString,
                       Severity.Error);
                 }
                 // ErrMsg is returned on success too, so callers get null unless the server

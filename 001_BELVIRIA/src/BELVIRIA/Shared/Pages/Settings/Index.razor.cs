@@ -6,6 +6,7 @@ using BELVIRIA.Shared.Base;
 using BELVIRIA.Shared.Base.Shared;
 using BELVIRIA.Shared.Models.DB;
 using BELVIRIA.Shared.Models.Models;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 namespace BELVIRIA.Shared.Pages.Settings
@@ -42,7 +43,7 @@ namespace BELVIRIA.Shared.Pages.Settings
                 starttime = model.OverTimeStart.ToTimeSpan();
         }
         static Models.DB.Settings? copy(Models.DB.Settings? s) => s == null ? null : JsonSerializer.Deserialize<Models.DB.Settings>(JsonSerializer.Serialize(s));
-        IEnumerable<Models.DB.Settings.OverTimePlanOptions> temp = Enum.GetValues(typeof(Models.DB.Settings.OverTimePlanOptions)).Cast<Models.DB.Settings.OverTimePlanOptions>();
+        IEnumerable<Models.DB.Settings.OverTimePlanOptions> planOptions = Enum.GetValues(typeof(Models.DB.Settings.OverTimePlanOptions)).Cast<Models.DB.Settings.OverTimePlanOptions>();
         private string tostring(Models.DB.Settings.OverTimePlanOptions op)
         {
             if (op == Models.DB.Settings.OverTimePlanOptions.add)
@@ -73,7 +74,7 @@ namespace BELVIRIA.Shared.Pages.Settings
                 {
                     // Shows the server's message when one is returned, falling back to a generic
                     // failure text.
-                    Snackbar.Add(err?.ErrMsg ?? "操作失败，请稍后重试。", Severity.Error);
+                    Snackbar.Add(err?.ErrMsg ?? MySettings.FailedString, Severity.Error);
                 }
             }
         }
