@@ -183,8 +183,8 @@ public class PieceTests : AppTest
         // Staff, groups and products are served by the endpoints of other areas; the form reads
         // them through the client's caches, filled here from the seeded rows.
         var http = Services.GetRequiredService<IHttpClient>();
-        http.SetMemoryCacheAsync<IList<Staff>>(Server.Data(db => db.Staffs.Include(s => s.Group).ToList()), "evtano/staff");
-        http.SetMemoryCacheAsync<IList<Group>>(Server.Data(db => db.Groups.ToList()), "evtano/group");
+        http.SetMemoryCache<IList<Staff>>(Server.Data(db => db.Staffs.Include(s => s.Group).ToList()), "evtano/staff");
+        http.SetMemoryCache<IList<Group>>(Server.Data(db => db.Groups.ToList()), "evtano/group");
         ((ProductListsService)Services.GetRequiredService<IProductLists>()).Products =
             Server.Data(db => db.Products.Include(p => p.Category).ThenInclude(c => c!.Parent).ToList());
     }

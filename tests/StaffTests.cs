@@ -39,7 +39,7 @@ public class StaffTests : AppTest
         });
         // The group pages keep the group list in the client's cache; the staff form reads it there.
         var groups = Server.Data(db => db.Groups.AsNoTracking().ToList());
-        Services.GetRequiredService<IHttpClient>().SetMemoryCacheAsync<IList<Group>>(groups, "evtano/group");
+        Services.GetRequiredService<IHttpClient>().SetMemoryCache<IList<Group>>(groups, "evtano/group");
         await SignInAsync();
         return ids;
     }

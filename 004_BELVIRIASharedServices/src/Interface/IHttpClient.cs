@@ -14,7 +14,7 @@ namespace BELVIRIA.Shared.Services.Interface;
 ///
 /// NOTE:
 ///  Reading data from Memory cache instead of request webapi
-///  via GetMemoryCacheAsync/SetMemoryCacheAsync
+///  via GetMemoryCacheAsync/SetMemoryCache
 /// </summary>
 public interface IHttpClient
 {
@@ -37,7 +37,7 @@ public interface IHttpClient
     /// <summary>
     /// Ignores null values and empty collections.
     /// </summary>
-    void SetMemoryCacheAsync<T>(T value, string url) where T : class;
+    void SetMemoryCache<T>(T value, string url) where T : class;
     Task<ErrMessage?> PutAsync<T>(string url, T value) where T : class;
     Task<ErrMessage?> PostAsync<T>(string url, T value) where T : class;
     Task<ErrMessage?> DeleteAsync(string url);

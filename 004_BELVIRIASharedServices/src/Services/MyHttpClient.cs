@@ -344,14 +344,14 @@ public class MyHttpClient : IHttpClient
             {
                 // Nulls and empty collections are never cached, so they trigger a new request on
                 // each call.
-                SetMemoryCacheAsync(state, url);
+                SetMemoryCache(state, url);
             }
         }
 
         return state;
     }
 
-    public void SetMemoryCacheAsync<T>(T value, string url) where T : class
+    public void SetMemoryCache<T>(T value, string url) where T : class
     {
         if (value == null) return;
         // A string is IEnumerable, so it is excluded; a non-empty string is cached like any

@@ -323,7 +323,7 @@ namespace BELVIRIA.Shared.Pages.Category
 					{
 						// Only a non-empty list is cached. The call is not awaited, so the page
 						// renders without waiting for the cache write.
-						http.SetMemoryCacheAsync(categorys, url);
+						http.SetMemoryCache(categorys, url);
 					}
 				}
 			}

@@ -163,7 +163,7 @@ namespace BELVIRIA.Shared.Pages.Group
                 // cache write never delays or fails the page load.
                 if (groups != null && groups.Any())
                 {
-                    _http.SetMemoryCacheAsync<IList<Models.DB.Group>>(groups, url);
+                    _http.SetMemoryCache<IList<Models.DB.Group>>(groups, url);
                 }
             }
         }

@@ -29,7 +29,7 @@ public partial class List
             // Only a non-empty list is cached.
             if (staffs?.Any() == true)
             {
-                _http.SetMemoryCacheAsync(staffs, url);
+                _http.SetMemoryCache(staffs, url);
             }
         }
     }
