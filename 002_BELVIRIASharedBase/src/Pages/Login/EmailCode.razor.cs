@@ -177,7 +177,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             {
                 _snack.Add("登录成功。", Severity.Success);
                 // The ticket is stored only after LoginFromTicket has accepted it.
-                await _sys.SetSecureStorageAsync("ticket", ticket);
+                await _sys.SetSecureStorageAsync(MySettings.Ticket, ticket);
                 // ReturnUrl arrives escaped in the query, so it is unescaped before being resolved
                 // against the base URI. A target containing "logout" is dropped so that signing in
                 // never lands on a logout page.

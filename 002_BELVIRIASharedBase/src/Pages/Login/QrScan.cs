@@ -20,6 +20,7 @@ using MudBlazor;
 using BELVIRIA.Shared.Base.Pages.Login;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.Models;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 namespace BELVIRIA.Shared.Base.Pages.Login
@@ -195,7 +196,7 @@ Align.Center
                             {
                                 // On the timer thread, so the spinner is drawn through InvokeAsync.
                                 await InvokeAsync(StateHasChanged);
-                                await _sys.SetSecureStorageAsync("ticket", this.Ticket.ToString());
+                                await _sys.SetSecureStorageAsync(MySettings.Ticket, this.Ticket.ToString());
                                 _snackbar.Add("登录成功。", Severity.Success);
                                 // Both the timer passed in and the field timer are disposed before
                                 // logging in, so no further polls run after a successful scan.
@@ -227,7 +228,7 @@ Align.Center
                                 }
                                 else
                                 {
-                                    _snackbar.Add(err ?? "操作失败，请稍后重试。", Severity.Error);
+                                    _snackbar.Add(err ?? MySettings.FailedString, Severity.Error);
                                     _nav.NavigateTo(_nav.BaseUri, false,false);
                                 }
                             }

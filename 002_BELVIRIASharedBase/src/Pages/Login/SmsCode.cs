@@ -232,7 +232,7 @@ new bool ()
                 else if (await _ihttp.LoginFromTicket(ticket))
                 {
                     _snack.Add("登录成功。", Severity.Success);
-                    await _sys.SetSecureStorageAsync("ticket", ticket);
+                    await _sys.SetSecureStorageAsync(MySettings.Ticket, ticket);
                     // Return addresses containing "logout" are ignored, and only addresses under
                     // the app's base URI are followed; anything else goes to the home page.
                     if (!string.IsNullOrEmpty(ReturnUrl) && !ReturnUrl.Contains("logout"))

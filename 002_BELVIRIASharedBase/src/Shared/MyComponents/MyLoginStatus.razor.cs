@@ -6,6 +6,7 @@ using MudBlazor;
 using System.Security.Claims;
 using System.Text.Json;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 
 namespace BELVIRIA.Shared.Base.Shared.MyComponents
@@ -212,7 +213,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         {
             if (firstRender)
             {
-                var data = await _systemAPI.GetSecureStorageAsync("ticket");
+                var data = await _systemAPI.GetSecureStorageAsync(MySettings.Ticket);
                 // A missing entry becomes "" rather than null, so the concatenated URLs never
                 // contain the text of a null.
                 ticket = data ?? "";

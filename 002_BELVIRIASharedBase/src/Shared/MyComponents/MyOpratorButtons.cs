@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using System;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Base.Shared.MyComponents
 {
@@ -23,7 +24,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         {
             builder.OpenComponent<MudTd>(0);
             builder.AddComponentParameter(1, "DataLabel", "操作");
-            builder.AddComponentParameter(2, "id", "capureignordelement");
+            builder.AddComponentParameter(2, "id", MySettings.CaptureIgnoredElementId);
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(cell =>
             {
                 cell.OpenComponent<MudSpacer>(4);

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Base.Shared.MyComponents
 {
@@ -20,7 +21,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
             builder.AddComponentParameter(1, "Color", color);
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(text =>
             {
-                text.AddContent(3, num.HasValue ? num.Value.ToString("C2") : "");
+                text.AddContent(3, num.HasValue ? num.Value.ToString(MySettings.CurrencyFormatString) : "");
             }));
             builder.CloseComponent();
         }
