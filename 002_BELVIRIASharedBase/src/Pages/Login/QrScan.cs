@@ -42,15 +42,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
                 __builder.CloseComponent();
                 __builder.AddMarkupContent(4, "\r\n        ");
                 __builder.OpenComponent<global::MudBlazor.MudButton>(5);
-                __builder.AddComponentParameter(6, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, 
-#nullable restore
-#line (17,55)-(17,66) ""
-RefreshQR
-
-#line default
-#line hidden
-#nullable disable
-                )));
+                __builder.AddComponentParameter(6, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, RefreshQR)));
                 __builder.AddAttribute(7, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) => {
                     __builder2.AddMarkupContent(8, "刷新");
                 }
@@ -61,59 +53,19 @@ RefreshQR
                 __builder.CloseComponent();
             } else {
                 __builder.OpenComponent<global::MudBlazor.MudText>(10);
-                __builder.AddComponentParameter(11, "Align", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Align>(
-#nullable restore
-#line (21,35)-(21,48) ""
-Align.Center
-
-#line default
-#line hidden
-#nullable disable
-                ));
+                __builder.AddComponentParameter(11, "Align", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Align>(Align.Center));
                 __builder.AddAttribute(12, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) => {
                     __builder2.OpenComponent<global::MudBlazor.MudImage>(13);
-                    __builder2.AddComponentParameter(14, "Src", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.String>(
-#nullable restore
-#line (22,26)-(22,38) ""
-LoginImgUrl
-
-#line default
-#line hidden
-#nullable disable
-                    ));
-                    __builder2.AddComponentParameter(15, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, 
-#nullable restore
-#line (22,50)-(22,61) ""
-RefreshQR
-
-#line default
-#line hidden
-#nullable disable
-                    ));
-                    __builder2.AddComponentParameter(16, "Fluid", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Boolean>(
-#nullable restore
-#line (22,62)-(22,67) ""
-true
-
-#line default
-#line hidden
-#nullable disable
-                    ));
+                    __builder2.AddComponentParameter(14, "Src", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.String>(LoginImgUrl));
+                    __builder2.AddComponentParameter(15, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, RefreshQR));
+                    __builder2.AddComponentParameter(16, "Fluid", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Boolean>(true));
                     __builder2.CloseComponent();
                 }
                 ));
                 __builder.CloseComponent();
             }
             __builder.OpenComponent<global::MudBlazor.MudText>(17);
-            __builder.AddComponentParameter(18, "Align", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Align>(
-#nullable restore
-#line (25,31)-(25,44) ""
-Align.Center
-
-#line default
-#line hidden
-#nullable disable
-            ));
+            __builder.AddComponentParameter(18, "Align", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Align>(Align.Center));
             __builder.AddAttribute(19, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) => {
                 __builder2.AddMarkupContent(20, "请用微信扫码关注公众号，可截图扫码。");
             }

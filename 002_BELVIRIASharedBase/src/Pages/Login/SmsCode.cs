@@ -27,48 +27,13 @@ namespace BELVIRIA.Shared.Base.Pages.Login
         #pragma warning disable 1998
         protected override void BuildRenderTree(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
-            __Blazor.BELVIRIA.Shared.Base.Pages.Login.SmsCode.TypeInference.CreateMyEditForm_0<global::BELVIRIA.Shared.Models.Models.ModelSmsCodePostModel>(__builder, 0, 1, 
-#nullable restore
-#line (9,5)-(9,10) ""
-user
-
-#line default
-#line hidden
-#nullable disable
-, 2, 
-#nullable restore
-#line (21,13)-(21,16) ""
-err
-
-#line default
-#line hidden
-#nullable disable
-, 3, 
-#nullable restore
-#line (21,48)-(21,57) ""
-issubmitting
-
-#line default
-#line hidden
-#nullable disable
-, 4, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, 
-#nullable restore
-#line (21,69)-(21,75) ""
-Submit
-
-#line default
-#line hidden
-#nullable disable
-            )
-, 5, 
-#nullable restore
-#line (21,92)-(21,101) ""
-new bool ()
-
-#line default
-#line hidden
-#nullable disable
-, 6, new global::Microsoft.AspNetCore.Components.RenderFragment(RenderFormFields));
+            __Blazor.BELVIRIA.Shared.Base.Pages.Login.SmsCode.TypeInference.CreateMyEditForm_0<global::BELVIRIA.Shared.Models.Models.ModelSmsCodePostModel>(__builder, 0,
+                1, user,
+                2, err,
+                3, issubmitting,
+                4, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, Submit),
+                5, new bool (),
+                6, new global::Microsoft.AspNetCore.Components.RenderFragment(RenderFormFields));
         }
         #pragma warning restore 1998
         private void RenderFormFields(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2)
@@ -299,7 +264,6 @@ new bool ()
 
 namespace __Blazor.BELVIRIA.Shared.Base.Pages.Login.SmsCode
 {
-    #line hidden
     [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
     internal static class TypeInference
     {
