@@ -25,8 +25,8 @@ namespace BELVIRIA.Shared.Base.Shared
                 providers.OpenComponent<MudDialogProvider>(3);
                 // These become the default for every dialog opened in the app: full width, but
                 // capped at the ExtraSmall breakpoint width.
-                providers.AddComponentParameter(4, "FullWidth", (bool?)true);
-                providers.AddComponentParameter(5, "MaxWidth", (MaxWidth?)MaxWidth.ExtraSmall);
+                providers.AddComponentParameter(4, "FullWidth", true);
+                providers.AddComponentParameter(5, "MaxWidth", MaxWidth.ExtraSmall);
                 providers.CloseComponent();
                 providers.AddMarkupContent(6, "\r\n    ");
                 providers.OpenComponent<MudSnackbarProvider>(7);

@@ -26,10 +26,10 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                 return;
             }
             __builder.OpenComponent<EditForm>(1);
-            __builder.AddComponentParameter(2, "Model", (object)Model);
+            __builder.AddComponentParameter(2, "Model", Model);
             // Wraps the submit callback so the EditForm can raise it only after validation passes;
             // invalid input never reaches the caller.
-            __builder.AddComponentParameter(3, "OnValidSubmit", (object)EventCallback.Factory.Create(this, OnValidSubmit));
+            __builder.AddComponentParameter(3, "OnValidSubmit", EventCallback.Factory.Create(this, OnValidSubmit));
             __builder.AddComponentParameter(4, "Enhance", true);
             // The EditContext passed in here goes unused; the DataAnnotationsValidator and
             // ValidationSummary below pick it up as a cascading value from the EditForm.
@@ -75,14 +75,14 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                                 // With no custom actions, the submit button stretches across the
                                 // whole action bar; when actions are present, it keeps its natural
                                 // width and "ml-auto" pushes it to the right.
-                                __builder6.AddComponentParameter(29, "FullWidth", (object)(ActionContent == null));
+                                __builder6.AddComponentParameter(29, "FullWidth", ActionContent == null);
                                 // The busy state comes entirely from the caller through
                                 // issubmitting; this component never sets it, so the caller must
                                 // turn it on and off around its own submit work.
-                                __builder6.AddComponentParameter(30, "Disabled", (object)issubmitting);
-                                __builder6.AddComponentParameter(31, "ButtonType", (object)ButtonType.Submit);
-                                __builder6.AddComponentParameter(32, "Variant", (object)Variant.Filled);
-                                __builder6.AddComponentParameter(33, "Color", (object)Color.Primary);
+                                __builder6.AddComponentParameter(30, "Disabled", issubmitting);
+                                __builder6.AddComponentParameter(31, "ButtonType", ButtonType.Submit);
+                                __builder6.AddComponentParameter(32, "Variant", Variant.Filled);
+                                __builder6.AddComponentParameter(33, "Color", Color.Primary);
                                 __builder6.AddComponentParameter(34, "Class", "ml-auto");
                                 __builder6.AddAttribute(35, "ChildContent", (RenderFragment)((__builder7) =>
                                 {
@@ -93,7 +93,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                                     {
                                         __builder7.OpenComponent<MudProgressCircular>(36);
                                         __builder7.AddComponentParameter(37, "Class", "ms-n1");
-                                        __builder7.AddComponentParameter(38, "Size", (object)Size.Small);
+                                        __builder7.AddComponentParameter(38, "Size", Size.Small);
                                         __builder7.AddComponentParameter(39, "Indeterminate", true);
                                         __builder7.CloseComponent();
                                         __builder7.AddMarkupContent(40, "\r\n                                ");
@@ -138,7 +138,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                             __builder4.AddAttribute(54, "ChildContent", (RenderFragment)((__builder5) =>
                             {
                                 __builder5.OpenComponent<MudText>(55);
-                                __builder5.AddComponentParameter(56, "Color", (object)Color.Error);
+                                __builder5.AddComponentParameter(56, "Color", Color.Error);
                                 __builder5.AddAttribute(57, "ChildContent", (RenderFragment)((__builder6) =>
                                 {
                                     __builder6.AddContent(58, ErrMsg);
@@ -166,8 +166,8 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                             return;
                         }
                         __builder4.OpenComponent<MudText>(67);
-                        __builder4.AddComponentParameter(68, "Typo", (object)Typo.body2);
-                        __builder4.AddComponentParameter(69, "Align", (object)Align.Center);
+                        __builder4.AddComponentParameter(68, "Typo", Typo.body2);
+                        __builder4.AddComponentParameter(69, "Align", Align.Center);
                         __builder4.AddAttribute(70, "ChildContent", (RenderFragment)((__builder5) =>
                         {
                             __builder5.AddMarkupContent(71, "\r\n                        填写表单必要信息然后点击提交按钮。\r\n                    ");

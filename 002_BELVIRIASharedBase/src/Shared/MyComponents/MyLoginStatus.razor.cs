@@ -64,7 +64,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         {
             builder.OpenComponent<MudMenu>(2);
             builder.AddComponentParameter(3, "Color", Color.Inherit);
-            builder.AddComponentParameter(4, "AnchorOrigin", (Origin?)Origin.BottomLeft);
+            builder.AddComponentParameter(4, "AnchorOrigin", Origin.BottomLeft);
             builder.AddComponentParameter(5, "TransformOrigin", Origin.TopCenter);
             builder.AddAttribute(6, "ActivatorContent", (RenderFragment)(activator =>
             {
@@ -140,8 +140,8 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
             if (!string.IsNullOrEmpty(GetClaim(user, ClaimTypes.Role)))
             {
                 builder.OpenComponent<MudChip<string>>(37);
-                builder.AddComponentParameter(38, "Size", (Size?)Size.Small);
-                builder.AddComponentParameter(39, "Color", (Color?)Color.Info);
+                builder.AddComponentParameter(38, "Size", Size.Small);
+                builder.AddComponentParameter(39, "Color", Color.Info);
                 builder.AddAttribute(40, "ChildContent", (RenderFragment)(chip =>
                     chip.AddContent(41, JsonSerializer.Deserialize<Role>(user.Claims.Single(s => s.Type == ClaimTypes.Role).Value)?.RoleName)));
                 builder.CloseComponent();
@@ -152,8 +152,8 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                 if (groupMember.IsActive)
                 {
                     builder.OpenComponent<MudChip<string>>(42);
-                    builder.AddComponentParameter(43, "Size", (Size?)Size.Small);
-                    builder.AddComponentParameter(44, "Color", (Color?)Color.Success);
+                    builder.AddComponentParameter(43, "Size", Size.Small);
+                    builder.AddComponentParameter(44, "Color", Color.Success);
                     builder.AddAttribute(45, "ChildContent", (RenderFragment)(chip => chip.AddContent(46, groupMember.Name)));
                     builder.CloseComponent();
                 }
@@ -161,8 +161,8 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                 {
                     builder.OpenComponent<MudChip<string>>(47);
                     builder.AddComponentParameter(48, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenOrdersAsync));
-                    builder.AddComponentParameter(49, "Size", (Size?)Size.Small);
-                    builder.AddComponentParameter(50, "Color", (Color?)Color.Warning);
+                    builder.AddComponentParameter(49, "Size", Size.Small);
+                    builder.AddComponentParameter(50, "Color", Color.Warning);
                     builder.AddAttribute(51, "ChildContent", (RenderFragment)(chip => chip.AddMarkupContent(52, "团队已下线")));
                     builder.CloseComponent();
                 }

@@ -34,7 +34,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                 if (!string.IsNullOrEmpty(EditUrl))
                 {
                     cell.OpenComponent<MyAuthorizedView>(5);
-                    cell.AddComponentParameter(6, "Permissions", (Permissions?)Permissions.Update);
+                    cell.AddComponentParameter(6, "Permissions", Permissions.Update);
                     cell.AddAttribute(7, "Authorized", (RenderFragment)(authorized =>
                     {
                         authorized.OpenComponent<MudTooltip>(8);
@@ -56,7 +56,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                 if (deleteEvent.HasDelegate)
                 {
                     cell.OpenComponent<MyAuthorizedView>(15);
-                    cell.AddComponentParameter(16, "Permissions", (Permissions?)Permissions.Delete);
+                    cell.AddComponentParameter(16, "Permissions", Permissions.Delete);
                     cell.AddAttribute(17, "Authorized", (RenderFragment)(authorized =>
                     {
                         authorized.OpenComponent<MudTooltip>(18);

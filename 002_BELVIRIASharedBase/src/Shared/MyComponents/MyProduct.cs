@@ -41,7 +41,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
             {
                 builder.OpenComponent<MudStack>(0);
                 builder.AddComponentParameter(1, "Row", true);
-                builder.AddComponentParameter(2, "AlignItems", (AlignItems?)AlignItems.Center);
+                builder.AddComponentParameter(2, "AlignItems", AlignItems.Center);
                 // Stacks vertically on small screens only when the wider chip is shown. The plain
                 // avatar layout always stays in one row.
                 builder.AddComponentParameter(3, "Breakpoint", ShowCategory || ShowQuantity ? Breakpoint.SmAndDown : Breakpoint.None);
@@ -52,8 +52,8 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                     if (ShowCategory || ShowQuantity)
                     {
                         stack.OpenComponent<MudChip<string>>(5);
-                        stack.AddComponentParameter(6, "Variant", (Variant?)Variant.Text);
-                        stack.AddComponentParameter(7, "Color", (Color?)Color.Info);
+                        stack.AddComponentParameter(6, "Variant", Variant.Text);
+                        stack.AddComponentParameter(7, "Color", Color.Info);
                         stack.AddAttribute(8, "AvatarContent", (RenderFragment)(avatar =>
                         {
                             avatar.OpenComponent<MudAvatar>(9);
@@ -82,7 +82,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                                 if (ShowQuantity)
                                 {
                                     row.OpenComponent<MyQuantity>(24);
-                                    row.AddComponentParameter(25, "num", (decimal?)Product.Quantity);
+                                    row.AddComponentParameter(25, "num", Product.Quantity);
                                     row.CloseComponent();
                                 }
                             }));
