@@ -25,10 +25,9 @@ namespace BELVIRIA.Shared.Base
             if (!string.IsNullOrEmpty(ReturnUrl) && !ReturnUrl.Contains("logout")
                 && IsWithinApp(ReturnUrl, out target))
             {
-                string url = target.AbsoluteUri;
                 // forceLoad makes the browser do a full load, so the target page starts with the
                 // new sign-in state.
-                _nav.NavigateTo(url, true);
+                _nav.NavigateTo(target.AbsoluteUri, true);
             }
             else
             {

@@ -163,8 +163,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             return;
         }
 
-        string ajaxurl = "api/SendEmailCode";
-        var resultData = await _ihttp.PostAsync<ModelEmailCodePostModel?>(ajaxurl, user);
+        var resultData = await _ihttp.PostAsync<ModelEmailCodePostModel?>("api/SendEmailCode", user);
         if (resultData != null && resultData.IsSuccess)
         {
             var ticket = resultData.UserData;
@@ -189,8 +188,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
                 // reload so the new ticket takes effect.
                 if (returnUri != null && IsSameOrigin(returnUri))
                 {
-                    var absoluteReturnUri = returnUri.AbsoluteUri;
-                    _nav.NavigateTo(absoluteReturnUri, true);
+                    _nav.NavigateTo(returnUri.AbsoluteUri, true);
                 }
                 else
                 {

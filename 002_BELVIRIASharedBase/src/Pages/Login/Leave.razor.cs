@@ -45,8 +45,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             // falls back to the app's base URI with a full reload.
             if (returnUri != null && IsSameOrigin(returnUri))
             {
-                string url = returnUri.AbsoluteUri;
-                _nav.NavigateTo(url, true);
+                _nav.NavigateTo(returnUri.AbsoluteUri, true);
             }
             else
             {

@@ -100,8 +100,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
 
             if (!string.IsNullOrEmpty(Url))
             {
-                var rel = await _ihttp.GetAsync<string>(Url);
-                PageContent = rel;
+                PageContent = await _ihttp.GetAsync<string>(Url);
             }
         }
 

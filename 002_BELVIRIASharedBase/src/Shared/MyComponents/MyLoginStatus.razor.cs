@@ -213,10 +213,9 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         {
             if (firstRender)
             {
-                var data = await _systemAPI.GetSecureStorageAsync(MySettings.Ticket);
                 // A missing entry becomes "" rather than null, so the concatenated URLs never
                 // contain the text of a null.
-                ticket = data ?? "";
+                ticket = await _systemAPI.GetSecureStorageAsync(MySettings.Ticket) ?? "";
             }
         }
 

@@ -182,9 +182,8 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         {
             if(ProductId != null && Product is null)
             {
-                var product = await _productLists.GetProductAsync((int)ProductId);
                 // Until this completes, Product is null and nothing renders.
-                Product = product;
+                Product = await _productLists.GetProductAsync((int)ProductId);
             }
         }
     }
