@@ -210,17 +210,16 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             err = null;
             try
             {
-                var cp = _config["CurrentProductId"];
+                var productId = _config["CurrentProductId"];
                 Ticket = Guid.NewGuid();
-                string[] arr = { Ticket.ToString(), cp };
+                string[] parts = { Ticket.ToString(), productId };
                 // The ticket and product id travel as one value, for example "<guid>!3" when
                 // CurrentProductId is 3.
-                var ss = System.Net.WebUtility.UrlEncode(string.Join("!", arr));
+                var idString = System.Net.WebUtility.UrlEncode(string.Join("!", parts));
                 var model = await http.GetFromJsonAsync<ErrMessage>(
-                "api/getqr?idstring=" + ss);
-                var _responseStatus = model?.ErrCode;
+                "api/getqr?idstring=" + idString);
                 // A null model, or any ErrCode other than 0, leaves url empty and starts no timer.
-                if (model!= null && _responseStatus == 0)
+                if (model!= null && model.ErrCode == 0)
                 {
                     var json = System.Text.Json.JsonDocument.Parse(Convert.ToString(model.RspData));
                     url = "https://mp.weixin.qq.com/cgi-bin/showqrcode?ticket=" + json.RootElement.GetProperty("ticket").GetString();

@@ -183,8 +183,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             // message only through err.
             if (string.IsNullOrEmpty(user.Code))
             { err = "验证码不能为空。"; return; }
-            string url = $"api/SendsmsCode";
-            var model = await _ihttp.PostAsync<ModelSmsCodePostModel>(url, user);
+            var model = await _ihttp.PostAsync<ModelSmsCodePostModel>("api/SendsmsCode", user);
 
             if (model != null && model.IsSuccess)
             {
@@ -202,14 +201,14 @@ namespace BELVIRIA.Shared.Base.Pages.Login
                     // the app's base URI are followed; anything else goes to the home page.
                     if (!string.IsNullOrEmpty(ReturnUrl) && !ReturnUrl.Contains("logout"))
                     {
-                        var url1 = _nav.ToAbsoluteUri(Uri.UnescapeDataString(ReturnUrl)).AbsoluteUri;
-                        if (!url1.StartsWith(_nav.BaseUri, StringComparison.OrdinalIgnoreCase))
+                        var url = _nav.ToAbsoluteUri(Uri.UnescapeDataString(ReturnUrl)).AbsoluteUri;
+                        if (!url.StartsWith(_nav.BaseUri, StringComparison.OrdinalIgnoreCase))
                         {
-                            url1 = _nav.BaseUri;
+                            url = _nav.BaseUri;
                         }
                         // forceLoad reloads the whole app so it starts again in the logged-in
                         // state.
-                        _nav.NavigateTo(url1, forceLoad: true);
+                        _nav.NavigateTo(url, forceLoad: true);
                     }
                     else
                     {

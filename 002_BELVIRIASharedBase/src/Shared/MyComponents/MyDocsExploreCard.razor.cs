@@ -49,10 +49,10 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         {
             // An empty or whitespace Link falls back to "index", resolved relative to the base
             // URI.
-            string ad = string.IsNullOrWhiteSpace(Link) ? "index" : Link;
+            string url = string.IsNullOrWhiteSpace(Link) ? "index" : Link;
             
             // No forced reload, and a new history entry is added.
-            Nav.NavigateTo(ad, false, false);
+            Nav.NavigateTo(url, false, false);
         }
 
         

@@ -58,66 +58,66 @@ public class MyMessageInfo : ComponentBase
             __builder.AddAttribute(1, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<MudCardContent>(2);
-                __builder2.AddAttribute(3, "ChildContent", (RenderFragment)(_ =>
+                __builder2.AddAttribute(3, "ChildContent", (RenderFragment)(content =>
                 {
-                    _.OpenComponent<MudAlert>(4);
-                    _.AddComponentParameter(5, "Severity", Severity);
-                    _.AddAttribute(6, "ChildContent", (RenderFragment)(__ =>
+                    content.OpenComponent<MudAlert>(4);
+                    content.AddComponentParameter(5, "Severity", Severity);
+                    content.AddAttribute(6, "ChildContent", (RenderFragment)(alert =>
                     {
                         // Both sit in the same alert, with ChildContent before Text.
-                        __.AddContent(7, ChildContent);
-                        __.AddMarkupContent(8, "\r\n                "); __.AddContent(9, Text);
+                        alert.AddContent(7, ChildContent);
+                        alert.AddMarkupContent(8, "\r\n                "); alert.AddContent(9, Text);
                     }));
-                    _.CloseComponent();
+                    content.CloseComponent();
                 }));
                 __builder2.CloseComponent(); __builder2.AddMarkupContent(10, "\r\n        ");
                 __builder2.OpenComponent<MudCardActions>(11);
-                __builder2.AddAttribute(12, "ChildContent", (RenderFragment)(_ =>
+                __builder2.AddAttribute(12, "ChildContent", (RenderFragment)(actions =>
                 {
                     // Without a delegate there is no button, even when ButtonText is set.
                     if (EventCallback.HasDelegate)
                     {
-                        _.OpenComponent<MudButton>(13);
-                        _.AddComponentParameter(14, "FullWidth", true);
+                        actions.OpenComponent<MudButton>(13);
+                        actions.AddComponentParameter(14, "FullWidth", true);
                         // The parent owns Issubmitting and this component never sets it, so the
                         // button stays disabled until the parent clears it.
-                        _.AddComponentParameter(15, "Disabled", Issubmitting);
-                        _.AddComponentParameter(16, "Variant", Variant.Filled);
-                        _.AddComponentParameter(17, "Color", Color.Primary);
-                        _.AddComponentParameter(18, "Class", "ml-auto");
+                        actions.AddComponentParameter(15, "Disabled", Issubmitting);
+                        actions.AddComponentParameter(16, "Variant", Variant.Filled);
+                        actions.AddComponentParameter(17, "Color", Color.Primary);
+                        actions.AddComponentParameter(18, "Class", "ml-auto");
                         // The mouse arguments are dropped because the bound callback takes none.
-                        _.AddComponentParameter(19, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, EventCallback));
-                        _.AddAttribute(20, "ChildContent", (RenderFragment)(_1 =>
+                        actions.AddComponentParameter(19, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, EventCallback));
+                        actions.AddAttribute(20, "ChildContent", (RenderFragment)(button =>
                         {
                             // The busy state replaces the label with a spinner and fixed text.
                             if (Issubmitting)
                             {
-                                _1.OpenComponent<MudProgressCircular>(21);
-                                _1.AddComponentParameter(22, "Class", "ms-n1");
-                                _1.AddComponentParameter(23, "Size", Size.Small);
-                                _1.AddComponentParameter(24, "Indeterminate", true);
-                                _1.CloseComponent();
-                                _1.AddMarkupContent(25, "\r\n                        ");
-                                _1.OpenComponent<MudText>(26);
-                                _1.AddComponentParameter(27, "Class", "ms-2");
-                                _1.AddAttribute(28, "ChildContent", (RenderFragment)(_ =>
+                                button.OpenComponent<MudProgressCircular>(21);
+                                button.AddComponentParameter(22, "Class", "ms-n1");
+                                button.AddComponentParameter(23, "Size", Size.Small);
+                                button.AddComponentParameter(24, "Indeterminate", true);
+                                button.CloseComponent();
+                                button.AddMarkupContent(25, "\r\n                        ");
+                                button.OpenComponent<MudText>(26);
+                                button.AddComponentParameter(27, "Class", "ms-2");
+                                button.AddAttribute(28, "ChildContent", (RenderFragment)(text =>
                                 {
-                                    _.AddMarkupContent(29, "处理中");
+                                    text.AddMarkupContent(29, "处理中");
                                 }));
-                                _1.CloseComponent();
+                                button.CloseComponent();
                             }
                             else
                             {
-                                _1.OpenComponent<MudText>(30);
-                                _1.AddAttribute(31, "ChildContent", (RenderFragment)(_ =>
+                                button.OpenComponent<MudText>(30);
+                                button.AddAttribute(31, "ChildContent", (RenderFragment)(text =>
                                 {
                                     // Only null falls back to the default label.
-                                    _.AddContent(32, ButtonText == null ? "提交" : ButtonText);
+                                    text.AddContent(32, ButtonText == null ? "提交" : ButtonText);
                                 }));
-                                _1.CloseComponent();
+                                button.CloseComponent();
                             }
                         }));
-                        _.CloseComponent();
+                        actions.CloseComponent();
                     }
                 }));
                 __builder2.CloseComponent();

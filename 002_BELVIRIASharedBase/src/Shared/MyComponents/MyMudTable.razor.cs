@@ -147,10 +147,10 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                     // Local storage goes through JS interop, so it is read only after the first
                     // render. StateHasChanged is then needed because that render already used the
                     // default layout.
-                    var s = await _localstrorage.GetItemAsync<MyThemeSettings>(uniqueId);
-                    if (s is not null)
+                    var themeSettings = await _localstrorage.GetItemAsync<MyThemeSettings>(uniqueId);
+                    if (themeSettings is not null)
                     {
-                        showtable = s.TableMode;
+                        showtable = themeSettings.TableMode;
                         StateHasChanged();
                     }
                 }
