@@ -163,8 +163,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             return;
         }
 
-        string ajaxurl = "api/SendEmailCode";
-        var resultData = await _ihttp.PostAsync<ModelEmailCodePostModel?>(ajaxurl, user);
+        var resultData = await _ihttp.PostAsync<ModelEmailCodePostModel?>("api/SendEmailCode", user);
         if (resultData != null && resultData.IsSuccess)
         {
             var ticket = resultData.UserData;
@@ -177,7 +176,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
             {
                 _snack.Add("登录成功。", Severity.Success);
                 // The ticket is stored only after LoginFromTicket has accepted it.
-                await _sys.SetSecureStorageAsync("ticket", ticket);
+                await _sys.SetSecureStorageAsync(MySettings.Ticket, ticket);
                 // ReturnUrl arrives escaped in the query, so it is unescaped before being resolved
                 // against the base URI. A target containing "logout" is dropped so that signing in
                 // never lands on a logout page.
@@ -189,8 +188,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
                 // reload so the new ticket takes effect.
                 if (returnUri != null && IsSameOrigin(returnUri))
                 {
-                    var absoluteReturnUri = returnUri.AbsoluteUri;
-                    _nav.NavigateTo(absoluteReturnUri, true);
+                    _nav.NavigateTo(returnUri.AbsoluteUri, true);
                 }
                 else
                 {

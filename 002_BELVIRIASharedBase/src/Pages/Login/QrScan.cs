@@ -20,6 +20,7 @@ using MudBlazor;
 using BELVIRIA.Shared.Base.Pages.Login;
 using BELVIRIA.Shared.Base.Shared.MyComponents;
 using BELVIRIA.Shared.Models.Models;
+using BELVIRIA.Shared.Models.Statics;
 using BELVIRIA.Shared.Services.Interface;
 using BELVIRIA.Shared.Services.Services;
 namespace BELVIRIA.Shared.Base.Pages.Login
@@ -41,15 +42,7 @@ namespace BELVIRIA.Shared.Base.Pages.Login
                 __builder.CloseComponent();
                 __builder.AddMarkupContent(4, "\r\n        ");
                 __builder.OpenComponent<global::MudBlazor.MudButton>(5);
-                __builder.AddComponentParameter(6, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, 
-#nullable restore
-#line (17,55)-(17,66) ""
-RefreshQR
-
-#line default
-#line hidden
-#nullable disable
-                )));
+                __builder.AddComponentParameter(6, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, RefreshQR)));
                 __builder.AddAttribute(7, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) => {
                     __builder2.AddMarkupContent(8, "刷新");
                 }
@@ -60,59 +53,19 @@ RefreshQR
                 __builder.CloseComponent();
             } else {
                 __builder.OpenComponent<global::MudBlazor.MudText>(10);
-                __builder.AddComponentParameter(11, "Align", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Align>(
-#nullable restore
-#line (21,35)-(21,48) ""
-Align.Center
-
-#line default
-#line hidden
-#nullable disable
-                ));
+                __builder.AddComponentParameter(11, "Align", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Align>(Align.Center));
                 __builder.AddAttribute(12, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) => {
                     __builder2.OpenComponent<global::MudBlazor.MudImage>(13);
-                    __builder2.AddComponentParameter(14, "Src", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.String>(
-#nullable restore
-#line (22,26)-(22,38) ""
-LoginImgUrl
-
-#line default
-#line hidden
-#nullable disable
-                    ));
-                    __builder2.AddComponentParameter(15, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, 
-#nullable restore
-#line (22,50)-(22,61) ""
-RefreshQR
-
-#line default
-#line hidden
-#nullable disable
-                    ));
-                    __builder2.AddComponentParameter(16, "Fluid", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Boolean>(
-#nullable restore
-#line (22,62)-(22,67) ""
-true
-
-#line default
-#line hidden
-#nullable disable
-                    ));
+                    __builder2.AddComponentParameter(14, "Src", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.String>(LoginImgUrl));
+                    __builder2.AddComponentParameter(15, "onclick", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, RefreshQR));
+                    __builder2.AddComponentParameter(16, "Fluid", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Boolean>(true));
                     __builder2.CloseComponent();
                 }
                 ));
                 __builder.CloseComponent();
             }
             __builder.OpenComponent<global::MudBlazor.MudText>(17);
-            __builder.AddComponentParameter(18, "Align", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Align>(
-#nullable restore
-#line (25,31)-(25,44) ""
-Align.Center
-
-#line default
-#line hidden
-#nullable disable
-            ));
+            __builder.AddComponentParameter(18, "Align", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Align>(Align.Center));
             __builder.AddAttribute(19, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) => {
                 __builder2.AddMarkupContent(20, "请用微信扫码关注公众号，可截图扫码。");
             }
@@ -195,7 +148,7 @@ Align.Center
                             {
                                 // On the timer thread, so the spinner is drawn through InvokeAsync.
                                 await InvokeAsync(StateHasChanged);
-                                await _sys.SetSecureStorageAsync("ticket", this.Ticket.ToString());
+                                await _sys.SetSecureStorageAsync(MySettings.Ticket, this.Ticket.ToString());
                                 _snackbar.Add("登录成功。", Severity.Success);
                                 // Both the timer passed in and the field timer are disposed before
                                 // logging in, so no further polls run after a successful scan.
@@ -227,7 +180,7 @@ Align.Center
                                 }
                                 else
                                 {
-                                    _snackbar.Add(err ?? "操作失败，请稍后重试。", Severity.Error);
+                                    _snackbar.Add(err ?? MySettings.FailedString, Severity.Error);
                                     _nav.NavigateTo(_nav.BaseUri, false,false);
                                 }
                             }
@@ -257,17 +210,16 @@ Align.Center
             err = null;
             try
             {
-                var cp = _config["CurrentProductId"];
+                var productId = _config["CurrentProductId"];
                 Ticket = Guid.NewGuid();
-                string[] arr = { Ticket.ToString(), cp };
+                string[] parts = { Ticket.ToString(), productId };
                 // The ticket and product id travel as one value, for example "<guid>!3" when
                 // CurrentProductId is 3.
-                var ss = System.Net.WebUtility.UrlEncode(string.Join("!", arr));
+                var idString = System.Net.WebUtility.UrlEncode(string.Join("!", parts));
                 var model = await http.GetFromJsonAsync<ErrMessage>(
-                "api/getqr?idstring=" + ss);
-                var _responseStatus = model?.ErrCode;
+                "api/getqr?idstring=" + idString);
                 // A null model, or any ErrCode other than 0, leaves url empty and starts no timer.
-                if (model!= null && _responseStatus == 0)
+                if (model!= null && model.ErrCode == 0)
                 {
                     var json = System.Text.Json.JsonDocument.Parse(Convert.ToString(model.RspData));
                     url = "https://mp.weixin.qq.com/cgi-bin/showqrcode?ticket=" + json.RootElement.GetProperty("ticket").GetString();

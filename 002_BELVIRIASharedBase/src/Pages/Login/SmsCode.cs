@@ -27,48 +27,13 @@ namespace BELVIRIA.Shared.Base.Pages.Login
         #pragma warning disable 1998
         protected override void BuildRenderTree(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
-            __Blazor.BELVIRIA.Shared.Base.Pages.Login.SmsCode.TypeInference.CreateMyEditForm_0<global::BELVIRIA.Shared.Models.Models.ModelSmsCodePostModel>(__builder, 0, 1, 
-#nullable restore
-#line (9,5)-(9,10) ""
-user
-
-#line default
-#line hidden
-#nullable disable
-, 2, 
-#nullable restore
-#line (21,13)-(21,16) ""
-err
-
-#line default
-#line hidden
-#nullable disable
-, 3, 
-#nullable restore
-#line (21,48)-(21,57) ""
-issubmitting
-
-#line default
-#line hidden
-#nullable disable
-, 4, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, 
-#nullable restore
-#line (21,69)-(21,75) ""
-Submit
-
-#line default
-#line hidden
-#nullable disable
-            )
-, 5, 
-#nullable restore
-#line (21,92)-(21,101) ""
-new bool ()
-
-#line default
-#line hidden
-#nullable disable
-, 6, new global::Microsoft.AspNetCore.Components.RenderFragment(RenderFormFields));
+            __Blazor.BELVIRIA.Shared.Base.Pages.Login.SmsCode.TypeInference.CreateMyEditForm_0<global::BELVIRIA.Shared.Models.Models.ModelSmsCodePostModel>(__builder, 0,
+                1, user,
+                2, err,
+                3, issubmitting,
+                4, global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, Submit),
+                5, new bool (),
+                6, new global::Microsoft.AspNetCore.Components.RenderFragment(RenderFormFields));
         }
         #pragma warning restore 1998
         private void RenderFormFields(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2)
@@ -218,8 +183,7 @@ new bool ()
             // message only through err.
             if (string.IsNullOrEmpty(user.Code))
             { err = "验证码不能为空。"; return; }
-            string url = $"api/SendsmsCode";
-            var model = await _ihttp.PostAsync<ModelSmsCodePostModel>(url, user);
+            var model = await _ihttp.PostAsync<ModelSmsCodePostModel>("api/SendsmsCode", user);
 
             if (model != null && model.IsSuccess)
             {
@@ -232,19 +196,19 @@ new bool ()
                 else if (await _ihttp.LoginFromTicket(ticket))
                 {
                     _snack.Add("登录成功。", Severity.Success);
-                    await _sys.SetSecureStorageAsync("ticket", ticket);
+                    await _sys.SetSecureStorageAsync(MySettings.Ticket, ticket);
                     // Return addresses containing "logout" are ignored, and only addresses under
                     // the app's base URI are followed; anything else goes to the home page.
                     if (!string.IsNullOrEmpty(ReturnUrl) && !ReturnUrl.Contains("logout"))
                     {
-                        var url1 = _nav.ToAbsoluteUri(Uri.UnescapeDataString(ReturnUrl)).AbsoluteUri;
-                        if (!url1.StartsWith(_nav.BaseUri, StringComparison.OrdinalIgnoreCase))
+                        var url = _nav.ToAbsoluteUri(Uri.UnescapeDataString(ReturnUrl)).AbsoluteUri;
+                        if (!url.StartsWith(_nav.BaseUri, StringComparison.OrdinalIgnoreCase))
                         {
-                            url1 = _nav.BaseUri;
+                            url = _nav.BaseUri;
                         }
                         // forceLoad reloads the whole app so it starts again in the logged-in
                         // state.
-                        _nav.NavigateTo(url1, forceLoad: true);
+                        _nav.NavigateTo(url, forceLoad: true);
                     }
                     else
                     {
@@ -299,7 +263,6 @@ new bool ()
 
 namespace __Blazor.BELVIRIA.Shared.Base.Pages.Login.SmsCode
 {
-    #line hidden
     [global::System.Runtime.CompilerServices.CreateNewOnMetadataUpdateAttribute]
     internal static class TypeInference
     {

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using System;
 using BELVIRIA.Shared.Models.Models.WxWebApi;
+using BELVIRIA.Shared.Models.Statics;
 
 namespace BELVIRIA.Shared.Base.Shared.MyComponents
 {
@@ -23,7 +24,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
         {
             builder.OpenComponent<MudTd>(0);
             builder.AddComponentParameter(1, "DataLabel", "操作");
-            builder.AddComponentParameter(2, "id", "capureignordelement");
+            builder.AddComponentParameter(2, "id", MySettings.CaptureIgnoredElementId);
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(cell =>
             {
                 cell.OpenComponent<MudSpacer>(4);
@@ -33,7 +34,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                 if (!string.IsNullOrEmpty(EditUrl))
                 {
                     cell.OpenComponent<MyAuthorizedView>(5);
-                    cell.AddComponentParameter(6, "Permissions", (Permissions?)Permissions.Update);
+                    cell.AddComponentParameter(6, "Permissions", Permissions.Update);
                     cell.AddAttribute(7, "Authorized", (RenderFragment)(authorized =>
                     {
                         authorized.OpenComponent<MudTooltip>(8);
@@ -55,7 +56,7 @@ namespace BELVIRIA.Shared.Base.Shared.MyComponents
                 if (deleteEvent.HasDelegate)
                 {
                     cell.OpenComponent<MyAuthorizedView>(15);
-                    cell.AddComponentParameter(16, "Permissions", (Permissions?)Permissions.Delete);
+                    cell.AddComponentParameter(16, "Permissions", Permissions.Delete);
                     cell.AddAttribute(17, "Authorized", (RenderFragment)(authorized =>
                     {
                         authorized.OpenComponent<MudTooltip>(18);
